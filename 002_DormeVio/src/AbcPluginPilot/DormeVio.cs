@@ -1,0 +1,9 @@
+namespace AbcPluginPilot
+{
+    public class DormeVio
+    {
+        public DormeVio()
+        {
+        }
+    }
+}
