@@ -22,7 +22,7 @@ namespace DormeVio
             
             _repository = repository;
             // The repository is placed in a static so that other classes in the plugin can use it.
-            SolmerenEnv.repository = repository;
+            AbcEnv.repository = repository;
 
         }
 

@@ -25,10 +25,10 @@ namespace DormeVio
             var thme = pilotDialogService.Theme;
             // Reset to false first so a theme other than Dark always leaves the shared flag off,
             // whatever an earlier value was.
-            SolmerenEnv.themDark = false;
+            AbcEnv.themDark = false;
             if (thme == ThemeNames.Dark)
             {
-                SolmerenEnv.themDark = true;
+                AbcEnv.themDark = true;
             }
 
         }

@@ -70,7 +70,7 @@ namespace DormeVio
         {
             // One instance of each handler class serves every button that calls it, for as long as
             // the toolbar lives.
-            var projectSolmeren = new ProjectSOLMEREN();
+            var projectSolmeren = new ProjectABC();
             var pathSolmeren = new PathToDllConnector();
             var elem = new EstimateProperty();
             var hide = new HideElements();
@@ -94,7 +94,7 @@ namespace DormeVio
             menu.IsEnabled = true;
             // The icon set depends on the theme flag at the moment the menu is built. Changing the
             // flag later does not change icons that are already set.
-            if (SolmerenEnv.themDark)
+            if (AbcEnv.themDark)
                 menu.Icon = new IconsConst(true).iconSettings;
             else
                 menu.Icon = new IconsConst().iconSettings;
@@ -150,7 +150,7 @@ namespace DormeVio
             var menu1 = toolBarManager.AddToolbarMenuItem(toolBarManager.GetItems().Count());
             menu1.Title = $"Сметное свойство";
             menu1.IsEnabled = true;
-            if (SolmerenEnv.themDark)
+            if (AbcEnv.themDark)
             {
                 menu1.Icon = new IconsConst(true).iconAddEdit;
             }
@@ -198,7 +198,7 @@ namespace DormeVio
             var menuSmet = toolBarManager.AddToolbarMenuItem(toolBarManager.GetItems().Count());
             menuSmet.Title = $"Сметная структура";
             menuSmet.IsEnabled = true;
-            if (SolmerenEnv.themDark)
+            if (AbcEnv.themDark)
                 menuSmet.Icon = new IconsConst(true).smet;
             else
                 menuSmet.Icon = new IconsConst().smet;
@@ -233,7 +233,7 @@ namespace DormeVio
             var menu2 = toolBarManager.AddToolbarMenuItem(toolBarManager.GetItems().Count());
             menu2.Title = $"Скрыть";
             menu2.IsEnabled = true;
-            if (SolmerenEnv.themDark)
+            if (AbcEnv.themDark)
                 menu2.Icon = new IconsConst(true).iconHide;
             else
                 menu2.Icon = new IconsConst().iconHide;
@@ -265,7 +265,7 @@ namespace DormeVio
             var menu3 = toolBarManager.AddToolbarMenuItem(toolBarManager.GetItems().Count());
             menu3.Title = $"Показать элементы";
             menu3.IsEnabled = true;
-            if (SolmerenEnv.themDark)
+            if (AbcEnv.themDark)
                 menu3.Icon = new IconsConst(true).iconView;
             else
                 menu3.Icon = new IconsConst().iconView;
@@ -274,7 +274,7 @@ namespace DormeVio
             show = ((IToolbarManager)menu3).AddToolbarButtonItem(0);
             show.Title = $"Отобразить скрытые АВС";
             show.IsEnabled = true;
-            show.OnClick = () => hide.ShowSolmeren(ModelViewer, pluginIni);
+            show.OnClick = () => hide.ShowAbc(ModelViewer, pluginIni);
 
             ((IToolbarManager)menu3).AddSeparator(1);
             show = ((IToolbarManager)menu3).AddToolbarButtonItem(2);
@@ -302,7 +302,7 @@ namespace DormeVio
             var menu4 = toolBarManager.AddToolbarMenuItem(toolBarManager.GetItems().Count());
             menu4.Title = $"Поиск";
             menu4.IsEnabled = true;
-            if (SolmerenEnv.themDark)
+            if (AbcEnv.themDark)
                 menu4.Icon = new IconsConst(true).iconFind;
             else
                 menu4.Icon = new IconsConst().iconFind;
@@ -332,30 +332,30 @@ namespace DormeVio
             // The viewer is stored both on this instance and in SolmerenEnv, so code that has no
             // reference to this controller can reach it.
             ModelViewer = modelViewer;
-            SolmerenEnv.modelViewer = modelViewer;
+            AbcEnv.modelViewer = modelViewer;
 
             //получение ini файла
 
 
             var iniPlugin = new PluginIni();
 
-            // This must run before the fields are copied below, because SolmerenEnv.elements and
+            // This must run before the fields are copied below, because AbcEnv.elements and
             // guidBuilding are read from the object it fills.
             iniPlugin.getIfcGuidBuilding(ModelViewer);
 
             // The same PluginIni object is shared through SolmerenEnv and the pluginIni field, so
             // a change made through either one is seen by both.
-            SolmerenEnv.iniPlugin = iniPlugin;
+            AbcEnv.iniPlugin = iniPlugin;
 
             pluginIni = iniPlugin;
 
 
-            SolmerenEnv.elements = pluginIni.elems;
-            SolmerenEnv.guidBuilding = pluginIni.ifcGuidBuilding;
+            AbcEnv.elements = pluginIni.elems;
+            AbcEnv.guidBuilding = pluginIni.ifcGuidBuilding;
 
             // A fresh list on every load drops any elements recorded as hidden for the previously
             // loaded model.
-            SolmerenEnv.elementsHiddenSolmeren = new List<Ascon.Pilot.Bim.SDK.IModelElementId>();
+            AbcEnv.elementsHiddenAbc = new List<Ascon.Pilot.Bim.SDK.IModelElementId>();
 
 
 
@@ -373,7 +373,7 @@ namespace DormeVio
             // untouched.
             if (modelTab?.Id != modelViewer.TabId) return;
             // After this, button handlers are called with a null viewer until the next load.
-            // SolmerenEnv.modelViewer is not reset here.
+            // AbcEnv.modelViewer is not reset here.
             ModelViewer = null;
             toolbarCommands.ForEach(x => x.IsEnabled = false);
         }

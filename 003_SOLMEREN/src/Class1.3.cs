@@ -364,26 +364,6 @@ namespace SOLMEREN
             }
         }
         /// <summary>
-        /// Same write as SaveTextToFile, but with a path from the caller and no dialog; a blank
-        /// path writes nothing.
-        /// </summary>
-        public static void SaveTextToFilePath(string path, string text)
-        {
-            string Path = path;
-
-            if (string.IsNullOrEmpty(Path) | string.IsNullOrWhiteSpace(Path)) return;
-
-            using (FileStream fstream = new FileStream(Path, FileMode.Create))
-            {
-
-                StreamWriter sw = new StreamWriter(fstream, Encoding.UTF8);
-                sw.WriteLine(text);
-                sw.Close();
-                fstream.Close();
-                fstream.Dispose();
-            }
-        }
-        /// <summary>
         /// Like SaveTextToFile, but the dialog has no filter, so any file type can be chosen.
         /// </summary>
         public static void SaveTextToFile1(string text)

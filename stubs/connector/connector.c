@@ -11,6 +11,7 @@
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <unistd.h>
 
 typedef uint16_t u16;
 
@@ -96,10 +97,11 @@ static const char *own_dir(void)
 
 /* ---- the knowledge base: kb.txt, lines "<element type>\t<estimate property>" ---- */
 
-/* The value of the top-level "Type" key of an element JSON. */
-static char *json_type(const char *j)
+/* Calls found(value, arg) for each string value of key at the given depth or deeper. */
+static void json_values(const char *j, const char *key, int min_depth, void (*found)(char *, void *), void *arg)
 {
     int depth = 0;
+    size_t klen = strlen(key);
     for (const char *p = j; *p; p++) {
         if (*p == '{' || *p == '[') depth++;
         else if (*p == '}' || *p == ']') depth--;
@@ -107,16 +109,29 @@ static char *json_type(const char *j)
             const char *start = ++p;
             while (*p && *p != '"') { if (*p == '\\' && p[1]) p++; p++; }
             if (!*p) break;
-            if (depth == 1 && p - start == 4 && !strncmp(start, "Type", 4)) {
+            if (depth >= min_depth && (size_t)(p - start) == klen && !strncmp(start, key, klen)) {
                 const char *v = p + 1, *e;
                 while (*v == ' ' || *v == ':') v++;
-                if (*v != '"') continue;
-                e = strchr(++v, '"');
-                if (e) return strndup(v, (size_t)(e - v));
+                if (*v != '"' || !(e = strchr(v + 1, '"'))) continue;
+                found(strndup(v + 1, (size_t)(e - v - 1)), arg);
+                p = e;
             }
         }
     }
-    return NULL;
+}
+
+static void keep_first(char *value, void *arg)
+{
+    char **slot = arg;
+    if (*slot) free(value); else *slot = value;
+}
+
+/* The value of the top-level "Type" key of an element JSON. */
+static char *json_type(const char *j)
+{
+    char *type = NULL;
+    json_values(j, "Type", 1, keep_first, &type);
+    return type;
 }
 
 static char *kb_lookup(const char *type)
@@ -137,17 +152,43 @@ static char *kb_lookup(const char *type)
 }
 
 /* The element JSON, raw or base64, answered with the knowledge-base entry of its type. */
+static const char *REBAR = "Арматурный стержень:";
+
+/* A rebar part named "Арматурный стержень:<spec>" gets its own segment "?<bar entry>*<name>#". */
+static void add_rebar_segment(char *name, void *arg)
+{
+    buf *b = arg;
+    char *bar = strstr(name, REBAR) ? kb_lookup("IfcReinforcingBar") : NULL;
+    if (bar) {
+        puts_(b, "?");
+        puts_(b, bar[0] == '?' ? bar + 1 : bar);
+        puts_(b, "*");
+        puts_(b, name);
+        puts_(b, "#");
+    }
+    free(bar);
+    free(name);
+}
+
+/* The element JSON, raw or base64, answered with the knowledge-base entry of its type and a
+ * segment for each rebar part, or NULL when its type has no entry. */
 static char *kb_answer(const char *input)
 {
     const char *j = input;
     char *decoded = NULL, *type, *entry;
+    buf b = {0};
     while (*j == ' ' || *j == '\n' || *j == '\r') j++;
     if (*j != '{') j = decoded = base64_decode(j);
     type = json_type(j);
     entry = kb_lookup(type);
+    if (entry) {
+        puts_(&b, entry);
+        json_values(j, "Name", 2, add_rebar_segment, &b);
+        free(entry);
+    }
     free(type);
     free(decoded);
-    return entry;
+    return b.s;
 }
 
 /* ---- the structure XML: <Root><EstimateInformation><Item Name=".."><Links><Item Value=".."/> ---- */
@@ -250,10 +291,11 @@ static char *link_ids(const char *cur, const char *ids)
     return b.s;
 }
 
-/* "Show" (no ids) answers the structure as it is; otherwise the ids are linked. */
+/* "Show" (no ids) answers the structure as it is, or a new empty one; otherwise the ids are
+ * linked. */
 static char *structure_pick(const char *ids, const char *cur)
 {
-    return *ids ? link_ids(cur, ids) : strdup(cur);
+    return *ids ? link_ids(cur, ids) : strdup(*cur ? cur : NEW_STRUCTURE);
 }
 
 /* ---- solmeren_kb_connector.dll (001): UTF-16 in and out ---- */
@@ -294,5 +336,51 @@ int CLEAR_ESTIMATE_STRUCTURE(const u16 *cur, u16 **out)
     char *c = utf8_of(cur), *r = filter_links(c, keep_none, NULL);
     *out = utf16_of(r);
     free(c); free(r);
+    return 1;
+}
+
+/* ---- abc_library_connector.dll (002): UTF-16 in, UTF-8 out ---- */
+
+int ABC_GET_BIM_PARAM_N(const u16 *path, const u16 *in, const u16 *smetSection, int inputType,
+                        const u16 *listArm, char **outputP, char **outSmetStr, int *s)
+{
+    char *input = utf8_of(in), *entry = kb_answer(input);
+    (void)path; (void)smetSection; (void)inputType; (void)listArm;
+    *outputP = entry ? entry : strdup("");
+    *outSmetStr = strdup("");
+    *s = entry != NULL;
+    free(input);
+    return entry ? 0 : -1;
+}
+
+static char *flag(int on) { return strdup(on ? "1" : "0"); }
+
+/* The filter dialog: answers the lines of its input as the filter, and its flags unchanged. */
+char *DUPLICATEABCPROPERTIESARCHICAD_N(const u16 *in, char **rWithStr, int withStr, char **rWithHide,
+                                       int withHide, char **rWithSelected, int withSelected)
+{
+    *rWithStr = flag(withStr);
+    *rWithHide = flag(withHide);
+    *rWithSelected = flag(withSelected);
+    return in ? utf8_of(in) : strdup("-1");
+}
+
+int ABC_GET_ESTIMATE_STRUCTURE_N(const u16 *ids, const u16 *xml, char **outXml)
+{
+    char *i = utf8_of(ids), *c = utf8_of(xml);
+    *outXml = structure_pick(i, c);
+    free(i); free(c);
+    return 1;
+}
+
+/* The save dialog: <CONNECTOR_SAVE_DIR, else the working directory>/estimate.<ext>. */
+int ABC_SHOW_SAVE_DIALOG_N(const u16 *ext, char **path)
+{
+    const char *dir = getenv("CONNECTOR_SAVE_DIR");
+    char cwd[4096], *e = utf8_of(ext);
+    if (!dir || !*dir) dir = getcwd(cwd, sizeof cwd) ? cwd : ".";
+    *path = malloc(strlen(dir) + strlen(e) + 16);
+    sprintf(*path, "%s/estimate.%s", dir, e);
+    free(e);
     return 1;
 }
