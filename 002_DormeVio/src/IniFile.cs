@@ -70,7 +70,14 @@ namespace DormeVio
 
         private List<string> ReadLines()
         {
-            return File.Exists(path) ? File.ReadAllLines(path, Encoding.UTF8).ToList() : new List<string>();
+            try
+            {
+                return File.ReadAllLines(path, Encoding.UTF8).ToList();
+            }
+            catch (Exception ex) when (ex is FileNotFoundException || ex is DirectoryNotFoundException)
+            {
+                return new List<string>();
+            }
         }
 
         private static int FindKey(List<string> lines, string section, string key)

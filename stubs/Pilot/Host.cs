@@ -70,7 +70,7 @@ namespace PilotStandIn
                     Id = new ModelElementId((Guid)e["Id"]),
                     Type = (string)e["Type"],
                     Name = (string)e["Name"],
-                    ParentId = e["Parent"] == null ? null : new ModelElementId((Guid)e["Parent"]),
+                    ParentId = e["Parent"]?.Type != JTokenType.String ? null : new ModelElementId((Guid)e["Parent"]),
                     PropertySets = ((JObject)e["Properties"] ?? new JObject()).Properties().Select(set => (IPropertySet)new PropertySet
                     {
                         Name = set.Name,

@@ -97,8 +97,8 @@ static const char *own_dir(void)
 
 /* ---- the knowledge base: kb.txt, lines "<element type>\t<estimate property>" ---- */
 
-/* Calls found(value, arg) for each string value of key at the given depth or deeper. */
-static void json_values(const char *j, const char *key, int min_depth, void (*found)(char *, void *), void *arg)
+/* Calls found(value, arg) for each string value of key at a depth from min_depth to max_depth. */
+static void json_values(const char *j, const char *key, int min_depth, int max_depth, void (*found)(char *, void *), void *arg)
 {
     int depth = 0;
     size_t klen = strlen(key);
@@ -109,7 +109,7 @@ static void json_values(const char *j, const char *key, int min_depth, void (*fo
             const char *start = ++p;
             while (*p && *p != '"') { if (*p == '\\' && p[1]) p++; p++; }
             if (!*p) break;
-            if (depth >= min_depth && (size_t)(p - start) == klen && !strncmp(start, key, klen)) {
+            if (depth >= min_depth && depth <= max_depth && (size_t)(p - start) == klen && !strncmp(start, key, klen)) {
                 const char *v = p + 1, *e;
                 while (*v == ' ' || *v == ':') v++;
                 if (*v != '"' || !(e = strchr(v + 1, '"'))) continue;
@@ -130,7 +130,7 @@ static void keep_first(char *value, void *arg)
 static char *json_type(const char *j)
 {
     char *type = NULL;
-    json_values(j, "Type", 1, keep_first, &type);
+    json_values(j, "Type", 1, 1, keep_first, &type);
     return type;
 }
 
@@ -183,7 +183,7 @@ static char *kb_answer(const char *input)
     entry = kb_lookup(type);
     if (entry) {
         puts_(&b, entry);
-        json_values(j, "Name", 2, add_rebar_segment, &b);
+        json_values(j, "Name", 2, 1 << 30, add_rebar_segment, &b);
         free(entry);
     }
     free(type);
