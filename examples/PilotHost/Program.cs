@@ -72,7 +72,14 @@ namespace PilotHost
             var dirs = new[] { AppDomain.CurrentDomain.BaseDirectory, Environment.GetEnvironmentVariable("CONNECTOR_SAVE_DIR") };
             var before = dirs.Where(Directory.Exists).Distinct().SelectMany(Directory.GetFiles).ToDictionary(f => f, File.GetLastWriteTimeUtc);
             Console.WriteLine($"> {parts[0]} / {parts[1]}");
-            host.Click(tab, parts[0], parts[1]);
+            try
+            {
+                host.Click(tab, parts[0], parts[1]);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("  error: " + ex.GetType().Name + ": " + ex.Message);
+            }
             var viewer = tab.Viewer;
             Console.WriteLine("  selected: " + Names(tab, viewer.GetSelection()));
             Console.WriteLine("  hidden: " + Names(tab, viewer.Hidden));

@@ -355,14 +355,19 @@ int ABC_GET_BIM_PARAM_N(const u16 *path, const u16 *in, const u16 *smetSection, 
 
 static char *flag(int on) { return strdup(on ? "1" : "0"); }
 
-/* The filter dialog: answers the lines of its input as the filter, and its flags unchanged. */
+/* The filter dialog: the user keeps the first line of its input (the element type) as the
+ * filter; the flags are answered unchanged. */
 char *DUPLICATEABCPROPERTIESARCHICAD_N(const u16 *in, char **rWithStr, int withStr, char **rWithHide,
                                        int withHide, char **rWithSelected, int withSelected)
 {
     *rWithStr = flag(withStr);
     *rWithHide = flag(withHide);
     *rWithSelected = flag(withSelected);
-    return in ? utf8_of(in) : strdup("-1");
+    char *lines;
+    if (!in) return strdup("-1");
+    lines = utf8_of(in);
+    lines[strcspn(lines, "\n")] = 0;
+    return lines;
 }
 
 int ABC_GET_ESTIMATE_STRUCTURE_N(const u16 *ids, const u16 *xml, char **outXml)
