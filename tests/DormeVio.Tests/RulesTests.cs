@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+namespace DormeVio.Tests
+{
+    public class RulesTests
+    {
+        [Fact]
+        public void RebarSegmentsAreSplitOutByTheirSpecAndJoinedPerKey()
+        {
+            string rest = ProjectABC.GetStringElementWithRebar(
+                "?A*1'?B*Арматурный стержень:Ø12#?C*Арматурный стержень:Ø12#?D*Арматурный стержень:Ø8#", out Dictionary<string, string> bars);
+            Assert.Equal("?A*1'", rest);
+            Assert.Equal("?B*Арматурный стержень:Ø12#?C*Арматурный стержень:Ø12#", bars["Арматурный стержень:Ø12"]);
+            Assert.Equal("?D*Арматурный стержень:Ø8#", bars["Арматурный стержень:Ø8"]);
+        }
+
+        [Fact]
+        public void IniKeysRoundTripPerSectionAndDelete()
+        {
+            var path = Path.GetTempFileName();
+            var ini = new IniFile(path);
+            ini.Write("FileProjects", "g1", "/a.json");
+            ini.Write("Config", "g1", "1");
+            ini.Write("FileProjects", "g1", "/b.json");
+            Assert.Equal("/b.json", new IniFile(path, string.Empty).ReadINI("FileProjects", "g1"));
+            ini.DeleteKey("g1", "FileProjects");
+            Assert.False(ini.KeyExists("g1", "FileProjects"));
+            Assert.True(ini.KeyExists("g1", "Config"));
+            Assert.False(new IniFile(path + ".missing").KeyExists("g1", "Config"));
+        }
+    }
+}
