@@ -329,7 +329,7 @@ namespace DormeVio
             // Dispose, modelTab is null, the comparison fails and the method returns.
             if (modelTab?.Id != modelViewer.TabId) 
                 return;
-            // The viewer is stored both on this instance and in SolmerenEnv, so code that has no
+            // The viewer is stored both on this instance and in AbcEnv, so code that has no
             // reference to this controller can reach it.
             ModelViewer = modelViewer;
             AbcEnv.modelViewer = modelViewer;
@@ -343,7 +343,7 @@ namespace DormeVio
             // guidBuilding are read from the object it fills.
             iniPlugin.getIfcGuidBuilding(ModelViewer);
 
-            // The same PluginIni object is shared through SolmerenEnv and the pluginIni field, so
+            // The same PluginIni object is shared through AbcEnv and the pluginIni field, so
             // a change made through either one is seen by both.
             AbcEnv.iniPlugin = iniPlugin;
 
