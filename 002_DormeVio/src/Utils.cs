@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using SOLMEREN;
@@ -55,15 +56,17 @@ namespace DormeVio
         /// <summary>
         /// Типы IFC, для которых назначаются сметные свойства: те, что разбирает AbcObject.
         /// </summary>
+        private static readonly HashSet<string> CategoriesAbc = new HashSet<string> { "ifcairterminal", "ifcbeam",
+            "ifcbuildingelementproxy", "ifccolumn", "ifccovering", "ifcdamper", "ifcdoor", "ifcductfitting",
+            "ifcductsegment", "ifcductsilencer", "ifcelementassembly", "ifcfan", "ifcfilter", "ifcflowterminal",
+            "ifcfooting", "ifcfurnishingelement", "ifcfurniture", "ifcfurnituretype", "ifclightfixture", "ifcmember",
+            "ifcopeningelement", "ifcpipefitting", "ifcpipesegment", "ifcrailing", "ifcramp", "ifcreinforcingbar",
+            "ifcroof", "ifcsanitaryterminal", "ifcslab", "ifcstairflight", "ifcsystemfurnitureelement", "ifcvalve",
+            "ifcwall", "ifcwindow" };
+
         public static bool isCategoryAbc(string ifcTypeLower)
         {
-            return new[] { "ifcairterminal", "ifcbeam", "ifcbuildingelementproxy", "ifccolumn", "ifccovering",
-                "ifcdamper", "ifcdoor", "ifcductfitting", "ifcductsegment", "ifcductsilencer",
-                "ifcelementassembly", "ifcfan", "ifcfilter", "ifcflowterminal", "ifcfooting",
-                "ifcfurnishingelement", "ifcfurniture", "ifcfurnituretype", "ifclightfixture", "ifcmember",
-                "ifcopeningelement", "ifcpipefitting", "ifcpipesegment", "ifcrailing", "ifcramp",
-                "ifcreinforcingbar", "ifcroof", "ifcsanitaryterminal", "ifcslab", "ifcstairflight",
-                "ifcsystemfurnitureelement", "ifcvalve", "ifcwall", "ifcwindow" }.Contains(ifcTypeLower);
+            return CategoriesAbc.Contains(ifcTypeLower);
         }
 
         public static bool Has_Only_Digital(string s)

@@ -35,7 +35,7 @@ namespace PilotHost
                 if (args[i] == "--dark") continue;
                 if (args[i] == "--select")
                     tab.Viewer.Select(args[++i] == "-" ? new List<Ascon.Pilot.Bim.SDK.IModelElementId>()
-                        : args[i].Split(',').Select(id => (Ascon.Pilot.Bim.SDK.IModelElementId)new ModelElementId(Find(tab, id))).ToList());
+                        : args[i].Split(',').Select(id => Find(tab, id)).ToList());
                 else if (args[i] == "--answer")
                     dialogs.Answers.Enqueue(args[++i]);
                 else if (args[i] == "--close")
@@ -50,8 +50,8 @@ namespace PilotHost
         }
 
         /// <summary>An element by its Guid or by its name.</summary>
-        private static Guid Find(ModelTab tab, string id) =>
-            Guid.TryParse(id, out var guid) ? guid : tab.Viewer.Model.Elements.First(e => e.Name == id).Id.ElementId;
+        private static Ascon.Pilot.Bim.SDK.IModelElementId Find(ModelTab tab, string id) =>
+            Guid.TryParse(id, out var guid) ? new ModelElementId(guid) : tab.Viewer.Model.Elements.First(e => e.Name == id).Id;
 
         public static void PrintToolbar(ModelTab tab)
         {

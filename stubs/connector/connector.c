@@ -151,7 +151,6 @@ static char *kb_lookup(const char *type)
     return found;
 }
 
-/* The element JSON, raw or base64, answered with the knowledge-base entry of its type. */
 static const char *REBAR = "Арматурный стержень:";
 
 /* A rebar part named "Арматурный стержень:<spec>" gets its own segment "?<bar entry>*<name>#". */
