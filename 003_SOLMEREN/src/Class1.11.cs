@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.DB.Electrical;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Globalization;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using ABC_plugin.Core;
 using System.Windows.Controls;
 using Autodesk.Revit.DB.Architecture;
 using System.Data;

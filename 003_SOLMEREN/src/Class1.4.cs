@@ -28,7 +28,7 @@ namespace SOLMEREN
             ElementId parentId = linkedId.HostElementId;
             Element pElm = doc.GetElement(parentId);  // The part's parent element
 
-            BuiltInCategory bic = SetSOLMERENMain.GetBuiltInCategory(pElm.Category);
+            BuiltInCategory bic = SetABCMain.GetBuiltInCategory(pElm.Category);
             if (bic == BuiltInCategory.OST_Parts)
             {
                 bic = GetParentBuiltIn(pElm, out id);
@@ -52,7 +52,7 @@ namespace SOLMEREN
             ElementId parentId = linkedId.HostElementId;
             Element pElm = doc.GetElement(parentId);  // The part's parent element
 
-            BuiltInCategory bic = SetSOLMERENMain.GetBuiltInCategory(pElm.Category);
+            BuiltInCategory bic = SetABCMain.GetBuiltInCategory(pElm.Category);
             if (bic == BuiltInCategory.OST_Parts)
             {
                 pElm = GetParentElement(pElm);

@@ -10,7 +10,6 @@ using Autodesk.Revit.DB;
 using System.Net.Mail;
 using Autodesk.Revit.DB.Structure;
 using System.Diagnostics;
-using SOLMEREN_MAIN;
 using Autodesk.Revit.ApplicationServices;
 using System.Windows;
 
@@ -34,7 +33,7 @@ namespace SOLMEREN
 
             UIApplication uiapp = cData.Application;
             Document doc = uiapp.ActiveUIDocument.Document;
-            BuiltInCategory bi = SetSOLMERENMain.GetBuiltInCategory(elem.Category);
+            BuiltInCategory bi = SetABCMain.GetBuiltInCategory(elem.Category);
             string m_bic = bi.ToString();
             string value = string.Empty;
             int m_mss_index = -1;
@@ -78,7 +77,7 @@ namespace SOLMEREN
                         LinkElementId new_id = sourceids.First();
                         ElementId id = new_id.HostElementId;
                         Element parent = doc.GetElement(id);
-                        bi = SetSOLMERENMain.GetBuiltInCategory(parent.Category);
+                        bi = SetABCMain.GetBuiltInCategory(parent.Category);
                     }
                 }
 
@@ -237,7 +236,7 @@ namespace SOLMEREN
                         IList<CompoundStructureLayer> layers;
                         // Every Structure layer appends its width in mm right after the label,
                         // with no separator between layers.
-                        if (SetSOLMERENMain.IsMultiLayers(doc, elem, out layers))//доработано для мультислоя со вскрытием материала
+                        if (SetABCMain.IsMultiLayers(doc, elem, out layers))//доработано для мультислоя со вскрытием материала
                         {
                             param_new.Append("\nТолщина базового слоя=");
                             foreach (CompoundStructureLayer Lay in layers)
@@ -414,7 +413,7 @@ namespace SOLMEREN
 
                         // This tests the category of elem itself, not the resolved bi. Parts
                         // resolved to a wall take this branch and real walls take the else branch.
-                        if (SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Parts)//для частей
+                        if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Parts)//для частей
                         {
                             param_new.Append("\nПлощадь брутто=");
                             if (param_area_bruto != null)
@@ -846,7 +845,7 @@ namespace SOLMEREN
                         // area. Without an area parameter, the material area of the first material
                         // is used. A part with no materials throws at First(), and the catch below
                         // ends the block.
-                        if (SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Parts)
+                        if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Parts)
                         {
                             Part parts = elem as Part;
                             Parameter partarea = Select_Parameter(parts, "площадь");

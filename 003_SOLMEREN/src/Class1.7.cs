@@ -10,8 +10,6 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Structure;
 using System.Security.Cryptography;
 using Autodesk.Revit.UI.Events;
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Plumbing;
 
 namespace SOLMEREN
 {

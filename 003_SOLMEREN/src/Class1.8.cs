@@ -467,11 +467,11 @@ namespace SOLMEREN
         {
             // True exactly for walls, ceilings, floors, structural foundations and roofs. The
             // negated conjunction is true for the first four, and the OR adds roofs.
-            if (!((long)SetSOLMERENMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_Walls && // стены
-                (long)SetSOLMERENMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_Ceilings && // потолки
-                (long)SetSOLMERENMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_Floors && // перекрытия
-                (long)SetSOLMERENMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_StructuralFoundation) || // фундаменты
-                (long)SetSOLMERENMain.GetBuiltInCategory(elem.Category) == (long)BuiltInCategory.OST_Roofs) // крыши
+            if (!((long)SetABCMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_Walls && // стены
+                (long)SetABCMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_Ceilings && // потолки
+                (long)SetABCMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_Floors && // перекрытия
+                (long)SetABCMain.GetBuiltInCategory(elem.Category) != (long)BuiltInCategory.OST_StructuralFoundation) || // фундаменты
+                (long)SetABCMain.GetBuiltInCategory(elem.Category) == (long)BuiltInCategory.OST_Roofs) // крыши
                   
                 return true;
             else
@@ -686,7 +686,7 @@ namespace SOLMEREN
             try
             {
                 // Collects the distinct categories of all non-type elements that
-                // CategoriesSOLMEREN.IsCategorySOLMEREN accepts, skipping elements without a
+                // CategoriesABC.IsCategoryABC accepts, skipping elements without a
                 // category. CategoryComparer merges duplicates, keeping first-seen order. Any
                 // failure returns null.
                 FilteredElementCollector coll = new FilteredElementCollector(doc);
@@ -696,7 +696,7 @@ namespace SOLMEREN
 
                                 (from x in elems.Select(x => x.Category)
                                  where
-                                 x != null && CategoriesSOLMEREN.IsCategorySOLMEREN(x)
+                                 x != null && CategoriesABC.IsCategoryABC(x)
                                  select x).Distinct(new CategoryComparer()).ToList();
 
                 return listABCs;

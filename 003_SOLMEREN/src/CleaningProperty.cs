@@ -10,7 +10,6 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
 
 using System.Linq;
-using Autodesk.Revit.DB.Mechanical;
 
 
 

@@ -17,14 +17,9 @@ using TaskDialog = Autodesk.Revit.UI.TaskDialog;
 using System.ComponentModel;
 using System.Collections;
 using System.Security.Cryptography;
-using Autodesk.Revit.DB.Plumbing;
 using System.Diagnostics;
 using Autodesk.Revit.UI.Events;
 using Autodesk.Revit.DB.ExtensibleStorage;
-using Autodesk.Revit.DB.Electrical;
-using Autodesk.Revit.DB.Visual;
-using Autodesk.Revit.DB.Mechanical;
-using Autodesk.Revit.DB.Lighting;
 using System.Drawing.Drawing2D;
 
 
@@ -50,14 +45,12 @@ using System.Diagnostics;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Security.Cryptography;
 using Autodesk.Revit.Exceptions;
-using Autodesk.Revit.DB.Analysis;
 using SOLMEREN;
 using Autodesk.Revit.DB.Structure;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Drawing;
 using Autodesk.Revit.DB.Structure;
 using SOLMEREN;
-using Autodesk.Revit.DB.Electrical;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.Exceptions;
 using System.Diagnostics;
@@ -992,7 +985,7 @@ namespace SOLMEREN
                     { allEl = elemCol.ToList(); }
                     else if (Flag_Multy == false || (Flag_Multy == true && Flag_Type == true && !checkBox2.Checked && !checkBox3.Checked))
                     {
-                        if (SetABCMain.MayBeMulty(elem))
+                        if (Class1.MayBeMulty(elem))
                         {
                             if (!Flag_Wall)
                             {

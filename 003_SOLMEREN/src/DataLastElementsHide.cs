@@ -60,7 +60,7 @@ namespace SOLMEREN
             DataStorage data = GetDataStorage();
             MessageBox.Show("12");
             if (data == null) return null;
-            Entity entity = data.GetEntity(SaveElementsHide.GetSchemaHide());
+            Entity entity = data.GetEntity(LastElementsHide.GetSchemaHide());
             MessageBox.Show("14");
             if (entity == null) return null;
             MessageBox.Show("15");

@@ -79,7 +79,7 @@ namespace SOLMEREN
 
             foreach (var cat in CategoriesSOLMEREN)
             {
-                BuiltInCategory buCat = SetSOLMERENMain.GetBuiltInCategory(cat);
+                BuiltInCategory buCat = SetABCMain.GetBuiltInCategory(cat);
                 sb.Append(Environment.NewLine);
                 sb.Append(cat.Name);
                 // Deferred query, so Count() and the family grouping below each enumerate f again.

@@ -51,7 +51,7 @@ namespace SOLMEREN {
                         // Any exception for one element is swallowed so the remaining elements are
                         // still processed.
                         if (SOLMEREN.Class1.ExistWBS(E)) {
-                            if (SetWBSMain.IsAssembly(doc, E)) {
+                            if (SetABCMain.IsAssembly(doc, E)) {
                                 var assembly = E as Autodesk.Revit.DB.AssemblyInstance;
                                 System.Collections.Generic.IList<Autodesk.Revit.DB.ElementId> listElemId = assembly.GetMemberIds();
 

@@ -84,7 +84,7 @@ namespace SOLMEREN
                 {
                     // Window materials are joined with ';' in the order GetMaterialIds returns
                     // them. Example: "Glass;Wood".
-                    if (SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Windows)
+                    if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Windows)
                     {
 
                         foreach (ElementId idM in materialEL)
@@ -97,7 +97,7 @@ namespace SOLMEREN
                     }
                     // For pipe fittings only the last returned material is used. This also
                     // overrides any window result if a category ever matched both checks.
-                    if (SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_PipeFitting)
+                    if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_PipeFitting)
                     {
                         ElementId idM = materialEL.Last();
                         nameMR = elem.Document.GetElement(idM).Name;
@@ -1069,7 +1069,7 @@ namespace SOLMEREN
                 if (!solmerenFull.Contains("*#" + el2.ToString()))
                     solmerenFull = solmerenFull.Replace("#" + el2.ToString() + "#", "*#" + el2.ToString() + "#");
                
-                if (SetSOLMERENMain.IsMultiLayers(doc, wall, out IList<CompoundStructureLayer> CSL))
+                if (SetABCMain.IsMultiLayers(doc, wall, out IList<CompoundStructureLayer> CSL))
                 {
                     Parts_ item = new Parts_();
 

@@ -30,7 +30,7 @@ namespace SOLMEREN
         {
             //result >0 если окрашена
 
-            BuiltInCategory paramBic = SetSOLMERENMain.GetBuiltInCategory(elem.Category);
+            BuiltInCategory paramBic = SetABCMain.GetBuiltInCategory(elem.Category);
 
             // Only these five built-in category ids are examined. Any other category returns 0
             // before geometry is read.
@@ -159,7 +159,7 @@ namespace SOLMEREN
         {
             //result >0 если окрашена
 
-            BuiltInCategory paramBic = SetSOLMERENMain.GetBuiltInCategory(elem.Category);
+            BuiltInCategory paramBic = SetABCMain.GetBuiltInCategory(elem.Category);
 
             // Same category filter as the dictionary overload.
             if ((long)paramBic != -2000011 && (long)paramBic != -2000038 

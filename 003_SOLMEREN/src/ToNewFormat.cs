@@ -6,7 +6,6 @@ using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Autodesk.Revit.DB.Structure;
-using TechnicalPreparation;
 using Autodesk.Revit.Attributes;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -10,7 +10,7 @@ using Point = Autodesk.Revit.DB.Point;
 using System.Reflection;
 using System.IO;
 using Newtonsoft.Json;
-using static ABC.Const;
+using static SOLMEREN.Const;
 using SOLMEREN;
 
 namespace SOLMEREN

@@ -6,13 +6,13 @@ using Microsoft.Win32;
 
 namespace SOLMEREN
 {
-    class CategoriesSOLMEREN
+    class CategoriesABC
     {
         /// <summary>
         /// Decides membership by the integer value of the built-in category. Any value not listed
         /// returns false. Several listed values also return false explicitly.
         /// </summary>
-        public static bool IsCategorySOLMEREN(BuiltInCategory bCat)
+        public static bool IsCategoryABC(BuiltInCategory bCat)
         {
             switch ((int)bCat)
             {
@@ -262,13 +262,13 @@ namespace SOLMEREN
             return false;
         }
         /// <summary>
-        /// Maps the category to its built-in value through SetSOLMERENMain and then applies the
+        /// Maps the category to its built-in value through SetABCMain and then applies the
         /// integer check.
         /// </summary>
-        public static bool IsCategorySOLMEREN( Category Cat)
+        public static bool IsCategoryABC( Category Cat)
         {
-            BuiltInCategory bCat = SetSOLMERENMain.GetBuiltInCategory(Cat); 
-            return IsCategorySOLMEREN(bCat);
+            BuiltInCategory bCat = SetABCMain.GetBuiltInCategory(Cat); 
+            return IsCategoryABC(bCat);
         }
         /// <summary>
         /// A separate list for fabric content. Values absent from it return false, and some listed
@@ -303,7 +303,7 @@ namespace SOLMEREN
         /// Same mapping as the category overload above, applied to the fabric list.
         /// </summary>
         public static bool IsCategoryContainFabric(Category Cat)
-        { BuiltInCategory bCat = SetSOLMERENMain.GetBuiltInCategory(Cat); 
+        { BuiltInCategory bCat = SetABCMain.GetBuiltInCategory(Cat); 
             return IsCategoryContainFabric(bCat);
         }
     }

@@ -17,7 +17,7 @@ namespace SOLMEREN
     /// <summary>
     /// Stores a per-element hidden flag under its own schema GUID, separate from the WBS code.
     /// </summary>
-    class HiddenElementsWBS
+    class HiddenElements
     {
         private Guid schemaId = new Guid("B88787CD-BB06-47AC-88E0-717D5412F956");
 
