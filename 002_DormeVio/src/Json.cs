@@ -9,7 +9,7 @@ namespace DormeVio
     /// Builds the JSON text the estimating program receives for one element, with or without its
     /// reinforcement.
     /// </summary>
-    class JSON
+    public partial class JSON
     {
        
         /// <summary>
@@ -210,18 +210,6 @@ namespace DormeVio
             public List<Parts_> Parts { get; set; }
             public string Type { get; set; }
         }
-        public class Attribut
-        {
-            public string Name { get; set; }
-            public string Unit { get; set; }
-            public string Value { get; set; }
-        }
-        public class MaterialEl
-        {
-            public string Name { get; set; }
-            public string ID { get; set; }
-        }
-
         public class Parts_
         {
             public Attribut[] Attributes { get; set; }

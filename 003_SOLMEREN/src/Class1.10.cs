@@ -331,9 +331,9 @@ namespace SOLMEREN
             // The parameter is looked up by this GUID, not by its name, so renaming it in the
             // project does not affect the lookup.
             var id_profil = System.Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
-            var setCategory = GetAllCategoryABCFromDocument(doc);
+            var setCategory = GetAllCategorySOLMERENFromDocument(doc);
             // Sorting by name makes the categories run in a fixed order, whatever order
-            // GetAllCategoryABCFromDocument returns them in.
+            // GetAllCategorySOLMERENFromDocument returns them in.
             setCategory.Sort(delegate (Autodesk.Revit.DB.Category c1, Autodesk.Revit.DB.Category c2) { return c1.Name.CompareTo(c2.Name); });
             var strBuild = new System.Text.StringBuilder();
             ABCForDataStorage abcDataStorage = new ABCForDataStorage();

@@ -56,7 +56,7 @@ namespace SOLMEREN
             if (string.IsNullOrEmpty(LayerWidth))
             {
 
-                var st_ret = CollectParametersForSOLMEREN(cData, elem, true, st_param, act); //сбор из стандартных свойств
+                var st_ret = CollectParametersForABC(cData, elem, true, st_param, act); //сбор из стандартных свойств
                 return st_ret;
             }
             else

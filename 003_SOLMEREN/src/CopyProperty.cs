@@ -369,7 +369,7 @@ namespace SOLMEREN
                     tree.Nodes.Add(treeNode1);
                     flag_ishod_otchet = treeNode1.Nodes.Add(treeNode2);
 
-                    countOpenings = PropABC.CountOpenings(elem);
+                    countOpenings = PropSOLMEREN.CountOpenings(elem);
                 }
                 // Handlers are attached after the tree is filled, so building the tree does not
                 // fire them.
@@ -802,7 +802,7 @@ namespace SOLMEREN
                 double progress = 0;
 
                 nint mWindow = Process.GetCurrentProcess().MainWindowHandle;
-                PropABC.SetStatusText(mWindow, $"Выбор элементов для дублирования. Дождитесь окончания процесса.");
+                PropSOLMEREN.SetStatusText(mWindow, $"Выбор элементов для дублирования. Дождитесь окончания процесса.");
                 IEnumerable<Element> elemCol = null;
                 FilteredElementCollector collector10 = null;
 
@@ -1025,7 +1025,7 @@ namespace SOLMEREN
                                 {
                                     System.Windows.Forms.Application.DoEvents();
 
-                                    PropABC.SetStatusText(mWindow, $"Подготовлено к дублированию {Math.Round(prog / AllElemCount * 100).ToString()} % стен.");
+                                    PropSOLMEREN.SetStatusText(mWindow, $"Подготовлено к дублированию {Math.Round(prog / AllElemCount * 100).ToString()} % стен.");
                                     prog += Math.Round(x);
 
 
@@ -1060,7 +1060,7 @@ namespace SOLMEREN
                                 {
                                     System.Windows.Forms.Application.DoEvents();
 
-                                    PropABC.SetStatusText(mWindow, $"Подготовлено к дублированию {Math.Round(prog / AllElemCount * 100).ToString()} % стен.");
+                                    PropSOLMEREN.SetStatusText(mWindow, $"Подготовлено к дублированию {Math.Round(prog / AllElemCount * 100).ToString()} % стен.");
                                     prog += Math.Round(x);
 
 
@@ -1120,7 +1120,7 @@ namespace SOLMEREN
 
                     // With the openings node checked, walls with a different opening count are
                     // dropped.
-                    if (treeNode2.Checked && countOpenings != PropABC.CountOpenings(el)) { continue; }
+                    if (treeNode2.Checked && countOpenings != PropSOLMEREN.CountOpenings(el)) { continue; }
 
                     // Candidates pass when the check finds no mismatch on the checked parameters
                     // and ranges. ElCheck collects them for the copy.
@@ -1142,7 +1142,7 @@ namespace SOLMEREN
                     {
                         System.Windows.Forms.Application.DoEvents();
 
-                        PropABC.SetStatusText(mWindow, $"Подготовлено к дублированию {Math.Round(prog / EC * 100).ToString()} % элементов");
+                        PropSOLMEREN.SetStatusText(mWindow, $"Подготовлено к дублированию {Math.Round(prog / EC * 100).ToString()} % элементов");
                         prog += Math.Round(x);
                     }
                     progress++;
@@ -1163,7 +1163,7 @@ namespace SOLMEREN
                 if (checkBox8.Checked)
                 {
                     System.Windows.Forms.Application.DoEvents();
-                    PropABC.SetStatusText(mWindow, "Отнесение элементов к сметной структуре ");
+                    PropSOLMEREN.SetStatusText(mWindow, "Отнесение элементов к сметной структуре ");
                     GetSmetXML.SetIdContainsWithArm(doc, elem.Id.ToString(), ElCheck, eg);
                 }
                 StringBuilder strB = new StringBuilder();
@@ -1237,7 +1237,7 @@ namespace SOLMEREN
                     prog = 0;
 
                     progress = 0;
-                    PropABC.SetStatusText(mWindow, $"Будет обработано {EC.ToString()} элементов. Дождитесь окончания процесса.");
+                    PropSOLMEREN.SetStatusText(mWindow, $"Будет обработано {EC.ToString()} элементов. Дождитесь окончания процесса.");
                     if (r_is)
                     {
                         // The whole rebar copy runs in one transaction, so a failure of one rebar
@@ -1384,12 +1384,12 @@ namespace SOLMEREN
                         if (bb)
                         {
                             // dd2.val "@@@" sends the source together with the targets through
-                            // LikeSetABC and returns at once, skipping selection, option saving
+                            // LikeSetSOLMEREN and returns at once, skipping selection, option saving
                             // and cost reset.
                             if (dd2.val == "@@@")
                             {
                                 ElCheck.Add(elem);
-                                LikeSetABC ww = new LikeSetABC();
+                                LikeSetSOLMEREN ww = new LikeSetSOLMEREN();
 
                                 ww.SetForCopy(commandData, ElCheck);
                                 return Result.Succeeded;
@@ -1888,7 +1888,7 @@ namespace SOLMEREN
             string textABC = dataStorage.GetTextABC(wall);
             char separator = '?';
             // The stored text is a '?'-separated list of items. Empty items are skipped.
-            string[] parts = textABC.Split(separator, StringSplitOptions.None);
+            string[] parts = textABC.Split(new[] { separator }, StringSplitOptions.None);
             string errors = string.Empty;
             Transaction transaction = new Transaction(doc, "Дублирование");
             transaction.Start();

@@ -109,7 +109,7 @@ namespace SOLMEREN
                         .CreatePullDownButton("3", "Скрыть готовые", col =>
                         {
                             col.SetLargeImage(GetIcon("Ico_invisible.png"));
-                            col.CreateButton<WithoutSOLMEREN>("30", "Со сметным свойством", b => b.SetLargeImage(GetIcon("Ico_invisibleSOLMEREN.png")))
+                            col.CreateButton<WithoutABC>("30", "Со сметным свойством", b => b.SetLargeImage(GetIcon("Ico_invisibleSOLMEREN.png")))
                            .CreateButton<HideSmetElements>("31", "Отнесенные к сметной структуре", b => b.SetLargeImage(GetIcon("Ico_invisibleStructure.png")));
                         })
                        .CreatePullDownButton("4", "Показать элементы", col =>
@@ -117,7 +117,7 @@ namespace SOLMEREN
                            col.SetLargeImage(GetIcon("Ico_visibleSOLMEREN.png"));
                            col.CreateButton<ViewElements>("40", "Скрытые FENRENO", b => b.SetLargeImage(GetIcon("Ico_visibleSOLMEREN.png")))
                            .CreateButton<ViewAllElements>("41", "Все элементы", b => b.SetLargeImage(GetIcon("Ico_visibleAll.png")))
-                           .CreateButton<IzolSOLMEREN>("43", "Изолировать назначенные", b => b.SetLargeImage(GetIcon("Ico_izolSet.png")))
+                           .CreateButton<IzolABC>("43", "Изолировать назначенные", b => b.SetLargeImage(GetIcon("Ico_izolSet.png")))
                            .CreateButton<IzolSmetElements>("44", "Изолировать отнесенные", b => b.SetLargeImage(GetIcon("Ico_izolStruct.png")));
                        });
 
@@ -178,7 +178,7 @@ namespace SOLMEREN
                     tab.Panel("Визуализация").CreatePullDownButton("21", "Скрыть готовые", col =>
             {
                 col.SetLargeImage(Properties.Resources.invisible).SetSmallImage(Properties.Resources.invisible);
-                col.CreateButton<WithoutSOLMEREN>("4", "Со сметным свойством").CreateButton<HideSmetElements>("18", "Отнесенные к сметной структуре").CreateButton<HideWBS>("61", "С кодом вида работ");
+                col.CreateButton<WithoutABC>("4", "Со сметным свойством").CreateButton<HideSmetElements>("18", "Отнесенные к сметной структуре").CreateButton<HideWBS>("61", "С кодом вида работ");
             }).CreatePullDownButton("20", "Показать элементы", col =>
             {
                 col.SetLargeImage(Properties.Resources.visible).SetSmallImage(Properties.Resources.visible);

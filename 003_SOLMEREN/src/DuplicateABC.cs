@@ -421,7 +421,7 @@ namespace SOLMEREN
                         // DoEvents keeps the window responsive during a long loop inside an open
                         // transaction.
                         System.Windows.Forms.Application.DoEvents();
-                        PropABC.SetStatusText(pt, "Дублирование на основные элементы " + (Math.Round(current / count * 100)).ToString()+" %.");
+                        PropSOLMEREN.SetStatusText(pt, "Дублирование на основные элементы " + (Math.Round(current / count * 100)).ToString()+" %.");
                         current = current + Math.Round(percent);
                     }
                     toosmall++;
@@ -459,7 +459,7 @@ namespace SOLMEREN
             bool isRebar = false;
             try
             {
-                 PropABC.SetStatusText(pt,"Дублирование на арматуру");
+                 PropSOLMEREN.SetStatusText(pt,"Дублирование на арматуру");
                 string s = val;
                 if (s.Contains("?\n"))
                 {
@@ -536,7 +536,7 @@ namespace SOLMEREN
             bool isRebar = false;
             try
             {
-                PropABC.SetStatusText(pt, "Дублирование на арматуру");
+                PropSOLMEREN.SetStatusText(pt, "Дублирование на арматуру");
                 string s = val;
                 if (s.Contains("?\n"))
                 {
@@ -863,7 +863,7 @@ namespace SOLMEREN
             if (SetABCMain.IsMultiLayers(el.Document, el, out IList<CompoundStructureLayer> layers))
             {
                 // The second Replace has no effect; '*' is already gone.
-                Elemrequest = Class1.CollectParametersForABC_multy(cD, el, layers.First(), "20", ToParametr, act).Replace("*", "");
+                Elemrequest = Class1.CollectParametersForSOLMEREN_multy(cD, el, layers.First(), "20", ToParametr, act).Replace("*", "");
                 Elemrequest = Elemrequest.Replace("*", "");
                 return Elemrequest;
             }
@@ -1013,7 +1013,7 @@ namespace SOLMEREN
                     int layernumber = Convert.ToInt32(good.First().ToString());
                     var elemdwa = ids.ElementAt(layernumber - 1);
                     elem = doc.GetElement(elemdwa);
-                    elemRequest = Class1.CollectParametersForABC_multy(cD, elem, null, "100", "высота", Class1.Action.copy).Replace("*", "");
+                    elemRequest = Class1.CollectParametersForSOLMEREN_multy(cD, elem, null, "100", "высота", Class1.Action.copy).Replace("*", "");
                 }
                 bool BB = true;
                 // Если в строке из кобобокса нет параметра, то отбрасываем данную строку                                   
@@ -1146,7 +1146,7 @@ namespace SOLMEREN
                         int layernumber = Convert.ToInt32(good.First().ToString());
                         var elemdwa = ids.ElementAt(layernumber - 1);
                         elem = doc.GetElement(elemdwa);
-                        val2 = Class1.CollectParametersForABC_multy(cD, elem, null, "100", "высота", Class1.Action.copy).Replace("*", "");
+                        val2 = Class1.CollectParametersForSOLMEREN_multy(cD, elem, null, "100", "высота", Class1.Action.copy).Replace("*", "");
                         // Layer-numbered entries are kept unchanged, since the member number means
                         // the same on every stacked wall of the type.
                         correctstr = s;

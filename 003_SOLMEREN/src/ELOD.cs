@@ -265,13 +265,13 @@ namespace SOLMEREN
                                         // line.
                                         if (!isAll)
                                         {
-                                            log2 = cll.CollectParametersForSOLMEREN(commandData, elementTable, false, "d", true);
+                                            log2 = cll.CollectParametersForABC(commandData, elementTable, false, "d", true);
                                             attributeParam.Value = cll.sb1.ToString();
                                         }
                                         else
                                         {
-                                            log2 = Class1.CollectParametersForSOLMEREN(commandData, elementTable, false, "1", Class1.Action.export);
-                                            log2 = log2 + "\nSOLMEREN=" + Class1.GetStringParameterSOLMEREN(elementTable);
+                                            log2 = Class1.CollectParametersForABC(commandData, elementTable, false, "1", Class1.Action.export);
+                                            log2 = log2 + "\nSOLMEREN=" + Class1.GetStringParameterABC(elementTable);
                                             attributeParam.Value = log2;
                                         }
                                         // A collector result of "-1" drops the element: it gets no

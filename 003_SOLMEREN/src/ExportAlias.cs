@@ -176,7 +176,7 @@ namespace SOLMEREN
 
 
                 IntPtr main_wnd = Process.GetCurrentProcess().MainWindowHandle;
-                PropABC.SetStatusText(main_wnd, "Будет обработано:" + cellEnd +
+                PropSOLMEREN.SetStatusText(main_wnd, "Будет обработано:" + cellEnd +
                     " элемент" + Class1.GetStringEnd(cellEnd) + ". Дождитесь окончания процесса.");
 
 
@@ -421,7 +421,7 @@ namespace SOLMEREN
                                 // DoEvents lets the status bar repaint while this long loop runs
                                 // on the UI thread.
                                 System.Windows.Forms.Application.DoEvents();
-                                PropABC.SetStatusText(main_wnd, "Обработано " + Math.Round(((double)tenpercent / elements1.Count) * 100).ToString() + " %.");
+                                PropSOLMEREN.SetStatusText(main_wnd, "Обработано " + Math.Round(((double)tenpercent / elements1.Count) * 100).ToString() + " %.");
                                 tenpercent += Math.Round(s);
                             }
 
@@ -945,7 +945,7 @@ namespace SOLMEREN
             doc1.AppendChild(ABC_Recomposer_Document);
 
 
-            AdnSettingsDataStorageHelper adnSettingsDataStorageHelper = new AdnSettingsDataStorageHelper(doc);
+            SettingsDataStorage adnSettingsDataStorageHelper = new SettingsDataStorage(doc);
             string settings = string.Empty;
             settings = adnSettingsDataStorageHelper.Read();
             if (!string.IsNullOrEmpty(settings))

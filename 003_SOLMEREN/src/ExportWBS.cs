@@ -305,7 +305,7 @@ namespace SOLMEREN {
             string id2 = sub_str.Substring(indexOfIDWBS, lastindexOfId2 - indexOfIDWBS);
             // Always passes the first layer of the structure, whatever layer was matched above;
             // the matched layer reaches the call only through its width in Mvolume.
-            string strInmm = Class1.CollectParametersForABC_multy(cData, elem, listOfLayers.First(), 
+            string strInmm = Class1.CollectParametersForSOLMEREN_multy(cData, elem, listOfLayers.First(), 
                 Mvolume, stParam, Class1.Action.export).Replace("*", "");
             char strspl = '\n';
             string[] strArr = strInmm.Split(strspl);
@@ -461,7 +461,7 @@ namespace SOLMEREN {
 
             string tmpparam = string.Empty;
             string tmpparam2 = string.Empty;
-            string strInmm = Class1.CollectParametersForABC_multy(cData, elem, i, Mvolume, multyparam, Class1.Action.export).Replace("*", "");
+            string strInmm = Class1.CollectParametersForSOLMEREN_multy(cData, elem, i, Mvolume, multyparam, Class1.Action.export).Replace("*", "");
             char strspl = '\n';
             string[] strArr = strInmm.Split(strspl);
             string[] I = strArr;

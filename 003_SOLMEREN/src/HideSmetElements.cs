@@ -76,8 +76,8 @@ namespace SOLMEREN
                 xmlDoc.DocumentElement.AppendChild(root);
 
                 List<ElementId> idSmetElements = new List<ElementId>();
-                AdnSettingsDataStorageHelper adnSettings =
-                                                new AdnSettingsDataStorageHelper(doc);
+                SettingsDataStorage adnSettings =
+                                                new SettingsDataStorage(doc);
                 string data = string.Empty;
                 // Expected layout: root, then EstimateInformation, then Item, then Links, then
                 // nodes whose Value attribute holds an element id. Only the first

@@ -9,6 +9,7 @@ using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Architecture;
 using Newtonsoft.Json;
+using static DormeVio.JSON;
 
 namespace SOLMEREN
 {
@@ -412,7 +413,7 @@ namespace SOLMEREN
                 Document doc = elem.Document;
                 string solmerenObj = string.Empty;
                 string p = string.Empty;
-                p = Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set);
+                p = Class1.CollectParametersForABC(cData, elem, true, "высота", Class1.Action.set);
 
                 Dictionary<string, string> pr = Class1.GetDictionaryParameters(p);
                 int countRebar = 0;
@@ -687,7 +688,7 @@ namespace SOLMEREN
             Document doc = elem.Document;
             string solmerenObj = string.Empty;
             string p = string.Empty;
-            p = Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set);
+            p = Class1.CollectParametersForABC(cData, elem, true, "высота", Class1.Action.set);
 
             Dictionary<string, string> pr = Class1.GetDictionaryParameters(p);
             el = new ElementJson(); ;
@@ -812,7 +813,7 @@ namespace SOLMEREN
                 Document doc = elem.Document;
                 string solmerenObj = string.Empty;
                 string p = string.Empty;
-                p = Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set);
+                p = Class1.CollectParametersForABC(cData, elem, true, "высота", Class1.Action.set);
 
                 Dictionary<string, string> pr = Class1.GetDictionaryParameters(p);
                 // The cast yields null for a non-stair element. The first stair call then throws,
@@ -1019,7 +1020,7 @@ namespace SOLMEREN
             Document doc = elem.Document;
             string solmerenObj = string.Empty;
             string p = string.Empty;
-            p = Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set);
+            p = Class1.CollectParametersForABC(cData, elem, true, "высота", Class1.Action.set);
            
             Dictionary<string, string> pr = Class1.GetDictionaryParameters(p);
             ElementJson itemElement = new ElementJson();
@@ -1088,7 +1089,7 @@ namespace SOLMEREN
                 }
                 else
                 {
-                    string egr = Class1.CollectParametersForSOLMEREN(cData, wall, false, string.Empty, Class1.Action.set);
+                    string egr = Class1.CollectParametersForABC(cData, wall, false, string.Empty, Class1.Action.set);
                     // "-1" from the collector stops the whole stacked-wall record, and the method
                     // returns null.
                     if (egr == "-1")
@@ -1099,7 +1100,7 @@ namespace SOLMEREN
                     Json json = new Json();
                     // The plain member gets the parent wall's estimate string. It is tagged with
                     // the member's ID only when that string has no '#'.
-                    string jsonWall = json.GetJson(wall, Class1.GetDictionaryParameters(egr), out eldd, Class1.GetStringParameterSOLMEREN(elem));
+                    string jsonWall = json.GetJson(wall, Class1.GetDictionaryParameters(egr), out eldd, Class1.GetStringParameterABC(elem));
 
                     Parts_ item = new Parts_();
                     item.Attributes = eldd.Attributes;
@@ -1139,7 +1140,7 @@ namespace SOLMEREN
 
             ElementType tp = doc.GetElement(landingElement.GetTypeId()) as ElementType;
             string value = string.Empty;
-            string string_for_param_prov =  Class1.CollectParametersForSOLMEREN(cData, landingElement, false, string.Empty, Class1.Action.set);
+            string string_for_param_prov =  Class1.CollectParametersForABC(cData, landingElement, false, string.Empty, Class1.Action.set);
 
             element.Name = "Площадка " + landingElement.Name;
             element.ID = "1";
@@ -1329,7 +1330,7 @@ namespace SOLMEREN
 
             string value = string.Empty;
 
-            string string_for_param_prov = Class1.CollectParametersForSOLMEREN(cData, runElement, false, string.Empty, Class1.Action.set);
+            string string_for_param_prov = Class1.CollectParametersForABC(cData, runElement, false, string.Empty, Class1.Action.set);
 
             element.Name = "Марш " + runElement.Name;
             element.ID = "2";

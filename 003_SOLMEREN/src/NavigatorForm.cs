@@ -231,7 +231,7 @@ public class NavigatorForm : System.Windows.Forms.Form
     public void InitializeDataCategories(Document doc)
     {
         data = new List<Node>();
-        List<Autodesk.Revit.DB.Category> allCategory = ABC.Class1.GetAllCategoryABCFromDocument(doc);
+        List<Autodesk.Revit.DB.Category> allCategory = Class1.GetAllCategorySOLMERENFromDocument(doc);
         ProjectInfo proInfo = doc.ProjectInformation;
         string fullPath = doc.PathName;
         int indStart = fullPath.LastIndexOf('\\');
@@ -263,7 +263,7 @@ public class NavigatorForm : System.Windows.Forms.Form
                 .Select(wt => new
                 {
                     wt,
-                    familyName = ABC.Class1.Show_Name_Family_Full(wt)
+                    familyName = Class1.Show_Name_Family_Full(wt)
                 })
                 .GroupBy(a => a.familyName, a => a.wt)
                 .Select(g => new { familyName = g.Key, types = g.ToList() });
@@ -305,13 +305,13 @@ public class NavigatorForm : System.Windows.Forms.Form
                             nodeType.Children.Add(nodeElements);
                             nodeType.ChildrenLevel = 1; // Устанавливаем уровень дочерних элементов
                             nodeElements.ChildrenLevel = 0;
-                            bool exist = ABC.Class1.ExistABC(item);
+                            bool exist = Class1.ExistABC(item);
                             if (exist)
                             {
                                 nodeElements.ABC = "+";
                             }
 
-                            double parameterSmetCost = ABC.Class1.GetValueParameterCost(item); 
+                            double parameterSmetCost = Class1.GetValueParameterCost(item); 
                             nodeElements.digitalCostABC = parameterSmetCost;
                             // Custom format with literal spaces as group breaks; the period
                             // becomes the current culture's decimal separator. Example:
@@ -796,9 +796,9 @@ public class NavigatorForm : System.Windows.Forms.Form
         listBox1.Items.Clear();
         listBox2.Items.Clear();
         Autodesk.Revit.DB.Element elem = uiDoc.Document.GetElement(elemId);
-        if (ABC.Class1.GetParameterABC(elem) != null)
+        if (Class1.GetParameterABC(elem) != null)
         {
-            string paramEst = ABC.Class1.GetParameterABC(elem).AsString();
+            string paramEst = Class1.GetParameterABC(elem).AsString();
             if (string.IsNullOrEmpty(paramEst))
             {
                 ABCForDataStorage abcData = new ABCForDataStorage();
@@ -1018,7 +1018,7 @@ public class NavigatorForm : System.Windows.Forms.Form
 
              Autodesk.Revit.DB.Element elem = doc.GetElement(element);
              string categoryNameDoc = elem.Category.Name;
-             string nameFamilyDoc = ABC.Class1.Show_Name_Family_Full(elem);
+             string nameFamilyDoc = Class1.Show_Name_Family_Full(elem);
              string nameTypeDoc = elem.Name;
              foreach (Node child in roots)
              {
@@ -1046,7 +1046,7 @@ public class NavigatorForm : System.Windows.Forms.Form
                                          {
                                              if (typeElement.Name == element.ToString())
                                              {
-                                                 typeElement.digitalCostABC = ABC.Class1.GetValueParameterCost(elem);
+                                                 typeElement.digitalCostABC = Class1.GetValueParameterCost(elem);
                                                  typeElement.CostABC = typeElement.digitalCostABC.ToString("### ### ###.##");
                                              }
                                              // This sum runs over every leaf of the matching type,

@@ -1,6 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
 
 namespace SOLMEREN
 {
@@ -45,6 +48,110 @@ namespace SOLMEREN
         public static string GetStringForSetElement(string textABC)
         {
             return Class1.GetStringStorageWithoutIDElement(textABC);
+        }
+
+        private const string kSharedParamsGroupABC = "ABC_Parameters";
+        private const string kSharedParams = "АВС";
+        private static readonly Guid guidABC = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
+
+        /// <summary>
+        /// The definition of the estimate-property shared parameter, from the add-in's own
+        /// shared-parameter file (the user's file setting is restored), and its binding to the
+        /// estimate categories of the document and the element's category.
+        /// </summary>
+        public Definition InsertPropertyABC(Element el, ExternalCommandData cData, out InstanceBinding instanceBinding)
+        {
+            Autodesk.Revit.ApplicationServices.Application app = cData.Application.Application;
+            Document doc = el.Document;
+            string previous = app.SharedParametersFilename;
+            string path = Path.Combine(Path.GetTempPath(), "ABC_SharedParameters.txt");
+            if (!File.Exists(path)) File.WriteAllText(path, string.Empty);
+            try
+            {
+                app.SharedParametersFilename = path;
+                DefinitionFile file = app.OpenSharedParameterFile();
+                DefinitionGroup group = file.Groups.get_Item(kSharedParamsGroupABC) ?? file.Groups.Create(kSharedParamsGroupABC);
+                Definition definition = group.Definitions.get_Item(kSharedParams)
+                    ?? group.Definitions.Create(new ExternalDefinitionCreationOptions(kSharedParams, SpecTypeId.String.Text) { GUID = guidABC });
+                CategorySet categories = app.Create.NewCategorySet();
+                foreach (Category category in doc.Settings.Categories)
+                    if (CategoriesABC.IsCategoryABC(category)) categories.Insert(category);
+                categories.Insert(el.Category);
+                instanceBinding = app.Create.NewInstanceBinding(categories);
+                return definition;
+            }
+            finally
+            {
+                app.SharedParametersFilename = previous;
+            }
+        }
+
+        public TransactionStatus InsertParametrABCTransaction(Definition definition, InstanceBinding instanceBinding, Document doc)
+        {
+            using (Transaction t = new Transaction(doc, "Назначение параметра АВС"))
+            {
+                t.Start();
+                InsertParametrABCforTrans(definition, instanceBinding, doc);
+                return t.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Binds the parameter within the caller's transaction.
+        /// </summary>
+        public bool InsertParametrABCforTrans(Definition definition, InstanceBinding instanceBinding, Document doc)
+        {
+            return doc.ParameterBindings.Insert(definition, instanceBinding) || doc.ParameterBindings.Contains(definition);
+        }
+
+        /// <summary>
+        /// Writes the estimate property within the caller's transaction: the full text into the
+        /// element's storage (a stacked wall's own storage for a stacked wall) and the shown text
+        /// into its parameter.
+        /// </summary>
+        public bool setABCWithoutTransaction(Element el, string textParameter, string textABC)
+        {
+            Wall wall = el as Wall;
+            if (wall != null && wall.IsStackedWall)
+                return new ABCStackedWall().StoreDataInWall(wall, textABC);
+            bool stored = new ABCForDataStorage().StoreABC(el, textABC);
+            Parameter parameter = el.get_Parameter(guidABC);
+            if (parameter != null && !parameter.IsReadOnly) parameter.Set(textParameter);
+            return stored;
+        }
+
+        /// <summary>
+        /// The same for a hosted reinforcement element of the document.
+        /// </summary>
+        public bool setABCWithoutTransaction(ElementGroup el, string textParameter, string textABC, Document doc)
+        {
+            return setABCWithoutTransaction(doc.GetElement(el.id), textParameter, textABC);
+        }
+
+        public bool setABCTransaction(Element el, string textParameter, string textABC)
+        {
+            using (Transaction t = new Transaction(el.Document, "Назначение сметного свойства"))
+            {
+                t.Start();
+                bool result = setABCWithoutTransaction(el, textParameter, textABC);
+                t.Commit();
+                return result;
+            }
+        }
+
+        public TransactionStatus setABCOnlyDataStorage(Element el, string textABC)
+        {
+            using (Transaction t = new Transaction(el.Document, "Назначение сметного свойства"))
+            {
+                t.Start();
+                setABCOnlyDataStorageWithoutTranz(el, textABC);
+                return t.Commit();
+            }
+        }
+
+        public bool setABCOnlyDataStorageWithoutTranz(Element el, string textABC)
+        {
+            return new ABCForDataStorage().StoreABC(el, textABC);
         }
     }
 }

@@ -518,9 +518,9 @@ namespace SOLMEREN
 
       // Collection uses a storage area on the element, which is cleared below. This way each
       // layer's collection starts empty.
-      string parameterValueOld = Class1.CollectParametersForABC_multy(cData, elemPick, cLayer, layerWidth, "высота", Class1.Action.set).Replace("*", "");
+      string parameterValueOld = Class1.CollectParametersForSOLMEREN_multy(cData, elemPick, cLayer, layerWidth, "высота", Class1.Action.set).Replace("*", "");
 
-      StorageCollectedParameter storageCollectedParameter = new StorageCollectedParameter();
+      StorageCollectedParameterWBS storageCollectedParameter = new StorageCollectedParameterWBS();
       // If clearing fails, the transaction is rolled back and the collected text is still
       // returned.
       Transaction transaction = new Transaction(elemPick.Document, "Очистить область хранения параметров");
@@ -594,7 +594,7 @@ namespace SOLMEREN
         // kept, and table replies keep the part after '='.
         if (val_nav.ToLower().Contains("обоснование"))
         {
-          val_nav = ABCKBConnector.GetMaterialTextPosition(val_nav);
+          val_nav = WBSConnector.GetMaterialTextPosition(val_nav);
         }
         else if (val_nav.Contains("?С"))
         {
@@ -683,7 +683,7 @@ namespace SOLMEREN
 
         if (val_nav.ToLower().Contains("обоснование"))
         {
-          val_nav = ABCKBConnector.GetMaterialTextPosition(val_nav);
+          val_nav = WBSConnector.GetMaterialTextPosition(val_nav);
         }
         else if (val_nav.Contains("?С"))
         {

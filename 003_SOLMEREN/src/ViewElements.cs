@@ -44,7 +44,7 @@ namespace SOLMEREN
 
                 // When a saved list exists, only those ids are restored and the scan of the whole
                 // view is skipped.
-                if (text != string.Empty)
+                if (!string.IsNullOrEmpty(text))
                 {
                     List<string> ElementsID = text.Split(',').ToList();
                     try

@@ -63,7 +63,7 @@ namespace Autodesk.Revit.DB
         public static ForgeTypeId MassPerUnitLength => new ForgeTypeId("massPerUnitLength");
         public static ForgeTypeId PipingMass => new ForgeTypeId("pipingMass");
         public static ForgeTypeId ReinforcementVolume => new ForgeTypeId("reinforcementVolume");
-        public static ForgeTypeId String => new ForgeTypeId("string");
+        public static class String { public static ForgeTypeId Text => new ForgeTypeId("string"); }
         public static ForgeTypeId Number => new ForgeTypeId("number");
         public static class Boolean { public static ForgeTypeId YesNo => new ForgeTypeId("yesNo"); }
     }
@@ -76,7 +76,7 @@ namespace Autodesk.Revit.DB
     public abstract class Definition
     {
         public string Name { get; protected set; }
-        public ForgeTypeId DataType { get; set; } = SpecTypeId.String;
+        public ForgeTypeId DataType { get; set; } = SpecTypeId.String.Text;
         public ForgeTypeId GroupTypeId { get; set; } = new ForgeTypeId("Прочее");
         public ForgeTypeId GetDataType() => DataType;
         public ForgeTypeId GetGroupTypeId() => GroupTypeId;
@@ -196,6 +196,8 @@ namespace Autodesk.Revit.DB
         public double GetMaterialArea(ElementId materialId, bool usePaintMaterial) => (usePaintMaterial ? PaintAreas : MaterialAreas).TryGetValue(materialId, out var v) ? v : 0;
         public bool CanBeHidden(View v) => Category != null && !(this is ElementType) && !(this is View);
         public bool IsHidden(View v) => v.Hidden.Contains(Id);
+        /// <summary>host: the storage entities of the element, by schema.</summary>
+        public IEnumerable<Entity> StoredEntities => Entities.Values;
         public Entity GetEntity(Schema s) => Entities.TryGetValue(s.GUID, out var e) ? e.Copy() : new Entity();
         public void SetEntity(Entity e)
         {
@@ -233,6 +235,9 @@ namespace Autodesk.Revit.DB
         public View ActiveView { get; set; }
         public ProjectInfo ProjectInformation { get; set; } = new ProjectInfo { Name = "Проект" };
         public bool IsModifiable => OpenTransaction != null;
+        public BindingMap ParameterBindings => _bindings ?? (_bindings = new BindingMap(this));
+        private BindingMap _bindings;
+        public Settings Settings => new Settings(this);
         public IEnumerable<Element> Elements => _elements;
 
         /// <summary>Adds an element built by the host; an id of -1 takes the next free id.</summary>
@@ -246,6 +251,14 @@ namespace Autodesk.Revit.DB
             _elements.Add(e);
             _byId[id] = e;
             return e;
+        }
+
+        /// <summary>host: what the program does after a command: a transaction left open is rolled back.</summary>
+        public bool RollBackOpenTransaction()
+        {
+            if (OpenTransaction == null) return false;
+            OpenTransaction.RollBack();
+            return true;
         }
 
         internal void CheckModifiable()

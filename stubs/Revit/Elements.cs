@@ -115,7 +115,6 @@ namespace Autodesk.Revit.DB
         public StructuralAsset GetStructuralAsset() => Asset;
     }
 
-    public class InstanceBinding { }
 
     public class TemporaryViewModes
     {

@@ -60,6 +60,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public Entity(Schema s) { Schema = s; }
         public Schema Schema { get; }
         public bool IsValid() => Schema != null;
+        /// <summary>host: the field values set.</summary>
+        public IEnumerable<KeyValuePair<string, object>> Values => _values;
 
         public void Set<T>(string field, T value) => Set(Schema?.GetField(field) ?? throw new Exceptions.ArgumentException("No field " + field), value);
         public void Set<T>(Field field, T value)

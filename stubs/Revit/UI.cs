@@ -20,6 +20,15 @@ namespace Autodesk.Revit.ApplicationServices
     public class Application : ControlledApplication
     {
         public Creation.Application Create { get; } = new Creation.Application();
+        public string SharedParametersFilename { get; set; } = "";
+
+        /// <summary>The shared-parameter file named by SharedParametersFilename (kept in memory); null when it names no file.</summary>
+        public DefinitionFile OpenSharedParameterFile()
+        {
+            if (string.IsNullOrEmpty(SharedParametersFilename) || !System.IO.File.Exists(SharedParametersFilename)) return null;
+            if (!DefinitionFile.Files.TryGetValue(SharedParametersFilename, out var f)) DefinitionFile.Files[SharedParametersFilename] = f = new DefinitionFile();
+            return f;
+        }
     }
 }
 
@@ -28,6 +37,8 @@ namespace Autodesk.Revit.Creation
     public class Application
     {
         public Options NewGeometryOptions() => new Options();
+        public InstanceBinding NewInstanceBinding(CategorySet categories) => new InstanceBinding(categories);
+        public CategorySet NewCategorySet() => new CategorySet();
     }
 }
 

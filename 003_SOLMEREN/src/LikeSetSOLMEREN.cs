@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+
+namespace SOLMEREN
+{
+    /// <summary>
+    /// Marks the selected elements as assigned: they get the placeholder property "@@@", which the
+    /// other jobs read as no value.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    [Regeneration(RegenerationOption.Manual)]
+    public class LikeSetSOLMEREN : IExternalCommand
+    {
+        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
+        {
+            UIDocument uiDoc = commandData.Application.ActiveUIDocument;
+            Document doc = uiDoc.Document;
+            List<Element> selected = uiDoc.Selection.GetElementIds().Select(id => doc.GetElement(id)).ToList();
+            if (selected.Count == 0)
+            {
+                MessageBox.Show("Необходимо выбрать элементы");
+                return Result.Cancelled;
+            }
+            SetForCopy(commandData, selected);
+            return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// Stores "@@@" on each element (on each wall of a stacked wall) in one transaction.
+        /// </summary>
+        public void SetForCopy(ExternalCommandData commandData, List<Element> elements)
+        {
+            Document doc = commandData.Application.ActiveUIDocument.Document;
+            ABCForDataStorage storage = new ABCForDataStorage();
+            ABCStackedWall stackedWall = new ABCStackedWall();
+            using (Transaction t = new Transaction(doc, "Отметить как назначенные"))
+            {
+                t.Start();
+                foreach (Element el in elements)
+                {
+                    if (el is Wall wall && wall.IsStackedWall) stackedWall.StoreDataInWall(wall, "@@@");
+                    else storage.StoreABC(el, "@@@");
+                }
+                t.Commit();
+            }
+        }
+    }
+}

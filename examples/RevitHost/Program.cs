@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using PilotHost;
+
+namespace RevitHost
+{
+    /// <summary>
+    /// The CAD program's part: opens a model, then runs the add-in's commands named on the command
+    /// line as the program does when their buttons are pressed, and prints what each changed.
+    /// Usage: RevitHost.exe model.json [--version 2025] [--select id,id | --select -] [--pick id]
+    ///        [--task Yes|No|Cancel|Ok[+]] [--answer text] Command ...
+    /// --pick queues an element the user picks (none left: Esc); --task queues a task dialog's
+    /// answer ("+" ticks its check box); --answer queues the text or button for the next window.
+    /// </summary>
+    public static class Program
+    {
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CONNECTOR_SAVE_DIR")))
+                Environment.SetEnvironmentVariable("CONNECTOR_SAVE_DIR", Directory.GetCurrentDirectory());
+            var dialogs = new Dialogs();
+            var session = new Session(Path.GetFullPath(args[0]), args.SkipWhile(a => a != "--version").Skip(1).FirstOrDefault() ?? "2025");
+            for (int i = 1; i < args.Length; i++)
+            {
+                switch (args[i])
+                {
+                    case "--version": i++; break;
+                    case "--select": session.Select(args[++i]); break;
+                    case "--pick": session.UiApp.ActiveUIDocument.Selection.Picks.Enqueue(new ElementId(long.Parse(args[++i]))); break;
+                    case "--task": TaskDialog.Answers.Enqueue(args[++i]); break;
+                    case "--answer": dialogs.Answers.Enqueue(args[++i]); break;
+                    default: session.Run(args[i]); break;
+                }
+            }
+            return 0;
+        }
+    }
+
+    /// <summary>One open model with the add-in loaded, as the tests use it too.</summary>
+    public class Session
+    {
+        public static readonly Assembly AddIn = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SOLMEREN.dll"));
+        public readonly UIApplication UiApp;
+        public Document Doc => UiApp.ActiveUIDocument.Document;
+
+        public Session(string model, string version) : this(Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(model)), version, model) { }
+
+        public Session(Newtonsoft.Json.Linq.JObject model, string version = "2025", string path = "model.json")
+        {
+            var app = new Autodesk.Revit.ApplicationServices.Application { VersionName = version };
+            UiApp = new UIApplication(app);
+            UiApp.ActiveUIDocument = new UIDocument(Model.Load(model, app, path));
+        }
+
+        public void Select(string ids) => UiApp.ActiveUIDocument.Selection.SetElementIds(
+            ids == "-" ? new List<ElementId>() : ids.Split(',').Select(id => new ElementId(long.Parse(id))).ToList());
+
+        /// <summary>Runs a command of the add-in by its class name and prints what it changed.</summary>
+        public Result? Run(string command)
+        {
+            var before = State();
+            int tasks = TaskDialog.Shown.Count;
+            var dirs = new[] { AppDomain.CurrentDomain.BaseDirectory, Environment.GetEnvironmentVariable("CONNECTOR_SAVE_DIR") }.Where(Directory.Exists).Select(d => Path.GetFullPath(d).TrimEnd(Path.DirectorySeparatorChar)).Distinct().ToList();
+            var files = dirs.SelectMany(Directory.GetFiles).ToDictionary(f => f, File.GetLastWriteTimeUtc);
+            Console.WriteLine("> " + command);
+            Result? result = null;
+            try
+            {
+                var type = AddIn.GetType("SOLMEREN." + command, true);
+                string message = string.Empty;
+                result = ((IExternalCommand)Activator.CreateInstance(type, true)).Execute(new ExternalCommandData(UiApp), ref message, new ElementSet());
+                UiApp.DoIdle();
+                Console.WriteLine("  result: " + result + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("  error: " + ex.GetType().Name + ": " + ex.Message);
+            }
+            if (Doc.RollBackOpenTransaction()) Console.WriteLine("  a transaction left open was rolled back");
+            foreach (var t in TaskDialog.Shown.Skip(tasks)) Console.WriteLine("  task dialog: " + t.Replace("\n", " / "));
+            var after = State();
+            foreach (var kv in after.Where(kv => !before.TryGetValue(kv.Key, out var v) || v != kv.Value))
+                Console.WriteLine("  " + kv.Key + " = " + kv.Value);
+            foreach (var key in before.Keys.Where(k => !after.ContainsKey(k)))
+                Console.WriteLine("  " + key + " removed");
+            foreach (var f in dirs.SelectMany(Directory.GetFiles).Where(f => !files.TryGetValue(f, out var time) || File.GetLastWriteTimeUtc(f) != time))
+                Console.WriteLine("  written: " + f);
+            return result;
+        }
+
+        /// <summary>Everything a command may change, as "what = value" lines.</summary>
+        private Dictionary<string, string> State()
+        {
+            var state = new Dictionary<string, string>();
+            foreach (var e in Doc.Elements)
+            {
+                string name = e.GetType().Name + " " + e.Id + (string.IsNullOrEmpty(e.Name) ? "" : " " + e.Name);
+                foreach (Parameter p in e.Parameters) state[name + " [" + p.Definition.Name + "]"] = p.AsValueString() ?? "";
+                foreach (var entity in e.StoredEntities)
+                    foreach (var v in entity.Values) state[name + " {" + entity.Schema.SchemaName + "." + v.Key + "}"] = Convert.ToString(v.Value);
+            }
+            var view = Doc.ActiveView;
+            state["hidden"] = string.Join(",", view.Hidden.OrderBy(i => i.Value));
+            state["isolated"] = view.Isolated == null ? "-" : string.Join(",", view.Isolated.OrderBy(i => i.Value));
+            state["selected"] = string.Join(",", UiApp.ActiveUIDocument.Selection.GetElementIds());
+            return state;
+        }
+    }
+}
