@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -30,20 +31,26 @@ namespace SOLMEREN
         }
 
         /// <summary>
-        /// Stores "@@@" on each element (on each wall of a stacked wall) in one transaction.
+        /// Writes "@@@" as the assign job writes a property (binding the parameter where it is
+        /// missing), in one transaction.
         /// </summary>
         public void SetForCopy(ExternalCommandData commandData, List<Element> elements)
         {
             Document doc = commandData.Application.ActiveUIDocument.Document;
-            ABCForDataStorage storage = new ABCForDataStorage();
-            ABCStackedWall stackedWall = new ABCStackedWall();
+            SetABCMain setABC = new SetABCMain();
+            Guid guidABC = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
             using (Transaction t = new Transaction(doc, "Отметить как назначенные"))
             {
                 t.Start();
                 foreach (Element el in elements)
                 {
-                    if (el is Wall wall && wall.IsStackedWall) stackedWall.StoreDataInWall(wall, "@@@");
-                    else storage.StoreABC(el, "@@@");
+                    Wall wall = el as Wall;
+                    if (el.get_Parameter(guidABC) == null && (wall == null || !wall.IsStackedWall))
+                    {
+                        Definition definition = setABC.InsertPropertyABC(el, commandData, out InstanceBinding binding);
+                        setABC.InsertParametrABCforTrans(definition, binding, doc);
+                    }
+                    setABC.setABCWithoutTransaction(el, "@@@", "@@@");
                 }
                 t.Commit();
             }

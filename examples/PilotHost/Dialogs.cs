@@ -9,7 +9,8 @@ namespace PilotHost
     /// <summary>
     /// Answers the plug-in's dialogs as a user would, from a queue of answers: a message box gets
     /// the button named (Yes, No, OK, Cancel; OK or Yes when none is queued), a file or folder
-    /// dialog the path, any other form the text for its first text box, then its accept button.
+    /// dialog the path, any other form a click on the button of that text, or else the text for its
+    /// first text box, then its accept button.
     /// Each dialog is printed.
     /// </summary>
     public class Dialogs
@@ -65,12 +66,16 @@ namespace PilotHost
                 {
                     string answer = Next();
                     var box = form.Controls.OfType<TextBox>().FirstOrDefault();
+                    var named = Controls(form).OfType<Button>().FirstOrDefault(b => answer != null && b.Text == answer);
                     Print("form «" + form.Text + "» " + (box?.Text ?? "") + " -> " + (answer ?? "accept"));
+                    if (named != null) { named.PerformClick(); continue; }
                     if (box != null && answer != null) box.Text = answer;
                     (form.AcceptButton as Button)?.PerformClick();
                 }
             }
         }
+
+        private static IEnumerable<Control> Controls(Control c) => c.Controls.Cast<Control>().SelectMany(x => new[] { x }.Concat(Controls(x)));
 
         private void Print(string text)
         {

@@ -189,7 +189,7 @@ namespace Autodesk.Revit.DB
         public Parameter get_Parameter(BuiltInParameter p) => Parameters.Cast<Parameter>().FirstOrDefault(x => x.Id.Value == (long)p);
         public Parameter get_Parameter(Guid g) => Parameters.Cast<Parameter>().FirstOrDefault(x => x.GUID == g);
         public Parameter LookupParameter(string name) => Parameters.Cast<Parameter>().FirstOrDefault(x => x.Definition.Name == name);
-        public GeometryElement get_Geometry(Options o) => Geometry;
+        public GeometryElement get_Geometry(Options o) => Geometry ?? (Category != null && !(this is ElementType) ? new GeometryElement() : null);
         public BoundingBoxXYZ get_BoundingBox(View v) => BoundingBox ?? Geometry?.GetBoundingBox();
         public ICollection<ElementId> GetMaterialIds(bool returnPaintMaterials) => (returnPaintMaterials ? PaintAreas : MaterialVolumes).Keys.ToList();
         public double GetMaterialVolume(ElementId materialId) => MaterialVolumes.TryGetValue(materialId, out var v) ? v : 0;
@@ -248,6 +248,11 @@ namespace Autodesk.Revit.DB
             e.Id = new ElementId(id);
             e.Document = this;
             foreach (Parameter p in e.Parameters) p.Element = e;
+            // The built-in parameters every type and every typed element has.
+            if (e is ElementType && e.get_Parameter(BuiltInParameter.SYMBOL_NAME_PARAM) == null)
+                e.AddParameter(new Parameter("Имя типа", StorageType.String, e.Name) { Id = new ElementId(BuiltInParameter.SYMBOL_NAME_PARAM), IsReadOnly = true });
+            if (e.TypeId != ElementId.InvalidElementId && e.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM) == null)
+                e.AddParameter(new Parameter("Семейство и типоразмер", StorageType.ElementId, e.TypeId.Value) { Id = new ElementId(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM) });
             _elements.Add(e);
             _byId[id] = e;
             return e;

@@ -98,13 +98,19 @@ namespace SOLMEREN.Tests
         /// <summary>The estimate property stored on the element.</summary>
         public string Property(long id) => new ABCForDataStorage().GetTextABC(this[id]);
 
-        /// <summary>Gives elements an estimate property, as the assign job stores it.</summary>
+        /// <summary>Gives elements an estimate property, as the assign job writes it.</summary>
         public void Assign(string property, params long[] ids)
         {
+            var set = new SetABCMain();
             using (var t = new Transaction(Doc, "test"))
             {
                 t.Start();
-                foreach (var id in ids) new SetABCMain().setABCWithoutTransaction(this[id], property, property);
+                foreach (var id in ids)
+                {
+                    if (this[id].get_Parameter(System.Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc")) == null)
+                        set.InsertParametrABCforTrans(set.InsertPropertyABC(this[id], new ExternalCommandData(Session.UiApp), out var binding), binding, Doc);
+                    set.setABCWithoutTransaction(this[id], SetABCMain.GetStringForSetElement(property), property);
+                }
                 t.Commit();
             }
         }

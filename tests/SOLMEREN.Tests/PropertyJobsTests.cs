@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SOLMEREN.Tests
+{
+    /// <summary>«Технология» → «Сметное свойство»: assigning, duplicating, deleting and marking the estimate property.</summary>
+    public class PropertyJobsTests
+    {
+        static readonly Guid AbcGuid = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
+        const string WallProperty = "?ФЕР08-02-001-01*RVT_Объем'";
+
+        static readonly object Volume = new Dictionary<string, object> { ["Объем"] = new { Value = 5.08, Spec = "volume" } };
+
+        /// <summary>The building with a second wall type and a wall of it, and three columns of two types.</summary>
+        static JObject TwoTypes()
+        {
+            var model = Cad.Building;
+            var elements = (JArray)model["Elements"];
+            // Duplicating over a category stops at the first element without the parameters the property names.
+            elements.Single(e => (long)e["Id"] == 108)["Parameters"] = JObject.FromObject(Volume);
+            elements.Add(Cad.Element(38, "WallType", "OST_Walls", "Стена 380"));
+            elements.Add(Cad.Element(120, "Wall", "OST_Walls", "Стена 380", new { Type = 38 }));
+            elements.Add(Cad.Element(35, "FamilySymbol", "OST_StructuralColumns", "Колонна 400x400"));
+            elements.Add(Cad.Element(39, "FamilySymbol", "OST_StructuralColumns", "Колонна 500x500"));
+            elements.Add(Cad.Element(121, "FamilyInstance", "OST_StructuralColumns", "Колонна 400x400", new { Type = 35, Parameters = Volume }));
+            elements.Add(Cad.Element(122, "FamilyInstance", "OST_StructuralColumns", "Колонна 400x400", new { Type = 35, Parameters = Volume }));
+            elements.Add(Cad.Element(123, "FamilyInstance", "OST_StructuralColumns", "Колонна 500x500", new { Type = 39, Parameters = Volume }));
+            return model;
+        }
+
+        [Fact]
+        public void Assign_WritesThePickersAnswerToEverySelectedElement()
+        {
+            var cad = new Cad();
+            cad.Select(101, 107);
+            Assert.Equal(Result.Succeeded, cad.Run("PropSOLMEREN"));
+            Assert.Equal(WallProperty, cad.Property(101));
+            Assert.Equal(WallProperty, cad.Property(107));
+            Assert.StartsWith(WallProperty, cad[101].get_Parameter(AbcGuid).AsString());
+            Assert.NotNull(cad[108].get_Parameter(AbcGuid));
+        }
+
+        [Fact]
+        public void Assign_HostedRebarGetsItsOwnPart_NothingSelectedIsRefused()
+        {
+            var cad = new Cad();
+            cad.Select(109);
+            cad.Run("PropSOLMEREN");
+            Assert.EndsWith("*Арматурный стержень:12 A500#", cad.Property(109));
+            cad.Select();
+            Assert.Equal(Result.Cancelled, cad.Run(out var windows, "PropSOLMEREN"));
+            Assert.Contains("Необходимо выбрать элементы", windows.Single());
+        }
+
+        [Fact]
+        public void Duplicate_CopiesToTheElementsOfTheSameType()
+        {
+            var cad = new Cad(TwoTypes());
+            cad.Assign(WallProperty, 101);
+            cad.Select(101);
+            TaskDialog.Answers.Enqueue("Yes");
+            Assert.Equal(Result.Succeeded, cad.Run("CopyProperty", "Да"));
+            Assert.Equal(WallProperty, cad.Property(105));
+            Assert.Equal("", cad.Property(120));
+        }
+
+        [Fact]
+        public void Duplicate_ByCategoryReachesOtherTypes_AMarkIsCopiedAsAMark()
+        {
+            var cad = new Cad(TwoTypes());
+            cad.Assign(WallProperty, 121);
+            cad.Select(121);
+            TaskDialog.Answers.Enqueue("Yes");
+            cad.Run("CopyProperty", "Да");
+            Assert.Equal(WallProperty, cad.Property(122));
+            Assert.Equal("", cad.Property(123));
+            using (var t = new Transaction(cad.Doc, "options"))
+            {
+                t.Start();
+                new StorageForCopeCheckBox(cad.Doc).Write("01000000");
+                t.Commit();
+            }
+            cad.Select(121);
+            TaskDialog.Answers.Enqueue("Yes");
+            cad.Run("CopyProperty", "Да");
+            // The category pass checks each element and tags the text with its id.
+            Assert.Equal(WallProperty + "*#123#@", cad.Property(123));
+
+            var marked = new Cad(TwoTypes());
+            marked.Assign("@@@", 101);
+            marked.Select(101);
+            TaskDialog.Answers.Enqueue("Yes");
+            marked.Run("CopyProperty", "Да");
+            Assert.Equal("@@@", marked.Property(105));
+        }
+
+        [Fact]
+        public void Delete_ClearsTheSelection_OrThePickedElement_EscCancels()
+        {
+            var cad = new Cad();
+            cad.Assign(WallProperty, 101, 107);
+            cad.Select(101);
+            TaskDialog.Answers.Enqueue("Yes");
+            Assert.Equal(Result.Succeeded, cad.Run("CleaningProperty"));
+            Assert.Equal("", cad.Property(101));
+            Assert.Equal(WallProperty, cad.Property(107));
+
+            cad.Select();
+            TaskDialog.Answers.Enqueue("No");
+            TaskDialog.Answers.Enqueue("Yes");
+            cad.Session.UiApp.ActiveUIDocument.Selection.Picks.Enqueue(new ElementId(107));
+            cad.Run("CleaningProperty");
+            Assert.Equal("", cad.Property(107));
+
+            cad.Select();
+            TaskDialog.Answers.Enqueue("No");
+            Assert.Equal(Result.Cancelled, cad.Run("CleaningProperty"));
+        }
+
+        [Fact]
+        public void Mark_GivesThePlaceholder_AStackedWallKeepsItInItsOwnStorage()
+        {
+            var cad = new Cad();
+            cad.Select(101, 104);
+            Assert.Equal(Result.Succeeded, cad.Run("LikeSetSOLMEREN"));
+            Assert.Equal("@@@", cad.Property(101));
+            Assert.Equal("", cad.Property(104));
+            Assert.Equal("@@@", Class1.GetStringParameterABC(cad[104]));
+            cad.Select();
+            Assert.Equal(Result.Cancelled, cad.Run(out var windows, "LikeSetSOLMEREN"));
+            Assert.Contains("Необходимо выбрать элементы", windows.Single());
+        }
+    }
+}
