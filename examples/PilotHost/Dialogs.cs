@@ -43,8 +43,9 @@ namespace PilotHost
                     string answer = Next();
                     Print("message «" + form.Text + "»: " + Field(form, "msgbox_text") + " -> " + (answer ?? "default"));
                     var buttons = ((Button[])Field(form, "buttons")).Where(b => b != null).ToList();
-                    var button = buttons.FirstOrDefault(b => b.DialogResult.ToString() == answer)
-                        ?? buttons.FirstOrDefault(b => b.DialogResult == DialogResult.OK || b.DialogResult == DialogResult.Yes) ?? buttons[0];
+                    // Mono's message box buttons carry no matching DialogResult: they are told by their text.
+                    var button = buttons.FirstOrDefault(b => b.Text.Replace("&", "") == answer)
+                        ?? buttons.FirstOrDefault(b => b.Text.Replace("&", "") == "OK" || b.Text.Replace("&", "") == "Yes") ?? buttons[0];
                     button.PerformClick();
                 }
                 else if (owner is FileDialog file)

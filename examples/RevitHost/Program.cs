@@ -24,8 +24,12 @@ namespace RevitHost
         {
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CONNECTOR_SAVE_DIR")))
                 Environment.SetEnvironmentVariable("CONNECTOR_SAVE_DIR", Directory.GetCurrentDirectory());
+            // The add-in finds its folder from CodeBase with Substring(6), which drops the leading '/'
+            // of a Unix path: run from the root so that the path still resolves.
+            var model = Path.GetFullPath(args[0]);
+            Directory.SetCurrentDirectory("/");
             var dialogs = new Dialogs();
-            var session = new Session(Path.GetFullPath(args[0]), args.SkipWhile(a => a != "--version").Skip(1).FirstOrDefault() ?? "2025");
+            var session = new Session(model, args.SkipWhile(a => a != "--version").Skip(1).FirstOrDefault() ?? "2025");
             for (int i = 1; i < args.Length; i++)
             {
                 switch (args[i])

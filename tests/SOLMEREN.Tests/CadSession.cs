@@ -26,6 +26,9 @@ namespace SOLMEREN.Tests
 
         static Cad()
         {
+            // The add-in's folder drops the leading '/' (CodeBase with Substring(6)), so the host
+            // runs from the root.
+            Directory.SetCurrentDirectory("/");
             dlopen(Path.Combine(Bin, "abc_kb_connector.dll"), 2);
         }
 
