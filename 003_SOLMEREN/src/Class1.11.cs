@@ -256,7 +256,7 @@ namespace SOLMEREN
 
         /// <summary>
         /// Returns the lines of the user parameter file split on '\n', so lines ending in CRLF keep
-        /// a trailing '\r'. Returns null when the file is empty or had to be created. The stored
+        /// a trailing '\r'. Returns no lines when the file is empty or had to be created. The stored
         /// path is used only if that file exists; otherwise the method uses UserParams.txt beside
         /// the assembly.
         /// </summary>
@@ -294,7 +294,7 @@ namespace SOLMEREN
                 }
             }
             if (!string.IsNullOrEmpty(parameter)) return parameter.Split(separator);
-            return null;
+            return new string[0];
         }
         /// <summary>
         /// Вывод параметра в смету через открытый текстовый файл

@@ -26,7 +26,7 @@ namespace SOLMEREN
 {
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    internal class ExportAlias : IExternalCommand
+    public class ExportAlias : IExternalCommand
     {
         private Autodesk.Revit.UI.ExternalCommandData commandData;
         private Document doc;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
@@ -38,20 +37,11 @@ namespace SOLMEREN
         {
             Document doc = commandData.Application.ActiveUIDocument.Document;
             SetABCMain setABC = new SetABCMain();
-            Guid guidABC = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
             using (Transaction t = new Transaction(doc, "Отметить как назначенные"))
             {
                 t.Start();
                 foreach (Element el in elements)
-                {
-                    Wall wall = el as Wall;
-                    if (el.get_Parameter(guidABC) == null && (wall == null || !wall.IsStackedWall))
-                    {
-                        Definition definition = setABC.InsertPropertyABC(el, commandData, out InstanceBinding binding);
-                        setABC.InsertParametrABCforTrans(definition, binding, doc);
-                    }
-                    setABC.setABCWithoutTransaction(el, "@@@", "@@@");
-                }
+                    setABC.setABCWithBinding(commandData, el, "@@@", "@@@");
                 t.Commit();
             }
         }

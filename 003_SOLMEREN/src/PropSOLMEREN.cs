@@ -26,8 +26,6 @@ namespace SOLMEREN
         [DllImport("abc_kb_connector.dll", CharSet = CharSet.Unicode)]
         public static extern int ABC_GET_BIM_PARAM_N([MarshalAs(UnmanagedType.LPWStr)] string path, [MarshalAs(UnmanagedType.LPWStr)] string InputParam, [MarshalAs(UnmanagedType.LPWStr)] string smetSection, int InputeType, [MarshalAs(UnmanagedType.LPWStr)] string listArm, [MarshalAs(UnmanagedType.SysUInt)] out IntPtr OutputP, [MarshalAs(UnmanagedType.SysUInt)] out IntPtr outSmetStr, out bool s);
 
-        private static readonly Guid guidABC = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
-
         /// <summary>
         /// Assigns the estimate property to the selected elements: the first one's data goes to
         /// the knowledge-base picker, and its answer is written to all of them, with the estimate
@@ -76,15 +74,7 @@ namespace SOLMEREN
             {
                 t.Start();
                 foreach (Element el in selected)
-                {
-                    Wall w = el as Wall;
-                    if (el.get_Parameter(guidABC) == null && (w == null || !w.IsStackedWall))
-                    {
-                        Definition definition = setABC.InsertPropertyABC(el, commandData, out InstanceBinding binding);
-                        setABC.InsertParametrABCforTrans(definition, binding, doc);
-                    }
-                    setABC.setABCWithoutTransaction(el, SetABCMain.GetStringForSetElement(val), val);
-                }
+                    setABC.setABCWithBinding(commandData, el, SetABCMain.GetStringForSetElement(val), val);
                 if (changed && !string.IsNullOrEmpty(smet)) settings.Write(smet);
                 t.Commit();
             }

@@ -53,6 +53,7 @@ namespace SOLMEREN
         private const string kSharedParamsGroupABC = "ABC_Parameters";
         private const string kSharedParams = "АВС";
         private static readonly Guid guidABC = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
+        private static readonly Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
 
         /// <summary>
         /// The definition of the estimate-property shared parameter, from the add-in's own
@@ -60,6 +61,19 @@ namespace SOLMEREN
         /// estimate categories of the document and the element's category.
         /// </summary>
         public Definition InsertPropertyABC(Element el, ExternalCommandData cData, out InstanceBinding instanceBinding)
+        {
+            return InsertProperty(el, cData, kSharedParams, guidABC, SpecTypeId.String.Text, out instanceBinding);
+        }
+
+        /// <summary>
+        /// The same for the estimate cost, a number.
+        /// </summary>
+        public Definition InsertPropertyCost(Element el, ExternalCommandData cData, out InstanceBinding instanceBinding)
+        {
+            return InsertProperty(el, cData, "Сметная стоимость АВС", guidCost, SpecTypeId.Number, out instanceBinding);
+        }
+
+        private Definition InsertProperty(Element el, ExternalCommandData cData, string name, Guid guid, ForgeTypeId type, out InstanceBinding instanceBinding)
         {
             Autodesk.Revit.ApplicationServices.Application app = cData.Application.Application;
             Document doc = el.Document;
@@ -71,8 +85,8 @@ namespace SOLMEREN
                 app.SharedParametersFilename = path;
                 DefinitionFile file = app.OpenSharedParameterFile();
                 DefinitionGroup group = file.Groups.get_Item(kSharedParamsGroupABC) ?? file.Groups.Create(kSharedParamsGroupABC);
-                Definition definition = group.Definitions.get_Item(kSharedParams)
-                    ?? group.Definitions.Create(new ExternalDefinitionCreationOptions(kSharedParams, SpecTypeId.String.Text) { GUID = guidABC });
+                Definition definition = group.Definitions.get_Item(name)
+                    ?? group.Definitions.Create(new ExternalDefinitionCreationOptions(name, type) { GUID = guid });
                 CategorySet categories = app.Create.NewCategorySet();
                 foreach (Category category in doc.Settings.Categories)
                     if (CategoriesABC.IsCategoryABC(category)) categories.Insert(category);
@@ -84,6 +98,19 @@ namespace SOLMEREN
             {
                 app.SharedParametersFilename = previous;
             }
+        }
+
+        /// <summary>
+        /// Writes the estimate property as the assign job does, within the caller's transaction:
+        /// the parameter is bound first where the element lacks it (a stacked wall keeps the
+        /// property in its own storage instead).
+        /// </summary>
+        public bool setABCWithBinding(ExternalCommandData cData, Element el, string textParameter, string textABC)
+        {
+            Wall wall = el as Wall;
+            if (el.get_Parameter(guidABC) == null && (wall == null || !wall.IsStackedWall))
+                InsertParametrABCforTrans(InsertPropertyABC(el, cData, out InstanceBinding binding), binding, el.Document);
+            return setABCWithoutTransaction(el, textParameter, textABC);
         }
 
         public TransactionStatus InsertParametrABCTransaction(Definition definition, InstanceBinding instanceBinding, Document doc)

@@ -86,6 +86,9 @@ namespace Autodesk.Revit.DB
         public bool Contains(Definition d) => _map.ContainsKey(d);
         public int Size => _map.Count;
 
+        private static StorageType StorageOf(ForgeTypeId spec) =>
+            spec == SpecTypeId.String.Text ? StorageType.String : spec == SpecTypeId.Boolean.YesNo ? StorageType.Integer : StorageType.Double;
+
         public bool Insert(Definition d, ElementBinding b)
         {
             _doc.CheckModifiable();
@@ -95,7 +98,7 @@ namespace Autodesk.Revit.DB
             var paramElement = _doc.Add(new SharedParameterElement { Name = d.Name, GuidValue = guid });
             foreach (var e in _doc.Elements.Where(e => !(e is ElementType) && e.Category != null && b.Categories.Contains(e.Category)).ToList())
                 if (guid == Guid.Empty || e.get_Parameter(guid) == null)
-                    e.AddParameter(new Parameter(d.Name, StorageType.String, null) { GUID = guid, Id = paramElement.Id }).Definition.DataType = d.GetDataType();
+                    e.AddParameter(new Parameter(d.Name, StorageOf(d.GetDataType()), null) { GUID = guid, Id = paramElement.Id }).Definition.DataType = d.GetDataType();
             return true;
         }
     }

@@ -388,3 +388,9 @@ int ABC_SHOW_SAVE_DIALOG_N(const u16 *ext, char **path)
     free(e);
     return 1;
 }
+
+/* 003's name of the same save dialog. */
+int ABC_SHOW_SAVE_DIALOG(const u16 *ext, char **path)
+{
+    return ABC_SHOW_SAVE_DIALOG_N(ext, path);
+}

@@ -109,11 +109,7 @@ namespace SOLMEREN.Tests
             {
                 t.Start();
                 foreach (var id in ids)
-                {
-                    if (this[id].get_Parameter(System.Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc")) == null)
-                        set.InsertParametrABCforTrans(set.InsertPropertyABC(this[id], new ExternalCommandData(Session.UiApp), out var binding), binding, Doc);
-                    set.setABCWithoutTransaction(this[id], SetABCMain.GetStringForSetElement(property), property);
-                }
+                    set.setABCWithBinding(new ExternalCommandData(Session.UiApp), this[id], SetABCMain.GetStringForSetElement(property), property);
                 t.Commit();
             }
         }

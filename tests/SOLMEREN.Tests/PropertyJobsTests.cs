@@ -39,9 +39,11 @@ namespace SOLMEREN.Tests
             var cad = new Cad();
             cad.Select(101, 107);
             Assert.Equal(Result.Succeeded, cad.Run("PropSOLMEREN"));
-            Assert.Equal(WallProperty, cad.Property(101));
-            Assert.Equal(WallProperty, cad.Property(107));
-            Assert.StartsWith(WallProperty, cad[101].get_Parameter(AbcGuid).AsString());
+            // The knowledge base's entry for walls, the first element's category.
+            const string answer = "?ФЕР08-02-001-01*RVT_Объем брутто'";
+            Assert.Equal(answer, cad.Property(101));
+            Assert.Equal(answer, cad.Property(107));
+            Assert.StartsWith(answer, cad[101].get_Parameter(AbcGuid).AsString());
             Assert.NotNull(cad[108].get_Parameter(AbcGuid));
         }
 

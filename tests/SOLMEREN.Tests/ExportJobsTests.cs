@@ -1,0 +1,141 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace SOLMEREN.Tests
+{
+    /// <summary>«Импорт/Экспорт»: the export to the recomposer, the exchange of estimate properties and the cost import.</summary>
+    public class ExportJobsTests
+    {
+        static readonly Guid CostGuid = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+        readonly string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+
+        public ExportJobsTests()
+        {
+            Directory.CreateDirectory(dir);
+            Environment.SetEnvironmentVariable("CONNECTOR_SAVE_DIR", dir);
+        }
+
+        string Saved => Path.Combine(dir, "estimate.rcfr");
+
+        /// <summary>A wall 101 with a window and a door: its volume, net and (without the inserts) gross.</summary>
+        static JObject WallWithOpenings()
+        {
+            var model = Cad.Building;
+            var wall = ((JArray)model["Elements"]).Single(e => (long)e["Id"] == 101);
+            wall["Parameters"] = JObject.FromObject(new
+            {
+                Объем = new { Value = 36.3, Spec = "volume", Builtin = "HOST_VOLUME_COMPUTED", Gross = 43.05 },
+                Площадь = new { Value = 145.3, Spec = "area", Builtin = "HOST_AREA_COMPUTED", Gross = 172.2 },
+            });
+            return model;
+        }
+
+        static string Code(XmlDocument xml, long id) => xml.SelectSingleNode($"//Item[@ID='{id}']/@Code")?.Value;
+
+        XmlDocument SavedXml()
+        {
+            var xml = new XmlDocument();
+            xml.Load(Saved);
+            return xml;
+        }
+
+        [Fact]
+        public void ExportWithProperty_FillsTheCodesFromTheParameters()
+        {
+            var cad = new Cad(WallWithOpenings());
+            cad.Assign("?ФЕР08-02-001-01*RVT_Объем'", 101);
+            cad.Select(101);
+            TaskDialog.Answers.Enqueue("Yes");
+            Assert.Equal(Result.Succeeded, cad.Run("ExportAlias"));
+            Assert.Equal("?ФЕР08-02-001-01*1.028'", Code(SavedXml(), 101));
+        }
+
+        [Fact]
+        public void ExportWithProperty_GrossIsMeasuredWithoutTheInsertsAndRolledBack_NothingToExportIsSaid()
+        {
+            var cad = new Cad(WallWithOpenings());
+            cad.Assign("?ФЕР08-02-001-01*RVT_Объем брутто'", 101);
+            cad.Select(101);
+            TaskDialog.Answers.Enqueue("Yes");
+            cad.Run("ExportAlias");
+            Assert.Equal("?ФЕР08-02-001-01*1.21904'", Code(SavedXml(), 101));
+            Assert.NotNull(cad[102]);
+            Assert.Equal(36.3, cad[101].get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble());
+
+            var empty = new Cad();
+            empty.Select(101);
+            Assert.Equal(Result.Succeeded, empty.Run(out var windows, "ExportAlias"));
+            Assert.Contains("Нет видимых элементов", windows.Single());
+        }
+
+        [Fact]
+        public void ExportWithoutProperty_ListsEveryElementWithItsParameters()
+        {
+            var cad = new Cad(WallWithOpenings());
+            Assert.Equal(Result.Succeeded, cad.Run("LoadAllElementsParametersXML_All"));
+            var item = SavedXml().SelectSingleNode("//Item[@Id='101']/@Parameters").Value;
+            Assert.Contains("Объем=1.028", item);
+        }
+
+        [Fact]
+        public void PropertiesFile_CarriesThemByTypeToAnotherModel_AnotherFileIsRefused()
+        {
+            string file = Path.Combine(dir, "types.json");
+            var cad = new Cad();
+            Assert.Equal(Result.Cancelled, cad.Run("WriteTypesFile"));
+            cad.Assign("?ФЕР08-02-001-01*RVT_Объем'", 101);
+            Assert.Equal(Result.Succeeded, cad.Run("WriteTypesFile", file));
+
+            var other = new Cad();
+            Assert.Equal(Result.Succeeded, other.Run("SetSOLMERENFromFile", file));
+            Assert.Equal("?ФЕР08-02-001-01*RVT_Объем'", other.Property(101));
+            Assert.Equal("?ФЕР08-02-001-01*RVT_Объем'", other.Property(105));
+            Assert.Equal("", other.Property(107));
+            File.WriteAllText(file, "101\t5");
+            Assert.Equal(Result.Failed, other.Run(out var windows, "SetSOLMERENFromFile", file));
+            Assert.Contains("не содержит сметных свойств", windows.Last());
+        }
+
+        [Fact]
+        public void Cost_SetFromTheFile_ClearedOnTheSelectionOrEverywhere()
+        {
+            string file = Path.Combine(dir, "cost.txt");
+            File.WriteAllText(file, "101\t1250.5\n107;980,25\n");
+            var cad = new Cad();
+            Assert.Equal(Result.Succeeded, cad.Run("CostExecute", file));
+            Assert.Equal(1250.5, cad[101].get_Parameter(CostGuid).AsDouble());
+            Assert.Equal(980.25, cad[107].get_Parameter(CostGuid).AsDouble());
+
+            cad.Select(101);
+            Assert.Equal(Result.Succeeded, cad.Run("CostClearExecute"));
+            Assert.Equal(0, cad[101].get_Parameter(CostGuid).AsDouble());
+            Assert.Equal(980.25, cad[107].get_Parameter(CostGuid).AsDouble());
+            cad.Select();
+            TaskDialog.Answers.Enqueue("Yes");
+            cad.Run("CostClearExecute");
+            Assert.Equal(0, cad[107].get_Parameter(CostGuid).AsDouble());
+
+            File.WriteAllText(file, "<Root/>");
+            Assert.Equal(Result.Failed, cad.Run(out var windows, "CostExecute", file));
+            Assert.Contains("не является файлом сметной стоимости", windows.Last());
+        }
+
+        [Fact]
+        public void ParameterTokens_LongestNameFirst_AMissingOneIsReported()
+        {
+            var cad = new Cad();
+            string filled = ParametersFromRevit.Get_Value_Parameter_From_Revit_Sborka_Elem(null, cad[101],
+                "?ФЕР*RVT_Площадь проема'*RVT_Площадь'", new[] { "Площадь=12,5", "Площадь проема=3" }, out string err);
+            Assert.Equal("?ФЕР*3'*12.5'", filled);
+            Assert.Equal("", err);
+            Assert.Equal("", ParametersFromRevit.Get_Value_Parameter_From_Revit_Sborka_Elem(null, cad[101], "?ФЕР*RVT_Масса'", new[] { "Площадь=1" }, out err));
+            Assert.Contains("Нет параметра Масса'", err);
+        }
+    }
+}
