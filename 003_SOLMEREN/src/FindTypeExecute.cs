@@ -14,7 +14,7 @@ namespace SOLMEREN
 {
 	[Transaction(TransactionMode.Manual)]
 	[Regeneration(RegenerationOption.Manual)]
-	class FindTypeExecute : IExternalCommand
+	public class FindTypeExecute : IExternalCommand
 	{
 		public delegate void FormCreated();
 		public static event FormCreated FormOpen;
@@ -58,8 +58,10 @@ namespace SOLMEREN
 					shownewFormEvent();
 				}
 				// Showing the form with the Revit handle as owner keeps the modeless window above
-				// Revit.
-				formType.Show(hwndRevit);
+				// Revit. A process without a main window (the handle is 0, as under Mono) shows it
+				// unowned.
+				if (hwndRevit.Handle != IntPtr.Zero) formType.Show(hwndRevit);
+				else formType.Show();
 			}
 
 			return Result.Succeeded;

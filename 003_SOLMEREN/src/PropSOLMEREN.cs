@@ -63,7 +63,11 @@ namespace SOLMEREN
             }
 
             SettingsDataStorage settings = new SettingsDataStorage(doc);
-            string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6) + "\\";
+            // The estimating system's folder that Settings keeps; else the add-in's folder.
+            string abcDirectory = new DormeVio.PathToDllConnector().GetAbcDirectoryFromIni();
+            string path = string.IsNullOrEmpty(abcDirectory)
+                ? System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6) + "\\"
+                : abcDirectory.Trim() + "\\Abc_win\\Exec";
             int error = ABC_GET_BIM_PARAM_N(path, input, settings.Read(), 2, string.Empty, out IntPtr outParam, out IntPtr outSmet, out bool changed);
             string val = Marshal.PtrToStringAuto(outParam);
             string smet = Marshal.PtrToStringAuto(outSmet);

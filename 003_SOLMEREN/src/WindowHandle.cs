@@ -23,5 +23,16 @@ namespace SOLMEREN
         {
             get { return _hwnd; }
         }
+
+        /// <summary>
+        /// Shows a modeless window owned by the program's main window; a process without one (the
+        /// handle is 0, as under Mono) shows it unowned.
+        /// </summary>
+        public static void ShowOwned(Form form)
+        {
+            IntPtr main = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
+            if (main != IntPtr.Zero) form.Show(new WindowHandle(main));
+            else form.Show();
+        }
     }
 }

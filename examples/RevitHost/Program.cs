@@ -13,9 +13,11 @@ namespace RevitHost
     /// The CAD program's part: opens a model, then runs the add-in's commands named on the command
     /// line as the program does when their buttons are pressed, and prints what each changed.
     /// Usage: RevitHost.exe model.json [--version 2025] [--select id,id | --select -] [--pick id]
-    ///        [--task Yes|No|Cancel|Ok[+]] [--answer text] Command ...
+    ///        [--task Yes|No|Cancel|Ok[+]] [--answer text] [--type text] [--press button] Command ...
     /// --pick queues an element the user picks (none left: Esc); --task queues a task dialog's
-    /// answer ("+" ticks its check box); --answer queues the text or button for the next window.
+    /// answer ("+" ticks its check box); --answer queues the text or button for the next window;
+    /// --type fills the text box of the window the add-in left open last, --press clicks a button
+    /// of it by its text.
     /// </summary>
     public static class Program
     {
@@ -39,9 +41,13 @@ namespace RevitHost
                     case "--pick": session.UiApp.ActiveUIDocument.Selection.Picks.Enqueue(new ElementId(long.Parse(args[++i]))); break;
                     case "--task": TaskDialog.Answers.Enqueue(args[++i]); break;
                     case "--answer": dialogs.Answers.Enqueue(args[++i]); break;
+                    case "--type": session.Window().Controls.OfType<System.Windows.Forms.TextBox>().First().Text = args[++i]; break;
+                    case "--press": session.Press(args[++i]); break;
                     default: session.Run(args[i]); break;
                 }
             }
+            // The windows the add-in left open close with the program.
+            foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList()) form.Close();
             return 0;
         }
     }
@@ -79,8 +85,8 @@ namespace RevitHost
                 var type = AddIn.GetType("SOLMEREN." + command, true);
                 string message = string.Empty;
                 result = ((IExternalCommand)Activator.CreateInstance(type, true)).Execute(new ExternalCommandData(UiApp), ref message, new ElementSet());
-                UiApp.DoIdle();
                 Console.WriteLine("  result: " + result + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
+                Pump();
             }
             catch (Exception ex)
             {
@@ -88,14 +94,48 @@ namespace RevitHost
             }
             if (Doc.RollBackOpenTransaction()) Console.WriteLine("  a transaction left open was rolled back");
             foreach (var t in TaskDialog.Shown.Skip(tasks)) Console.WriteLine("  task dialog: " + t.Replace("\n", " / "));
+            Print(before);
+            foreach (var f in dirs.SelectMany(Directory.GetFiles).Where(f => !files.TryGetValue(f, out var time) || File.GetLastWriteTimeUtc(f) != time))
+                Console.WriteLine("  written: " + f);
+            return result;
+        }
+
+        /// <summary>
+        /// What the program does between commands: it idles (raised external events run) and the
+        /// add-in's open windows get their messages. Prints the windows left open.
+        /// </summary>
+        public void Pump()
+        {
+            for (int i = 0; i < 10; i++)
+            {
+                System.Windows.Forms.Application.DoEvents();
+                UiApp.DoIdle();
+                System.Threading.Thread.Sleep(10);
+            }
+            foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Visible && !f.Modal))
+                Console.WriteLine("  window open: " + form.Text);
+        }
+
+        private void Print(Dictionary<string, string> before)
+        {
             var after = State();
             foreach (var kv in after.Where(kv => !before.TryGetValue(kv.Key, out var v) || v != kv.Value))
                 Console.WriteLine("  " + kv.Key + " = " + kv.Value);
             foreach (var key in before.Keys.Where(k => !after.ContainsKey(k)))
                 Console.WriteLine("  " + key + " removed");
-            foreach (var f in dirs.SelectMany(Directory.GetFiles).Where(f => !files.TryGetValue(f, out var time) || File.GetLastWriteTimeUtc(f) != time))
-                Console.WriteLine("  written: " + f);
-            return result;
+        }
+
+        /// <summary>The window the add-in left open last.</summary>
+        public System.Windows.Forms.Form Window() => System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Last(f => f.Visible && !f.Modal);
+
+        /// <summary>Clicks a button of that window, as the user does, and prints what it changed.</summary>
+        public void Press(string button)
+        {
+            var before = State();
+            Console.WriteLine("> " + Window().Text + " / " + button);
+            Window().Controls.OfType<System.Windows.Forms.Button>().First(b => b.Text == button).PerformClick();
+            Pump();
+            Print(before);
         }
 
         /// <summary>Everything a command may change, as "what = value" lines.</summary>

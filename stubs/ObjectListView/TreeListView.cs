@@ -87,19 +87,21 @@ namespace BrightIdeasSoftware
             EndUpdate();
         }
 
-        private void Add(object model, object parent, int depth)
+        private void Add(object model, object parent, int depth, bool visible = true)
         {
             if (parent != null) _parents[model] = parent;
-            var cells = Columns.Cast<ColumnHeader>().Select(c => (c as OLVColumn)?.GetStringValue(model) ?? "").ToArray();
             bool canExpand = CanExpandGetter(model);
-            string mark = canExpand ? (_expanded.Contains(model) ? "▾ " : "▸ ") : "  ";
-            var item = new ListViewItem(cells.Length > 0 ? new string(' ', depth * 3) + mark + cells[0] : model.ToString()) { Tag = model };
-            foreach (var c in cells.Skip(1)) item.SubItems.Add(c);
-            Items.Add(item);
-            if (canExpand && _expanded.Contains(model))
-                foreach (var child in ChildrenGetter(model)) Add(child, model, depth + 1);
-            else if (canExpand)
-                foreach (var child in ChildrenGetter(model)) _parents[child] = model;
+            bool expanded = visible && canExpand && _expanded.Contains(model);
+            if (visible)
+            {
+                var cells = Columns.Cast<ColumnHeader>().Select(c => (c as OLVColumn)?.GetStringValue(model) ?? "").ToArray();
+                string mark = canExpand ? (expanded ? "▾ " : "▸ ") : "  ";
+                var item = new ListViewItem(cells.Length > 0 ? new string(' ', depth * 3) + mark + cells[0] : model.ToString()) { Tag = model };
+                foreach (var c in cells.Skip(1)) item.SubItems.Add(c);
+                Items.Add(item);
+            }
+            if (canExpand)
+                foreach (var child in ChildrenGetter(model)) Add(child, model, depth + 1, expanded);
         }
 
         public class Tree

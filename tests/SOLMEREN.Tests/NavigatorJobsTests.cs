@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Xunit;
+
+namespace SOLMEREN.Tests
+{
+    /// <summary>«Аудит»: the project navigator and the searches; «Настройки» and «Справка».</summary>
+    public class NavigatorJobsTests
+    {
+        static T Open<T>() where T : Form => Application.OpenForms.OfType<T>().Last();
+
+        static void CloseAll(Cad cad)
+        {
+            foreach (var f in Application.OpenForms.Cast<Form>().ToList()) f.Close();
+            cad.Session.Pump();
+        }
+
+        static NavigatorForm.Node Row(NavigatorForm form, long id) =>
+            Flatten(form.treeListView.Roots.Cast<NavigatorForm.Node>()).First(n => n.Name == id.ToString());
+
+        static IEnumerable<NavigatorForm.Node> Flatten(IEnumerable<NavigatorForm.Node> nodes) =>
+            nodes.SelectMany(n => new[] { n }.Concat(Flatten(n.Children)));
+
+        /// <summary>A click on a row of the tree, as the user makes it.</summary>
+        static void Click(NavigatorForm form, NavigatorForm.Node row, MouseButtons button)
+        {
+            form.treeListView.EnsureModelVisible(row);
+            form.treeListView.SelectObject(row, true);
+            typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(form.treeListView, new object[] { new MouseEventArgs(button, 1, 0, 0, 0) });
+        }
+
+        [Fact]
+        public void Navigator_ShowsTheDocumentByCategoryFamilyTypeAndElement()
+        {
+            var cad = new Cad();
+            cad.Assign("?ФЕР08-02-001-01*RVT_Объем'", 101);
+            Assert.Equal(Result.Succeeded, cad.Run("NavigatorElements"));
+            var form = Open<NavigatorForm>();
+            var walls = Flatten(form.treeListView.Roots.Cast<NavigatorForm.Node>()).First(n => n.Name == "Стены");
+            Assert.Equal(2, walls.Column1);
+            Assert.Equal("+", Row(form, 101).ABC);
+            CloseAll(cad);
+            Assert.False(NavigatorForm.formCreate);
+        }
+
+        [Fact]
+        public void Navigator_AClickSelectsAndShowsTheElement_ItsMenuRunsTheJobs_ItFollowsOtherCommands()
+        {
+            var cad = new Cad();
+            cad.Assign("?ФЕР08-02-001-01*RVT_Объем'?ФЕР15-04-005-01*RVT_Площадь'", 101);
+            cad.Run("NavigatorElements");
+            var form = Open<NavigatorForm>();
+            Click(form, Row(form, 101), MouseButtons.Left);
+            cad.Session.Pump();
+            Assert.Equal(new long[] { 101 }, cad.Selected);
+            Assert.Equal(3, form.listBox2.Items.Count);
+            Assert.Contains(form.listBox1.Items.Cast<string>(), l => l.StartsWith("Семейство и типоразмер="));
+
+            // Удалить сметное свойство from the row's menu, answered as the remove job asks.
+            Click(form, Row(form, 101), MouseButtons.Right);
+            TaskDialog.Answers.Enqueue("Yes");
+            form.treeListView.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Удалить сметное свойство").PerformClick();
+            cad.Session.Pump();
+            Assert.Equal("", cad.Property(101));
+            Assert.Equal("", Row(form, 101).ABC);
+
+            CloseAll(cad);
+            cad.Assign("@@@", 107);
+            cad.Select(107);
+            TaskDialog.Answers.Enqueue("Yes");
+            Assert.Equal(Result.Succeeded, cad.Run("CleaningProperty"));
+        }
+
+        [Fact]
+        public void Search_SelectsTheElementsWithTheValueEntered_AnUnknownOneIsSaid()
+        {
+            var cad = new Cad();
+            cad.Run("FindElementExecute");
+            var form = Open<FindForm>();
+            form.textBox1.Text = "109";
+            form.Controls.OfType<Button>().First(b => b.Text == "Найти").PerformClick();
+            cad.Session.Pump();
+            Assert.Equal(new long[] { 109 }, cad.Selected);
+            form.textBox1.Text = "999";
+            form.Controls.OfType<Button>().First(b => b.Text == "Найти").PerformClick();
+            int shown = Cad.Dialogs.Shown.Count;
+            cad.Session.Pump();
+            Assert.Contains("Элементы не найдены: 999", Cad.Dialogs.Shown.Skip(shown).Single());
+            CloseAll(cad);
+        }
+
+        [Fact]
+        public void Search_ByType_OpensItsWindow_OpeningAnotherSearchClosesIt()
+        {
+            var cad = new Cad();
+            Assert.Equal(Result.Succeeded, cad.Run("FindTypeExecute"));
+            Assert.True(FindTypeForm.isCreate);
+            Open<FindTypeForm>().textBox1.Text = "30";
+            cad.Run("FindShapeExecute");
+            Assert.False(FindTypeForm.isCreate);
+            Assert.True(FindShapeForm.isCreate);
+            CloseAll(cad);
+        }
+
+        [Fact]
+        public void SearchValues_ElementTypeShapeHostAndIfcGuid()
+        {
+            var model = Cad.Building;
+            ((Newtonsoft.Json.Linq.JArray)model["Elements"]).Add(Cad.Element(130, "FamilyInstance", "OST_StructuralColumns", "Колонна",
+                new { Parameters = new Dictionary<string, object> { ["IfcGuid"] = "2O2Fr$t4X7Zf8NOew3FLOH" } }));
+            var cad = new Cad(model);
+            Assert.Equal("110", EventFind.ValueOf(cad[110], 1));
+            Assert.Equal("37", EventFind.ValueOf(cad[110], 2));
+            Assert.Equal("40", EventFind.ValueOf(cad[110], 3));
+            Assert.Equal("109", EventFind.ValueOf(cad[110], 4));
+            Assert.Equal("101", EventFind.ValueOf(cad[102], 4));
+            Assert.Null(EventFind.ValueOf(cad[101], 4));
+            Assert.Equal("2O2Fr$t4X7Zf8NOew3FLOH", EventFind.ValueOf(cad[130], 5));
+        }
+
+        [Fact]
+        public void UserParams_KeepsThePathInTheDocument_Settings_KeepsTheFolder()
+        {
+            var cad = new Cad();
+            string file = Path.GetTempFileName();
+            Assert.Equal(Result.Succeeded, cad.Run("UserParams", file));
+            Assert.Equal(file, new UserParamsStorage(cad.Doc).Read());
+            Assert.Equal(Result.Cancelled, cad.Run("UserParams"));
+            Assert.Equal(Result.Succeeded, cad.Run("Settings", Path.GetTempPath()));
+        }
+
+        [Fact]
+        public void HelpButtons_OpenTheirPages()
+        {
+            var data = new ExternalCommandData(new Cad().Session.UiApp);
+            string message = "";
+            foreach (IExternalCommand command in new IExternalCommand[] { new Help(), new LinkSOLMEREN(), new ToYouTube() })
+                Assert.Throws<Win32Exception>(() => command.Execute(data, ref message, new ElementSet()));
+        }
+    }
+}
