@@ -7,7 +7,7 @@ namespace SOLMEREN
     /// <summary>
     /// Cтруктура проекта: opens the project navigator, a window beside the program, with the
     /// external events its actions run through. While it is open it follows the other commands'
-    /// changes (duplicated, removed, costs).
+    /// changes (duplicated, removed, costs) and the selection.
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
@@ -26,12 +26,14 @@ namespace SOLMEREN
             CopyProperty.onCountCost += form.InsertCost;
             CleaningProperty.SetToStructure += form.InsertEmpty;
             CleaningProperty.onCountCost += form.InsertCost;
+            Revit_SOLMEREN.onCountSelect += form.Revit_ABC_SetToStructure;
             form.FormClosed += (s, e) =>
             {
                 CopyProperty.onCount -= form.InsertFromCopy;
                 CopyProperty.onCountCost -= form.InsertCost;
                 CleaningProperty.SetToStructure -= form.InsertEmpty;
                 CleaningProperty.onCountCost -= form.InsertCost;
+                Revit_SOLMEREN.onCountSelect -= form.Revit_ABC_SetToStructure;
             };
             WindowHandle.ShowOwned(form);
             return Result.Succeeded;

@@ -32,6 +32,7 @@ namespace RevitHost
             Directory.SetCurrentDirectory("/");
             var dialogs = new Dialogs();
             var session = new Session(model, args.SkipWhile(a => a != "--version").Skip(1).FirstOrDefault() ?? "2025");
+            session.PrintStart();
             for (int i = 1; i < args.Length; i++)
             {
                 switch (args[i])
@@ -61,11 +62,36 @@ namespace RevitHost
 
         public Session(string model, string version) : this(Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(model)), version, model) { }
 
+        public readonly UIControlledApplication Controlled;
+        public readonly Result StartResult;
+
+        /// <summary>
+        /// Starts the program as it starts: the add-in's OnStartup, then the document is opened
+        /// and the program idles once.
+        /// </summary>
         public Session(Newtonsoft.Json.Linq.JObject model, string version = "2025", string path = "model.json")
         {
             var app = new Autodesk.Revit.ApplicationServices.Application { VersionName = version };
+            Controlled = new UIControlledApplication(app);
+            var start = (IExternalApplication)Activator.CreateInstance(AddIn.GetTypes().First(t => typeof(IExternalApplication).IsAssignableFrom(t)));
+            StartResult = start.OnStartup(Controlled);
             UiApp = new UIApplication(app);
             UiApp.ActiveUIDocument = new UIDocument(Model.Load(model, app, path));
+            UiApp.DoIdle(Controlled);
+        }
+
+        /// <summary>Prints what OnStartup returned and the ribbon it built.</summary>
+        public void PrintStart()
+        {
+            Console.WriteLine("OnStartup: " + StartResult);
+            foreach (var tab in VCRevitRibbonUtil.Ribbon.GetApplicationRibbon(Controlled).Tabs)
+                foreach (var panel in tab.Panels)
+                {
+                    Console.WriteLine("[" + tab.Name + " / " + panel.Name + "]");
+                    foreach (var item in panel.Items)
+                        Console.WriteLine("  " + item.Text.Replace("\n", " ") + (item is VCRevitRibbonUtil.Button b ? " -> " + b.Command.Name
+                            : ": " + string.Join(", ", ((VCRevitRibbonUtil.PulldownButton)item).Buttons.Select(x => x.Text.Replace("\n", " ") + " -> " + x.Command.Name))));
+                }
         }
 
         public void Select(string ids) => UiApp.ActiveUIDocument.Selection.SetElementIds(
@@ -86,6 +112,8 @@ namespace RevitHost
                 string message = string.Empty;
                 result = ((IExternalCommand)Activator.CreateInstance(type, true)).Execute(new ExternalCommandData(UiApp), ref message, new ElementSet());
                 Console.WriteLine("  result: " + result + (string.IsNullOrEmpty(message) ? "" : " (" + message + ")"));
+                var selected = UiApp.ActiveUIDocument.Selection.GetElementIds();
+                if (string.Join(",", selected) != before["selected"]) Controlled.RaiseSelectionChanged(UiApp, selected);
                 Pump();
             }
             catch (Exception ex)
@@ -109,7 +137,7 @@ namespace RevitHost
             for (int i = 0; i < 10; i++)
             {
                 System.Windows.Forms.Application.DoEvents();
-                UiApp.DoIdle();
+                UiApp.DoIdle(Controlled);
                 System.Threading.Thread.Sleep(10);
             }
             foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().Where(f => f.Visible && !f.Modal))
