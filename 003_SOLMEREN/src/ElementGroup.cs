@@ -6,48 +6,36 @@ using Autodesk.Revit.DB.Structure;
 namespace SOLMEREN
 {
     /// <summary>
-    /// A rebar with the element that hosts it.
+    /// A reinforcement element with the element that hosts it.
     /// </summary>
-    public class RebarHost
+    public abstract class HostedReinforcement
     {
         public Element element;
         public ElementId hostId;
 
-        public RebarHost(Element element)
+        protected HostedReinforcement(Element element, ElementId hostId)
         {
             this.element = element;
-            hostId = (element as Rebar)?.GetHostId() ?? ElementId.InvalidElementId;
+            this.hostId = hostId ?? ElementId.InvalidElementId;
         }
     }
 
-    /// <summary>
-    /// A rebar of an area or path reinforcement system with the element that hosts it.
-    /// </summary>
-    public class RebarSystemHost
+    public class RebarHost : HostedReinforcement
     {
-        public Element element;
-        public ElementId hostId;
-
-        public RebarSystemHost(Element element)
-        {
-            this.element = element;
-            hostId = (element as RebarInSystem)?.GetHostId() ?? ElementId.InvalidElementId;
-        }
+        public RebarHost(Element element) : base(element, (element as Rebar)?.GetHostId()) { }
     }
 
     /// <summary>
-    /// A fabric sheet with the element that hosts it.
+    /// A rebar of an area or path reinforcement system.
     /// </summary>
-    public class FabricSheetHost
+    public class RebarSystemHost : HostedReinforcement
     {
-        public Element element;
-        public ElementId hostId;
+        public RebarSystemHost(Element element) : base(element, (element as RebarInSystem)?.GetHostId()) { }
+    }
 
-        public FabricSheetHost(Element element)
-        {
-            this.element = element;
-            hostId = (element as FabricSheet)?.HostId ?? ElementId.InvalidElementId;
-        }
+    public class FabricSheetHost : HostedReinforcement
+    {
+        public FabricSheetHost(Element element) : base(element, (element as FabricSheet)?.HostId) { }
     }
 
     /// <summary>

@@ -6,44 +6,46 @@ using Autodesk.Revit.UI;
 namespace SOLMEREN
 {
     /// <summary>
-    /// Справка: opens the estimating system's page in the browser.
+    /// A «Справка» button: opens its web page in the browser, as the other host's plug-in does.
     /// </summary>
-    [Transaction(TransactionMode.Manual)]
-    [Regeneration(RegenerationOption.Manual)]
-    public class Help : IExternalCommand
+    public abstract class WebPageCommand : IExternalCommand
     {
+        protected abstract string Url { get; }
+
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            Process.Start("http://www.vendor.example/");
+            Process.Start(Url);
             return Result.Succeeded;
         }
     }
 
     /// <summary>
-    /// Продукты: opens the estimating system's products page, as the other host's plug-in does.
+    /// Справка: the estimating system's page.
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    public class LinkSOLMEREN : IExternalCommand
+    public class Help : WebPageCommand
     {
-        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
-        {
-            Process.Start("http://www.vendor.example/");
-            return Result.Succeeded;
-        }
+        protected override string Url => "http://www.vendor.example/";
     }
 
     /// <summary>
-    /// Канал: opens the estimating system's video channel, as the other host's plug-in does.
+    /// Продукты: the estimating system's products page.
     /// </summary>
     [Transaction(TransactionMode.Manual)]
     [Regeneration(RegenerationOption.Manual)]
-    public class ToYouTube : IExternalCommand
+    public class LinkSOLMEREN : WebPageCommand
     {
-        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
-        {
-            Process.Start("https://rutube.ru/video/7763495b1030181c494de3bd6ee702cf/");
-            return Result.Succeeded;
-        }
+        protected override string Url => "http://www.vendor.example/";
+    }
+
+    /// <summary>
+    /// Канал: the estimating system's video channel.
+    /// </summary>
+    [Transaction(TransactionMode.Manual)]
+    [Regeneration(RegenerationOption.Manual)]
+    public class ToYouTube : WebPageCommand
+    {
+        protected override string Url => "https://rutube.ru/video/7763495b1030181c494de3bd6ee702cf/";
     }
 }

@@ -59,16 +59,29 @@ namespace SOLMEREN.Tests
             Assert.Contains("Необходимо выбрать элементы", windows.Single());
         }
 
+        static void Options(Cad cad, string checkBoxes)
+        {
+            using (var t = new Transaction(cad.Doc, "options"))
+            {
+                t.Start();
+                new StorageForCopeCheckBox(cad.Doc).Write(checkBoxes);
+                t.Commit();
+            }
+        }
+
         [Fact]
-        public void Duplicate_CopiesToTheElementsOfTheSameType()
+        public void Duplicate_CopiesToTheElementsOfTheSameType_AndIntoTheSourcesSections()
         {
             var cad = new Cad(TwoTypes());
             cad.Assign(WallProperty, 101);
             cad.Select(101);
+            cad.Run("CommandWriteSettings");
+            Options(cad, "00000001");
             TaskDialog.Answers.Enqueue("Yes");
             Assert.Equal(Result.Succeeded, cad.Run("CopyProperty", "Да"));
             Assert.Equal(WallProperty, cad.Property(105));
             Assert.Equal("", cad.Property(120));
+            Assert.Contains("<Item Value=\"105\"", new SettingsDataStorage(cad.Doc).Read());
         }
 
         [Fact]
@@ -81,12 +94,7 @@ namespace SOLMEREN.Tests
             cad.Run("CopyProperty", "Да");
             Assert.Equal(WallProperty, cad.Property(122));
             Assert.Equal("", cad.Property(123));
-            using (var t = new Transaction(cad.Doc, "options"))
-            {
-                t.Start();
-                new StorageForCopeCheckBox(cad.Doc).Write("01000000");
-                t.Commit();
-            }
+            Options(cad, "01000000");
             cad.Select(121);
             TaskDialog.Answers.Enqueue("Yes");
             cad.Run("CopyProperty", "Да");
