@@ -147,7 +147,8 @@ namespace RevitHost
         private void Print(Dictionary<string, string> before)
         {
             var after = State();
-            foreach (var kv in after.Where(kv => !before.TryGetValue(kv.Key, out var v) || v != kv.Value))
+            // A parameter bound to the elements shows once it has a value.
+            foreach (var kv in after.Where(kv => before.TryGetValue(kv.Key, out var v) ? v != kv.Value : kv.Value != ""))
                 Console.WriteLine("  " + kv.Key + " = " + kv.Value);
             foreach (var key in before.Keys.Where(k => !after.ContainsKey(k)))
                 Console.WriteLine("  " + key + " removed");
