@@ -15,7 +15,9 @@ namespace RevitHost
     /// Category, Type (a type element's id), Name, Parameters, and any property of its class by
     /// name (ids, lists of ids, numbers, flags, text). A parameter is a value, or an object with
     /// Value, Spec (length, area, volume, yesNo...), Builtin (a built-in parameter's name), Guid,
-    /// Gross (the value once the host has no inserts) and Text (the shown text).
+    /// Gross (the value once the host has no inserts) and Text (the shown text). Geometry is a list
+    /// of solids, each with its Volume and Faces: Area, Normal, Material, Paint (the painted
+    /// material), Box (u, v min and max) and Loop (the corner points, which make its edges).
     /// </summary>
     public static class Model
     {
@@ -46,13 +48,45 @@ namespace RevitHost
                             Function = (MaterialFunctionAssignment)Enum.Parse(typeof(MaterialFunctionAssignment), (string)l["Function"] ?? "Structure"),
                         });
                 }
+                if (e["Geometry"] is JArray solids) element.Geometry = GeometryOf(solids);
                 doc.Add(element, (long)e["Id"]);
-                foreach (var p in e.Properties().Where(p => !new[] { "Id", "Class", "Name", "Category", "Type", "Parameters", "Layers" }.Contains(p.Name)))
+                foreach (var p in e.Properties().Where(p => !new[] { "Id", "Class", "Name", "Category", "Type", "Parameters", "Layers", "Geometry" }.Contains(p.Name)))
                     pending.Add(() => SetProperty(doc, element, p.Name, p.Value));
             }
             pending.ForEach(a => a());
             doc.ActiveView = (View)doc.GetElement(new ElementId((long)json["ActiveView"]));
             return doc;
+        }
+
+        private static XYZ Point(JToken p) => new XYZ((double)p[0], (double)p[1], (double)p[2]);
+
+        private static GeometryElement GeometryOf(JArray solids)
+        {
+            var geometry = new GeometryElement();
+            foreach (JObject s in solids)
+            {
+                var solid = new Solid { Volume = (double?)s["Volume"] ?? 0 };
+                foreach (JObject f in s["Faces"] ?? new JArray())
+                {
+                    var box = (JArray)f["Box"] ?? new JArray(0, 0, 0, 0);
+                    var face = new PlanarFace
+                    {
+                        Area = (double)f["Area"],
+                        FaceNormal = f["Normal"] == null ? XYZ.BasisZ : Point(f["Normal"]),
+                        MaterialElementId = new ElementId((long?)f["Material"] ?? -1),
+                        PaintMaterial = f["Paint"] == null ? null : new ElementId((long)f["Paint"]),
+                        Box = new BoundingBoxUV((double)box[0], (double)box[1], (double)box[2], (double)box[3]),
+                    };
+                    var corners = ((JArray)f["Loop"] ?? new JArray()).Select(Point).ToList();
+                    var loop = new EdgeArray();
+                    for (int i = 0; i < corners.Count; i++) loop.Items.Add(new Edge(corners[i], corners[(i + 1) % corners.Count]));
+                    if (loop.Size > 0) face.EdgeLoops.Items.Add(loop);
+                    solid.Edges.Items.AddRange(loop.Items);
+                    solid.Faces.Items.Add(face);
+                }
+                geometry.Objects.Add(solid);
+            }
+            return geometry;
         }
 
         private static Parameter ParameterOf(string name, JToken value)
