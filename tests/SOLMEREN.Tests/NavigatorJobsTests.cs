@@ -79,20 +79,30 @@ namespace SOLMEREN.Tests
             Assert.Equal(Result.Succeeded, cad.Run("CleaningProperty"));
         }
 
+        static void Find(Cad cad, string text)
+        {
+            var form = Open<FindForm>();
+            form.textBox1.Text = text;
+            form.Controls.OfType<Button>().First(b => b.Text == "Найти").PerformClick();
+            cad.Session.Pump();
+        }
+
         [Fact]
         public void Search_SelectsTheElementsWithTheValueEntered_AnUnknownOneIsSaid()
         {
-            var cad = new Cad();
-            cad.Run("FindElementExecute");
-            var form = Open<FindForm>();
-            form.textBox1.Text = "109";
-            form.Controls.OfType<Button>().First(b => b.Text == "Найти").PerformClick();
-            cad.Session.Pump();
-            Assert.Equal(new long[] { 109 }, cad.Selected);
-            form.textBox1.Text = "999";
-            form.Controls.OfType<Button>().First(b => b.Text == "Найти").PerformClick();
+            var model = Cad.Building;
+            ((Newtonsoft.Json.Linq.JArray)model["Elements"]).Add(Cad.Element(130, "FamilyInstance", "OST_StructuralColumns", "Колонна",
+                new { Parameters = new Dictionary<string, object> { ["IfcGuid"] = "2O2Fr$t4X7Zf8NOew3FLOH" } }));
+            var cad = new Cad(model);
+            foreach (var (command, text, found) in new[] { ("FindElementExecute", "109", new long[] { 109 }), ("FindShapeExecute", "40", new long[] { 110 }),
+                ("FindHostExecute", "101", new long[] { 102, 103 }), ("FindIFCGuidExecute", "2O2Fr$t4X7Zf8NOew3FLOH", new long[] { 130 }) })
+            {
+                Assert.Equal(Result.Succeeded, cad.Run(command));
+                Find(cad, text);
+                Assert.Equal(found, cad.Selected);
+            }
             int shown = Cad.Dialogs.Shown.Count;
-            cad.Session.Pump();
+            Find(cad, "999");
             Assert.Contains("Элементы не найдены: 999", Cad.Dialogs.Shown.Skip(shown).Single());
             CloseAll(cad);
         }
@@ -111,19 +121,12 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
-        public void SearchValues_ElementTypeShapeHostAndIfcGuid()
+        public void SearchValues_TypeAndTheHostOfRebar_NoHostMatchesNothing()
         {
-            var model = Cad.Building;
-            ((Newtonsoft.Json.Linq.JArray)model["Elements"]).Add(Cad.Element(130, "FamilyInstance", "OST_StructuralColumns", "Колонна",
-                new { Parameters = new Dictionary<string, object> { ["IfcGuid"] = "2O2Fr$t4X7Zf8NOew3FLOH" } }));
-            var cad = new Cad(model);
-            Assert.Equal("110", EventFind.ValueOf(cad[110], 1));
+            var cad = new Cad();
             Assert.Equal("37", EventFind.ValueOf(cad[110], 2));
-            Assert.Equal("40", EventFind.ValueOf(cad[110], 3));
             Assert.Equal("109", EventFind.ValueOf(cad[110], 4));
-            Assert.Equal("101", EventFind.ValueOf(cad[102], 4));
             Assert.Null(EventFind.ValueOf(cad[101], 4));
-            Assert.Equal("2O2Fr$t4X7Zf8NOew3FLOH", EventFind.ValueOf(cad[130], 5));
         }
 
         [Fact]
