@@ -31,7 +31,7 @@ namespace BrightIdeasSoftware
             View = System.Windows.Forms.View.Details;
             FullRowSelect = true;
             HideSelection = false;
-            TreeModel = new Tree(this);
+            TreeModel = new Tree();
             DoubleClick += (s, e) => { if (SelectedObject != null) Toggle(SelectedObject); };
         }
 
@@ -106,16 +106,14 @@ namespace BrightIdeasSoftware
 
         public class Tree
         {
-            private readonly TreeListView _view;
-            internal Tree(TreeListView view) { _view = view; }
-            public Branch GetBranch(object model) => model == null ? null : new Branch(model, _view.ParentOf(model));
+            internal Tree() { }
+            public Branch GetBranch(object model) => model == null ? null : new Branch(model);
         }
 
         public class Branch
         {
-            internal Branch(object model, object parent) { Model = model; ParentModel = parent; }
+            internal Branch(object model) { Model = model; }
             public object Model { get; }
-            public object ParentModel { get; }
         }
     }
 }

@@ -22,7 +22,7 @@ namespace Autodesk.Revit.DB
         public Guid GUID { get; }
     }
 
-    public class Definitions : IEnumerable
+    public class Definitions
     {
         private readonly List<ExternalDefinition> _items = new List<ExternalDefinition>();
         public Definition get_Item(string name) => _items.FirstOrDefault(d => d.Name == name);
@@ -33,7 +33,6 @@ namespace Autodesk.Revit.DB
             _items.Add(d);
             return d;
         }
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class DefinitionGroup
@@ -43,12 +42,11 @@ namespace Autodesk.Revit.DB
         public Definitions Definitions { get; } = new Definitions();
     }
 
-    public class DefinitionGroups : IEnumerable
+    public class DefinitionGroups
     {
         private readonly List<DefinitionGroup> _items = new List<DefinitionGroup>();
         public DefinitionGroup get_Item(string name) => _items.FirstOrDefault(g => g.Name == name);
         public DefinitionGroup Create(string name) { var g = new DefinitionGroup(name); _items.Add(g); return g; }
-        public IEnumerator GetEnumerator() => _items.GetEnumerator();
     }
 
     public class DefinitionFile
@@ -57,13 +55,11 @@ namespace Autodesk.Revit.DB
         public DefinitionGroups Groups { get; } = new DefinitionGroups();
     }
 
-    public class CategorySet : IEnumerable
+    public class CategorySet
     {
         internal readonly List<Category> Items = new List<Category>();
         public bool Insert(Category c) { if (c == null || Items.Any(x => x.Id == c.Id)) return false; Items.Add(c); return true; }
         public bool Contains(Category c) => Items.Any(x => x.Id == c.Id);
-        public int Size => Items.Count;
-        public IEnumerator GetEnumerator() => Items.GetEnumerator();
     }
 
     public abstract class ElementBinding
@@ -84,7 +80,6 @@ namespace Autodesk.Revit.DB
         private readonly Dictionary<Definition, ElementBinding> _map = new Dictionary<Definition, ElementBinding>();
         internal BindingMap(Document doc) { _doc = doc; }
         public bool Contains(Definition d) => _map.ContainsKey(d);
-        public int Size => _map.Count;
 
         private static StorageType StorageOf(ForgeTypeId spec) =>
             spec == SpecTypeId.String.Text ? StorageType.String : spec == SpecTypeId.Boolean.YesNo ? StorageType.Integer : StorageType.Double;

@@ -145,8 +145,6 @@ namespace Autodesk.Revit.DB
     public class ParameterSet : IEnumerable
     {
         private readonly List<Parameter> _items = new List<Parameter>();
-        public int Size => _items.Count;
-        public bool IsEmpty => _items.Count == 0;
         public bool Insert(Parameter p) { if (_items.Contains(p)) return false; _items.Add(p); return true; }
         public bool Contains(Parameter p) => _items.Contains(p);
         public IEnumerator GetEnumerator() => _items.GetEnumerator();
@@ -204,7 +202,6 @@ namespace Autodesk.Revit.DB
             Document?.CheckModifiable();
             Entities[e.Schema.GUID] = e.Copy();
         }
-        public void DeleteEntity(Schema s) { Document?.CheckModifiable(); Entities.Remove(s.GUID); }
     }
 
     public class ElementType : Element { }
@@ -231,7 +228,6 @@ namespace Autodesk.Revit.DB
         public Document(ApplicationServices.Application app, string pathName) { Application = app; PathName = pathName; }
         public ApplicationServices.Application Application { get; }
         public string PathName { get; }
-        public string Title => System.IO.Path.GetFileNameWithoutExtension(PathName);
         public View ActiveView { get; set; }
         public ProjectInfo ProjectInformation { get; set; } = new ProjectInfo { Name = "Проект" };
         public bool IsModifiable => OpenTransaction != null;
@@ -340,7 +336,6 @@ namespace Autodesk.Revit.DB
         public Transaction(Document d, string name) { _doc = d; Name = name; }
         public string Name { get; private set; }
         public void SetName(string name) { Name = name; }
-        public TransactionStatus GetStatus() => _status;
         public FailureHandlingOptions GetFailureHandlingOptions() => _options;
         public void SetFailureHandlingOptions(FailureHandlingOptions o) { _options = o; }
         public TransactionStatus Start(string name) { Name = name; return Start(); }

@@ -69,7 +69,6 @@ namespace Autodesk.Revit.DB
         public Architecture.Room Room { get; set; }
         public Architecture.Room FromRoom { get; set; }
         public Architecture.Room ToRoom { get; set; }
-        public FamilySymbol Symbol => Document.GetElement(TypeId) as FamilySymbol;
     }
 
     public class Part : Element
@@ -212,12 +211,10 @@ namespace Autodesk.Revit.DB
         public FilteredElementCollector OfCategory(BuiltInCategory c) => WherePasses(new ElementCategoryFilter(c));
         public FilteredElementCollector OfClass(Type t) => WherePasses(new ElementClassFilter(t));
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsViewIndependent() => Where(e => !(e is View));
         public FilteredElementCollector WherePasses(ElementFilter f) => Where(f.Passes);
         public ICollection<ElementId> ToElementIds() => _items.Select(e => e.Id).ToList();
         public IList<Element> ToElements() => _items.ToList();
-        public Element FirstElement() => _items.FirstOrDefault();
         public IEnumerator<Element> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

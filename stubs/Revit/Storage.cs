@@ -16,7 +16,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal FieldBuilder(Field field) { Field = field; }
         internal Field Field { get; }
-        public FieldBuilder SetDocumentation(string text) => this;
     }
 
     public class Schema
@@ -29,7 +28,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public static Schema Lookup(Guid g) { lock (Registry) return Registry.TryGetValue(g, out var s) ? s : null; }
         internal static Schema Register(Schema s) { lock (Registry) { Registry[s.GUID] = s; return s; } }
         public Field GetField(string name) => Fields.TryGetValue(name, out var f) ? f : null;
-        public IList<Field> ListFields() => new List<Field>(Fields.Values);
     }
 
     public class SchemaBuilder
@@ -40,8 +38,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public SchemaBuilder(Guid g) { _guid = g; }
         public SchemaBuilder SetSchemaName(string n) { _name = n; return this; }
         public SchemaBuilder SetReadAccessLevel(AccessLevel a) => this;
-        public SchemaBuilder SetWriteAccessLevel(AccessLevel a) => this;
-        public SchemaBuilder SetVendorId(string id) => this;
         public FieldBuilder AddSimpleField(string n, Type t) { var f = new FieldBuilder(new Field(n, t)); _fields.Add(f); return f; }
 
         public Schema Finish()

@@ -13,7 +13,6 @@ namespace Autodesk.Revit.ApplicationServices
     public class ControlledApplication
     {
         public string VersionName { get; set; } = "2025";
-        public string VersionNumber => new string(VersionName.Where(char.IsDigit).ToArray());
         public string VersionBuild { get; set; } = "25.0.0.0";
     }
 
@@ -72,7 +71,7 @@ namespace Autodesk.Revit.UI
         private readonly IExternalEventHandler _handler;
         private ExternalEvent(IExternalEventHandler h) { _handler = h; }
         public static ExternalEvent Create(IExternalEventHandler h) => new ExternalEvent(h);
-        public bool IsPending => Raised.Contains(this);
+        private bool IsPending => Raised.Contains(this);
         public ExternalEventRequest Raise()
         {
             if (IsPending) return ExternalEventRequest.Pending;
@@ -131,9 +130,7 @@ namespace Autodesk.Revit.UI
 
     public class ContextualHelp
     {
-        public ContextualHelp(ContextualHelpType t, string path) { HelpType = t; HelpPath = path; }
-        public ContextualHelpType HelpType { get; }
-        public string HelpPath { get; }
+        public ContextualHelp(ContextualHelpType t, string path) { }
     }
 
     [Flags]
