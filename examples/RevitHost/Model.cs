@@ -114,6 +114,11 @@ namespace RevitHost
             var t = prop.PropertyType;
             if (t == typeof(ElementId)) prop.SetValue(element, new ElementId((long)value));
             else if (typeof(Element).IsAssignableFrom(t)) prop.SetValue(element, doc.GetElement(new ElementId((long)value)));
+            else if (t == typeof(Dictionary<ElementId, double>))
+            {
+                var target = (Dictionary<ElementId, double>)prop.GetValue(element);
+                foreach (var p in ((JObject)value).Properties()) target[new ElementId(long.Parse(p.Name))] = (double)p.Value;
+            }
             else if (t == typeof(List<ElementId>) || t == typeof(HashSet<ElementId>))
             {
                 var target = prop.GetValue(element);

@@ -123,7 +123,6 @@ namespace Autodesk.Revit.UI
         internal void RaiseIdling(UIApplication sender) => Idling?.Invoke(sender, new IdlingEventArgs());
         /// <summary>host: tells the add-in that the selection changed.</summary>
         public void RaiseSelectionChanged(UIApplication sender, ICollection<ElementId> ids) => SelectionChanged?.Invoke(sender, new SelectionChangedEventArgs(ids));
-        public void RaiseDialogBoxShowing(object sender, DialogBoxShowingEventArgs e) => DialogBoxShowing?.Invoke(sender, e);
     }
 
     public enum ContextualHelpType { None, Url, ChmFile, ContextId }
@@ -192,9 +191,8 @@ namespace Autodesk.Revit.UI.Selection
         private readonly Document _doc;
         private List<ElementId> _ids = new List<ElementId>();
         internal Selection(Document doc) { _doc = doc; }
-        public event EventHandler Changed;
         public ICollection<ElementId> GetElementIds() => _ids.ToList();
-        public void SetElementIds(ICollection<ElementId> ids) { _ids = ids.ToList(); Changed?.Invoke(this, EventArgs.Empty); }
+        public void SetElementIds(ICollection<ElementId> ids) { _ids = ids.ToList(); }
 
         public Reference PickObject(ObjectType t, string prompt)
         {
