@@ -184,11 +184,9 @@ namespace SOLMEREN
                         elemRequest = CollectParam(cD, el,Class1.Action.copy);
                         if (String.IsNullOrEmpty(elemRequest))
                         {
-                            // One element with no collected parameters ends the whole run: the
-                            // list comes back null and the transaction opened above is never
-                            // committed.
-                            list = null;
-                            return stringBuilder.Append(el.Id?.ToString() + ": нет параметров");
+                            // The element is reported and skipped; the others are still checked.
+                            stringBuilder.Append(el.Id?.ToString() + ": нет параметров");
+                            continue;
                         }
                         foreach (ParametersExample par in this.parametersExample)
                         {

@@ -21,8 +21,6 @@ namespace SOLMEREN.Tests
         {
             var model = Cad.Building;
             var elements = (JArray)model["Elements"];
-            // Duplicating over a category stops at the first element without the parameters the property names.
-            elements.Single(e => (long)e["Id"] == 108)["Parameters"] = JObject.FromObject(Volume);
             elements.Add(Cad.Element(38, "WallType", "OST_Walls", "Стена 380"));
             elements.Add(Cad.Element(120, "Wall", "OST_Walls", "Стена 380", new { Type = 38 }));
             elements.Add(Cad.Element(35, "FamilySymbol", "OST_StructuralColumns", "Колонна 400x400"));
@@ -98,8 +96,10 @@ namespace SOLMEREN.Tests
             cad.Select(121);
             TaskDialog.Answers.Enqueue("Yes");
             cad.Run("CopyProperty", "Да");
-            // The category pass checks each element and tags the text with its id.
+            // The category pass checks each element and tags the text with its id; an element
+            // without the parameters the property names (108) is reported and skipped.
             Assert.Equal(WallProperty + "*#123#@", cad.Property(123));
+            Assert.Equal("", cad.Property(108));
 
             var marked = new Cad(TwoTypes());
             marked.Assign("@@@", 101);
