@@ -145,7 +145,9 @@ static char *kb_lookup(const char *type)
         if (!tab || line[0] == '#') continue;
         *tab = 0;
         tab[strcspn(tab + 1, "\r\n") + 1] = 0;
-        if (!strcmp(line, type)) found = strdup(tab + 1);
+        /* The type itself, or the type followed by more words ("Составные стены  ID=104"). */
+        size_t n = strlen(line);
+        if (!strncmp(line, type, n) && (type[n] == 0 || type[n] == ' ')) found = strdup(tab + 1);
     }
     fclose(f);
     return found;
