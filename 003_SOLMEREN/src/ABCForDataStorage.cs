@@ -11,7 +11,16 @@ namespace SOLMEREN
     /// </summary>
     class ABCForDataStorage
     {
-        private Guid schemaId = new Guid("B07083CD-BB06-47AC-88E0-717D5412F910");
+        private readonly Guid schemaId;
+        private readonly string schemaName;
+
+        public ABCForDataStorage() : this(new Guid("B07083CD-BB06-47AC-88E0-717D5412F910"), "ABC") { }
+
+        protected ABCForDataStorage(Guid schemaId, string schemaName)
+        {
+            this.schemaId = schemaId;
+            this.schemaName = schemaName;
+        }
 
         public Schema GetABC()
         {
@@ -19,7 +28,7 @@ namespace SOLMEREN
             if (schema == null)
             {
                 SchemaBuilder schemaBuilder = new SchemaBuilder(schemaId);
-                schemaBuilder.SetSchemaName("ABC")
+                schemaBuilder.SetSchemaName(schemaName)
                              .AddSimpleField("ABC", typeof(string));
                 schema = schemaBuilder.Finish();
             }
@@ -48,7 +57,7 @@ namespace SOLMEREN
         }
 
         /// <summary>
-        /// Returns an empty string when the element has no estimate-property entity.
+        /// Returns an empty string for no element or when it has no estimate-property entity.
         /// </summary>
         public string GetTextABC(Element elem)
         {

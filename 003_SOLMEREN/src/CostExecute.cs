@@ -19,8 +19,6 @@ namespace SOLMEREN
     [Regeneration(RegenerationOption.Manual)]
     public class CostExecute : IExternalCommand
     {
-        public static readonly Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
-
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             Document doc = commandData.Application.ActiveUIDocument.Document;
@@ -51,9 +49,9 @@ namespace SOLMEREN
                 {
                     Element el = doc.GetElement(new ElementId(cost.Key));
                     if (el == null || el.Category == null) continue;
-                    if (el.get_Parameter(guidCost) == null)
+                    if (el.get_Parameter(SetABCMain.guidCost) == null)
                         setABC.InsertParametrABCforTrans(setABC.InsertPropertyCost(el, commandData, out InstanceBinding binding), binding, doc);
-                    Parameter parameter = el.get_Parameter(guidCost);
+                    Parameter parameter = el.get_Parameter(SetABCMain.guidCost);
                     if (parameter != null && parameter.Set(cost.Value)) set.Add(el.Id);
                 }
                 t.Commit();
@@ -85,7 +83,7 @@ namespace SOLMEREN
                 if (dialog.Show() != TaskDialogResult.Yes) return Result.Cancelled;
                 scope = new FilteredElementCollector(doc).WhereElementIsNotElementType().ToElements();
             }
-            List<Parameter> costs = scope.Select(e => e.get_Parameter(CostExecute.guidCost)).Where(p => p != null && p.AsDouble() != 0).ToList();
+            List<Parameter> costs = scope.Select(e => e.get_Parameter(SetABCMain.guidCost)).Where(p => p != null && p.AsDouble() != 0).ToList();
             using (Transaction t = new Transaction(doc, "Очистка сметной стоимости"))
             {
                 t.Start();

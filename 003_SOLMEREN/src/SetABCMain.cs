@@ -53,7 +53,7 @@ namespace SOLMEREN
         private const string kSharedParamsGroupABC = "ABC_Parameters";
         private const string kSharedParams = "АВС";
         private static readonly Guid guidABC = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
-        private static readonly Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+        internal static readonly Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
 
         /// <summary>
         /// The definition of the estimate-property shared parameter, from the add-in's own
