@@ -86,22 +86,6 @@ namespace SOLMEREN
         }
     }
 
-    /// <summary>
-    /// Расчёт LOD: every element with its parameters (ELOD.CreateXML) to the file the connector's
-    /// save dialog answers.
-    /// </summary>
-    [Transaction(TransactionMode.Manual)]
-    [Regeneration(RegenerationOption.Manual)]
-    public class LoadAllElementsParametersXML : IExternalCommand
-    {
-        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
-        {
-            if (!ExportAlias.ABC_SHOW_SAVE_DIALOG("xml", out System.IntPtr output)) return Result.Cancelled;
-            new ELOD().CreateXML(commandData, System.Runtime.InteropServices.Marshal.PtrToStringAuto(output), false);
-            return Result.Succeeded;
-        }
-    }
-
     internal static class WBS
     {
         public static Result Store(Document doc, IList<ElementId> ids, string codes)
