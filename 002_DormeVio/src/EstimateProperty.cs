@@ -116,13 +116,6 @@ namespace DormeVio
             bool c = point.ReWritePropertyCopyFileProject(abcObject, out elIdList, out stGuids, out val, out carArm, out withSelect);
             if (c == true)
             {
-                // The project file is written before the user is asked to confirm, so answering No
-                // below does not undo the save.
-                Utils.SaveTextToJson(path, val);
-                if (carArm == "1")
-                {
-                    point.SetElementWithSource(stGuids, abcObject.elemIfcGuidS);
-                }
                 modelStorage = GetModelStorage(modelViewer.ModelId);
                 mv = modelViewer.ModelVersion;
                 // The list also holds the source element, so the number shown is one less than its
@@ -135,6 +128,12 @@ namespace DormeVio
                 }
                 else
                     MessageBox.Show("Элементов, подходящих для дублирования не найдено");
+                // The project file is written only once the user has confirmed.
+                Utils.SaveTextToJson(path, val);
+                if (carArm == "1")
+                {
+                    point.SetElementWithSource(stGuids, abcObject.elemIfcGuidS);
+                }
 
                 if (withSelect == "1")
                 {

@@ -180,6 +180,9 @@ namespace DormeVio.Tests
             var v = new Viewer();
             v.Select("Стена 1");
             v.Click("Сметное свойство/Назначить сметное свойство");
+            var project = File.ReadAllText(v.ProjectPath);
+            Assert.Contains("продублировано на 2", v.Click("Сметное свойство/Дублировать сметное свойство", "No").Last());
+            Assert.Equal(project, File.ReadAllText(v.ProjectPath));
             v.Click("Сметное свойство/Дублировать сметное свойство");
             Assert.Equal(v.Property("Стена 1"), v.Property("Стена 3"));
             Assert.Null(v.Property("Плита 1"));
