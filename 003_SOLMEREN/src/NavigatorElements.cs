@@ -21,6 +21,7 @@ namespace SOLMEREN
             EventABC handlerABC = new EventABC();
             NavigatorForm form = new NavigatorForm(commandData, ExternalEvent.Create(handler), handler, handlerCollect,
                 ExternalEvent.Create(handlerCollect), ExternalEvent.Create(handlerABC), handlerABC);
+            handler.form = form;
             handlerCollect.form = form;
             CopyProperty.onCount += form.InsertFromCopy;
             CopyProperty.onCountCost += form.InsertCost;

@@ -42,18 +42,22 @@ namespace SOLMEREN
     }
 
     /// <summary>
-    /// Runs the assign command on the requested elements, as if they were selected.
+    /// Runs the assign command on the requested elements, as if they were selected, and shows the
+    /// stored property in the navigator's rows.
     /// </summary>
     public class ExternalEventMy : IExternalEventHandler
     {
         public ElementExternalEvent request;
+        public NavigatorForm form;
 
         public void Execute(UIApplication app)
         {
             if (request == null) return;
             app.ActiveUIDocument.Selection.SetElementIds(request.listId);
             string message = string.Empty;
-            new PropSOLMEREN().Execute(request.cmdData, ref message, new ElementSet());
+            if (new PropSOLMEREN().Execute(request.cmdData, ref message, new ElementSet()) != Result.Succeeded || form == null || form.IsDisposed) return;
+            Document doc = app.ActiveUIDocument.Document;
+            form.InsertFromCopy(request.listId, Class1.GetStringParameterABC(doc.GetElement(request.listId[0])), doc);
         }
 
         public string GetName() { return "Назначить сметное свойство"; }
