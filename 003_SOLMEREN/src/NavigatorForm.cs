@@ -122,6 +122,7 @@ public class NavigatorForm : System.Windows.Forms.Form
         treeListView.MouseClick += TreeListView_MouseClick;
 
         this.FormClosing += this.NavigatorForm_FormClosing;
+        this.FormClosed += (s, e) => formCreate = false;
        
     
         uiapp.Idling += this.revitApp_Idling;
@@ -145,7 +146,6 @@ public class NavigatorForm : System.Windows.Forms.Form
     {
         try
         {
-            formCreate = false;
             // Invoke throws when nothing is subscribed to FormClos. The catch then asks the same
             // question, so the close prompt appears either way.
             FormClos.Invoke();

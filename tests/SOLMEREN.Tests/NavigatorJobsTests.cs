@@ -47,6 +47,12 @@ namespace SOLMEREN.Tests
             var walls = Flatten(form.treeListView.Roots.Cast<NavigatorForm.Node>()).First(n => n.Name == "Стены");
             Assert.Equal(2, walls.Column1);
             Assert.Equal("+", Row(form, 101).ABC);
+            // Answered No at the close prompt, it stays the one navigator.
+            Cad.Dialogs.Answers.Enqueue("No");
+            form.Close();
+            Assert.True(NavigatorForm.formCreate);
+            cad.Run("NavigatorElements");
+            Assert.Single(Application.OpenForms.OfType<NavigatorForm>());
             CloseAll(cad);
             Assert.False(NavigatorForm.formCreate);
         }
@@ -71,6 +77,14 @@ namespace SOLMEREN.Tests
             cad.Session.Pump();
             Assert.Equal("", cad.Property(101));
             Assert.Equal("", Row(form, 101).ABC);
+
+            // Назначить сметное свойство from a floor's menu shows the stored property in its row.
+            Click(form, Row(form, 107), MouseButtons.Left);
+            Click(form, Row(form, 107), MouseButtons.Right);
+            form.treeListView.ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Назначить сметное свойство").PerformClick();
+            cad.Session.Pump();
+            Assert.NotEqual("", cad.Property(107));
+            Assert.Equal("+", Row(form, 107).ABC);
 
             CloseAll(cad);
             cad.Assign("@@@", 107);
