@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Ascon.Pilot.Themes;
 using PilotStandIn;
 
@@ -17,6 +19,9 @@ namespace PilotHost
         [STAThread]
         public static int Main(string[] args)
         {
+            // The program's users run it under Russian regional settings (decimal comma, space
+            // between thousands), whatever this machine's LANG.
+            CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
             // The plug-in finds its settings beside itself through CodeBase.Substring(8), which drops
             // the leading '/' of a Unix path: run from the root so that the path still resolves.
             // The connector's save dialog answers in the folder the host was started from.

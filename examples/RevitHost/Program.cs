@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using PilotHost;
@@ -24,6 +26,9 @@ namespace RevitHost
         [STAThread]
         public static int Main(string[] args)
         {
+            // The program's users run it under Russian regional settings (decimal comma, space
+            // between thousands), whatever this machine's LANG.
+            CultureInfo.DefaultThreadCurrentCulture = Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CONNECTOR_SAVE_DIR")))
                 Environment.SetEnvironmentVariable("CONNECTOR_SAVE_DIR", Directory.GetCurrentDirectory());
             // The add-in finds its folder from CodeBase with Substring(6), which drops the leading '/'
