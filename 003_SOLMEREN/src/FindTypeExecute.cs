@@ -58,10 +58,8 @@ namespace SOLMEREN
 					shownewFormEvent();
 				}
 				// Showing the form with the Revit handle as owner keeps the modeless window above
-				// Revit. A process without a main window (the handle is 0, as under Mono) shows it
-				// unowned.
-				if (hwndRevit.Handle != IntPtr.Zero) formType.Show(hwndRevit);
-				else formType.Show();
+				// Revit.
+				hwndRevit.Show(formType);
 			}
 
 			return Result.Succeeded;

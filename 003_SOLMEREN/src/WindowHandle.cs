@@ -25,14 +25,21 @@ namespace SOLMEREN
         }
 
         /// <summary>
-        /// Shows a modeless window owned by the program's main window; a process without one (the
-        /// handle is 0, as under Mono) shows it unowned.
+        /// Shows a modeless window owned by this window; with a handle of 0 (a process without a
+        /// main window, as under Mono) it shows unowned.
+        /// </summary>
+        public void Show(Form form)
+        {
+            if (_hwnd != IntPtr.Zero) form.Show(this);
+            else form.Show();
+        }
+
+        /// <summary>
+        /// Shows a modeless window owned by the program's main window.
         /// </summary>
         public static void ShowOwned(Form form)
         {
-            IntPtr main = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
-            if (main != IntPtr.Zero) form.Show(new WindowHandle(main));
-            else form.Show();
+            new WindowHandle(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle).Show(form);
         }
     }
 }
