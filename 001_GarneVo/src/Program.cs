@@ -123,10 +123,12 @@ namespace GarneVo
                                         bool removeFromLayer = false;
                                         if (jsonData.TryGetValue("removeFromLayer", out var removeFromLayerObj))
                                         {
-                                            // With Dictionary<string, object> a JSON true arrives
-                                            // as JsonElement, not bool, so this branch and the
-                                            // string branch do not match a JSON boolean;
-                                            // removeFromLayer then stays false.
+                                            // With Dictionary<string, object> a JSON value arrives
+                                            // as JsonElement: a boolean or a string is taken out of it.
+                                            if (removeFromLayerObj is JsonElement removeFlagJson)
+                                            {
+                                                removeFromLayerObj = removeFlagJson.ValueKind == JsonValueKind.String ? removeFlagJson.GetString() : (object)(removeFlagJson.ValueKind == JsonValueKind.True);
+                                            }
                                             if (removeFromLayerObj is bool removeFlag)
                                             {
                                                 removeFromLayer = removeFlag;
