@@ -933,7 +933,7 @@ namespace DormeVio
                 catch (Exception ex)
                 {
                     double Value1 = 0;
-                    string Value2 = prop.Value as string;
+                    string Value2 = prop.Value?.ToString();
                     if (string.IsNullOrEmpty(Value2))
                     {
                         return string.Empty;
@@ -987,7 +987,8 @@ namespace DormeVio
             elemIfcGuidS = ifcGuid;
             string[] nameNeedParameters = new string[] { "высота" };
             parameters = GetParameterElement(nameNeedParameters);//вызов этого метода формирует нужные параметры
-            parentIfcGuidSAPI = Utils.compressGUID_wstr(elem.ParentId.ElementId.ToString());
+            if (elem.ParentId != null)
+                parentIfcGuidSAPI = Utils.compressGUID_wstr(elem.ParentId.ElementId.ToString());
             int i = 0;
             var el = elem;
             //код для поиска родителя этажа
@@ -1680,7 +1681,7 @@ namespace DormeVio
                     isPause = true;
                     break;
 
-                case "ifcbuildingrlementproxy":
+                case "ifcbuildingelementproxy":
                     string[] nameParameter = new string[] { "netsurfacearea" };
                     string[] nameNeedParametersArea = listUserParameters.Concat(nameParameter).ToArray();//формируем список необходимых параметров
                     parameters = GetParameterElement(nameNeedParametersArea);
@@ -1759,7 +1760,8 @@ namespace DormeVio
                             }
                         }
                     }
-                    if (sum != 0)
+                    // GetParameterElement has added the volume already when nameType is the assembly.
+                    if (sum != 0 && GetDigitalParameter("Объем") == -1)
                     {
                         AddParameterToElement("Объем", sum.ToString());
                     }
@@ -1771,8 +1773,8 @@ namespace DormeVio
                     parameters = GetParameterElementRebar(nameParameterReinforcingBar);
                     break;
             }//switch (typeElement) {
-            // elem.ParentId is dereferenced for every type, so elem must have a parent here.
-            parentIfcGuidSAPI = Utils.compressGUID_wstr(elem.ParentId.ElementId.ToString());
+            if (elem.ParentId != null)
+                parentIfcGuidSAPI = Utils.compressGUID_wstr(elem.ParentId.ElementId.ToString());
             if (isPause)
             {
                 //значения родительских объектов

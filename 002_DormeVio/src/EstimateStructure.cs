@@ -38,8 +38,8 @@ namespace DormeVio
         /// <param name="modelViewer"></param>
         public void SetElement(IModelViewer modelViewer, PluginIni iniPlugin)
         {
-            // Declared outside the try so it holds the last value read if a step fails, but the
-            // catch does nothing with it.
+            // Declared outside the try so it holds the last value read if a step fails; the catch
+            // shows the error.
             string xmlOld = string.Empty;
             try
             {
@@ -140,6 +140,7 @@ namespace DormeVio
             }
             catch (Exception e)
             {
+                System.Windows.Forms.MessageBox.Show(e.Message, "АВС");
             }
         }
 
@@ -198,7 +199,8 @@ namespace DormeVio
                 {
                     string id_str = Utils.compressGUID_wstr(id.ElementId.ToString());
                     /*из сметной структуры удалить элемент*/
-                    if(RemoveElement(xmlDoc, id_str, out xmlOutput))
+                    string xmlBefore = xmlDoc.OuterXml;
+                    if(RemoveElement(xmlDoc, id_str, out xmlOutput) && xmlOutput.OuterXml != xmlBefore)
                     {
                         count++;
                     }
@@ -232,6 +234,7 @@ namespace DormeVio
             }
             catch (Exception e)
             {
+                System.Windows.Forms.MessageBox.Show(e.Message, "АВС");
             }
         }
 
@@ -309,6 +312,7 @@ namespace DormeVio
             }
             catch (Exception e)
             {
+                System.Windows.Forms.MessageBox.Show(e.Message, "АВС");
             }
         }
 

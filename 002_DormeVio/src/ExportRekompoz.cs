@@ -108,6 +108,7 @@ namespace DormeVio
                             Item element = new Item();
                             if (string.IsNullOrEmpty(propItem)) continue;
                             catchValue = ReplaceNameParameterToValue(propItem, item, listJSonElementsCommon);
+                            if (string.IsNullOrEmpty(catchValue)) continue;
                             element.Code = "?" + catchValue;
                             element.Id = item.IdIFC;
                             element.IFC_Guid = item.IdIFC;
@@ -127,6 +128,7 @@ namespace DormeVio
                             // elements; only IfcReinforcingBar elements export them.
                             if (propItem.Contains("Арматурный стержень")) continue;
                             catchValue = ReplaceNameParameterToValue(propItem, item, listJSonElementsCommon);
+                            if (string.IsNullOrEmpty(catchValue)) continue;
                             element.Code = "?" + catchValue;
                             element.Id = item.IdIFC;
                             element.IFC_Guid = item.IdIFC;
@@ -188,12 +190,13 @@ namespace DormeVio
                 modelIdS = modelViewer.ModelId.ToString();
                 modelStorage = GetModelStorage(modelId);
                 mv = modelViewer.ModelVersion;
-                // If GetModelStorage returns null this line throws, and the empty catch below
-                // swallows it.
+                // If GetModelStorage returns null this line throws, and the catch below shows it.
                 modelStorage.Loaded += new EventHandler(MlStorage_Loaded);
             }
-            catch (Exception)
-            { }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message, "Сметная система АВС");
+            }
         }
 
         public void Create()
@@ -270,7 +273,7 @@ namespace DormeVio
                         while (propEstim.Contains("RVT_" + parameterName + ".["))
                         {
                             //Выполняем только с парметрами из найденных списков параметров
-                            if ((codeIndex = propEstim.IndexOf("RVT_" + parameterName + ".[", codeIndex)) > 0)
+                            if ((codeIndex = propEstim.IndexOf("RVT_" + parameterName + ".[", codeIndex)) >= 0)
                             {
                                 int valueIndex = codeIndex + ("RVT_" + parameterName + ".").Length - 1;
                                 int valueIndex2 = propEstim.IndexOf("'", valueIndex);
@@ -316,7 +319,8 @@ namespace DormeVio
                     }
                 }
                 // On the last parameter any "RVT_" still left means the formula names a parameter
-                // the element lacks; the whole item is dropped by returning an empty string.
+                // the element lacks; the user is told, and the item is dropped by returning an
+                // empty string.
                 if (count == (archParamList.Count - 1))
                 {
                     if (propEstim.Contains("RVT_"))
@@ -328,6 +332,7 @@ namespace DormeVio
                             listElem = listElem.Substring(0, cod);
                             listMessage = listMessage + "\nОтсутствует параметр: " + listElem;
                         }
+                        MessageBox.Show(name + listMessage, "Сметная система АВС");
                         return string.Empty;
                     }
                 }

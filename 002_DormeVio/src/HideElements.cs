@@ -325,6 +325,8 @@ namespace DormeVio
             ProjectABC project = new ProjectABC();
             project.Create(modelViewer, false,iniPlugin);
             model = project.GetModelJsonFromFileProject();
+            if (model == null)
+                return;
             IsolateWithABC();   
         }
       

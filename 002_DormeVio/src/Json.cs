@@ -90,7 +90,7 @@ namespace DormeVio
                 eTJm.Type = elem.nameType;
                 if (!string.IsNullOrEmpty(iGuids))
                     eTJm.EstimateProperties = iGuids.Trim();
-                else if (!string.IsNullOrEmpty(elem.parametersEstimate))
+                else if (!string.IsNullOrEmpty(elem.parametersEstimate) && elem.parametersEstimate != "@@@")
                     eTJm.EstimateProperties = elem.parametersEstimate.Trim();
                 if (string.IsNullOrEmpty(nameMaterial))
                 {

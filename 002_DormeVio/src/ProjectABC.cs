@@ -405,6 +405,9 @@ namespace DormeVio
                     catch (FileNotFoundException)
                     {
                     }
+                    catch (DirectoryNotFoundException)
+                    {
+                    }
                 }
 
                 string error = string.Empty;
@@ -1000,10 +1003,7 @@ namespace DormeVio
                             abcElem = new AbcObject();
                             abcElem.elemIfcGuidS = elJ.parentIfcGuid;
 
-                            // Only the assembly branch updates ifcGuidS; for a rebar redirect
-                            // ifcGuidS still holds the rebar guid, so the "#guid#" replacement
-                            // below uses that.
-                            parentIfcGuidS = abcElem.elemIfcGuidS;
+                            ifcGuidS = abcElem.elemIfcGuidS;
                         }
                     }
                     else
@@ -1189,7 +1189,7 @@ namespace DormeVio
 
                 if (needRebarRec)
                 {
-                    if (elJ.nameType.ToLower() == "ifcreinforcingbar")
+                    if (elJ.nameType?.ToLower() == "ifcreinforcingbar")
                     {
                         // listIfcForStruct grows inside this loop, so a bar whose parent was added
                         // earlier in the same pass also matches.

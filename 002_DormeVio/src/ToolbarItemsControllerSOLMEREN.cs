@@ -140,7 +140,7 @@ namespace DormeVio
             add.OnClick = () => projectSolmeren.Canal();
 
             ((IToolbarManager)menu).AddSeparator(11);
-            add = ((IToolbarManager)menu).AddToolbarButtonItem(10);
+            add = ((IToolbarManager)menu).AddToolbarButtonItem(12);
             add.Title = $"Продукты АВС";
             add.IsEnabled = true;
             add.OnClick = () => projectSolmeren.Producte();

@@ -17,6 +17,13 @@ namespace DormeVio.Tests
         }
 
         [Fact]
+        public void AnElementMarkedAssignedIsSentWithoutAnEstimateProperty()
+        {
+            var marked = new AbcObject { name = "Стена 1", nameType = "IfcWall", parametersEstimate = "@@@", elemIfcGuidS = "2QhnJx83DQOe_I5jHtYWX$" };
+            Assert.DoesNotContain("@@@", new JSON().GetJsonWithRebar(marked, new Dictionary<string, string>(), false));
+        }
+
+        [Fact]
         public void IniKeysRoundTripPerSectionAndDelete()
         {
             var path = Path.GetTempFileName();

@@ -88,6 +88,30 @@ namespace DormeVio.Tests
             (string)Project["elements"].First(e => Utils.FromBase64((string)e["Name"]) == name)["estimProperty"];
 
         public string Structure => Utils.FromBase64((string)Project["EstimateStructure"] ?? "");
+
+        /// <summary>Changes the project file as a user's earlier work or an older file left it.</summary>
+        public void EditProject(Action<JObject> change)
+        {
+            var project = Project;
+            change(project);
+            File.WriteAllText(ProjectPath, project.ToString());
+        }
+
+        public static JToken Element(JObject project, string name) =>
+            project["elements"].First(e => Utils.FromBase64((string)e["Name"]) == name);
+
+        /// <summary>A copy of a model file with a change made to it.</summary>
+        public static string ModelWith(string model, Action<JObject> change)
+        {
+            var json = JObject.Parse(File.ReadAllText(Path.Combine(Bin, model)));
+            change(json);
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(path, json.ToString());
+            return path;
+        }
+
+        public static JToken ModelElement(JObject model, string name) =>
+            model["Parts"].SelectMany(p => p["Elements"]).First(e => (string)e["Name"] == name);
     }
 
     public class ToolbarJobsTests
@@ -128,6 +152,21 @@ namespace DormeVio.Tests
             var shown = v.Click("Настройки/Версия плагина");
             Assert.Contains("Путь к сметной системе АВС: " + v.Dir, shown[0]);
             Assert.Contains("Путь к файлу проекта: " + v.ProjectPath, shown[0]);
+            // A boolean property is kept, as a number.
+            Assert.Contains(Viewer.Element(v.Project, "Стена 1")["parametersList"], p => (string)p["name"] == "IsExternal" && Utils.FromBase64((string)p["value"]) == "1");
+        }
+
+        [Fact]
+        public void CreateKeepsAnElementWithoutParentAndForgetsAProjectInAFolderThatIsGone()
+        {
+            var v = new Viewer(Viewer.ModelWith("sample-model.json", m => Viewer.ModelElement(m, "Колонна 1")["Parent"] = null));
+            Assert.Equal(11, v.Project["elements"].Count());
+            var ini = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "configABC_Project.ini");
+            File.WriteAllText(ini, File.ReadAllText(ini).Replace(v.ProjectPath, Path.Combine(v.Dir, "gone", "estimate.json")));
+            File.Delete(v.ProjectPath);
+            v.Click("Настройки/Создать");
+            Assert.True(File.Exists(v.ProjectPath));
+            Assert.Contains(v.ProjectPath, File.ReadAllText(ini));
         }
 
         [Fact]
@@ -192,6 +231,24 @@ namespace DormeVio.Tests
         }
 
         [Fact]
+        public void DuplicateFromABarCopiesItsHostsPropertyWithTheTargetsGuid()
+        {
+            var v = new Viewer(Viewer.ModelWith("sample-model.json", m => Viewer.ModelElement(m, "Колонна 1")["Type"] = "IfcBeam"));
+            string beam = Utils.compressGUID_wstr(v.Id("Балка 1").ElementId.ToString());
+            string column = Utils.compressGUID_wstr(v.Id("Колонна 1").ElementId.ToString());
+            v.EditProject(p =>
+            {
+                Viewer.Element(p, "Балка 1")["estimProperty"] = "?ФЕР06-01-001-22*RVT_Объем'#" + beam + "#?ФЕР06-01-015-01*Арматурный стержень:Ø12 A400#";
+                // An element of an older file without a type.
+                Viewer.Element(p, "Плита 1")["nameType"] = null;
+            });
+            v.Select("Арматурный стержень:Ø12");
+            v.Click("Сметное свойство/Дублировать сметное свойство");
+            Assert.Contains("#" + column + "#", v.Property("Колонна 1"));
+            Assert.Contains("#" + beam + "#", v.Property("Балка 1"));
+        }
+
+        [Fact]
         public void DeleteViewAndMarkAssigned()
         {
             var v = new Viewer();
@@ -221,6 +278,12 @@ namespace DormeVio.Tests
             Assert.Equal(new[] { "Стена 1" }, v.Hidden);
             v.Click("Показать элементы/Отобразить скрытые АВС");
             Assert.Empty(v.Hidden);
+
+            // A piece naming a parameter the element lacks is reported and left out.
+            v.EditProject(p => Viewer.Element(p, "Стена 1")["estimProperty"] += "?ФЕР08-02-002-01*RVT_Нет'");
+            Assert.Contains(v.Click("Сметное свойство/Экспорт в АВС-Рекомпозитор"), d => d.Contains("Отсутствует параметр: Нет"));
+            xml.Load(Path.Combine(v.Dir, "estimate.rcfp"));
+            Assert.Equal(1, xml.SelectNodes("//Item").Count);
         }
 
         [Fact]
@@ -239,6 +302,17 @@ namespace DormeVio.Tests
             Assert.Contains("Раздел 1", v.Structure);
             v.Click("Сметная структура/Очистить сметную структуру", "Yes");
             Assert.DoesNotContain("Value=", v.Structure);
+        }
+
+        [Fact]
+        public void AMalformedStoredStructureIsReportedByTheStructureJobsAndTheExport()
+        {
+            var v = new Viewer();
+            v.Select("Стена 1");
+            v.Click("Сметное свойство/Назначить сметное свойство");
+            v.EditProject(p => p["EstimateStructure"] = Utils.ToBase64("<Root><EstimateInformation>"));
+            foreach (var job in new[] { "Сметная структура/Назначить раздел", "Сметная структура/Удалить элемент из структуры", "Сметная структура/Очистить сметную структуру", "Сметное свойство/Экспорт в АВС-Рекомпозитор" })
+                Assert.Contains(v.Click(job), d => d.Contains("EstimateInformation"));
         }
 
         [Fact]
@@ -273,6 +347,11 @@ namespace DormeVio.Tests
             v.Click("Сметное свойство/Назначить сметное свойство");
             v.Click("Показать элементы/Изолировать назначенные");
             Assert.Equal(new[] { "Колонна 1" }, v.Names(v.Tab.Viewer.Isolated));
+            // An unreadable project file isolates nothing.
+            File.WriteAllText(v.ProjectPath, "");
+            v.Click("Показать элементы/Отобразить скрытые");
+            v.Click("Показать элементы/Изолировать назначенные");
+            Assert.Null(v.Tab.Viewer.Isolated);
         }
 
         [Fact]
