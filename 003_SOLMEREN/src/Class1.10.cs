@@ -369,7 +369,8 @@ namespace SOLMEREN
                     // element. The method must therefore be called with no transaction open.
                     var tr = new Autodesk.Revit.DB.Transaction(doc, "Восстановление свойста АВС");
                     tr.Start();
-                    paramABC.Set(resStr);
+                    // An element of a category without the parameter has nothing to restore.
+                    paramABC?.Set(resStr);
                     var status = tr.Commit();
                 }
                 strBuild.Append("\n" + cat.Name);
@@ -525,9 +526,9 @@ namespace SOLMEREN
             System.Text.StringBuilder strBuild = new System.Text.StringBuilder();
             double a = 0.0;
             double b = 0.0;
-            // setWall is a deferred query, so each foreach below runs the collectors and
-            // FindWindowDoorInWall again against the document as it is at that moment.
-            var setWall = wallsI.Union(wallsII);
+            // The walls are listed before the insert is deleted, since afterwards it is in none of
+            // them.
+            var setWall = wallsI.Union(wallsII).ToList();
             foreach (var m in setWall)
             {
                 a = a + m.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
@@ -538,13 +539,19 @@ namespace SOLMEREN
             // document with no other transaction open.
             var tr = new Autodesk.Revit.DB.Transaction(doc, "Площадь проема");
             tr.Start();
-            doc.Delete(elem.Id);
-            doc.Regenerate();
-            foreach (var m in setWall)
+            try
             {
-                b = b + m.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
+                doc.Delete(elem.Id);
+                doc.Regenerate();
+                foreach (var m in setWall)
+                {
+                    b = b + m.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
+                }
             }
-            tr.RollBack();
+            finally
+            {
+                tr.RollBack();
+            }
             // Both sums cover every Wall or FaceWall whose inserts include the element. They are
             // in internal units (square feet), so the difference is the area the opening took out
             // of those walls.

@@ -246,7 +246,7 @@ namespace SOLMEREN
                     if (tStr.Contains("{делить}"))
                     {
                         var splitParam = tStr.Replace("{делить}", "").Replace("{сумма}","");
-                        return string.Empty;
+                        return splitParam;
                     }
                 }
                 return result;

@@ -226,8 +226,8 @@ namespace SOLMEREN
                     // Results are '?'-prefixed segments. A material name, when present, follows
                     // '$'.
                     res += '?' + out_str;
-                    // Err is replaced by err_loc, which stays empty on this path.
-                    Err = err_loc;
+                    // The member reader's error stays in Err.
+                    Err += err_loc;
                     return res;
 
 
@@ -452,16 +452,15 @@ namespace SOLMEREN
             // then throw, so callers need elements with model geometry.
             GeometryElement geoms = elem.get_Geometry(opt);
 
-            // Each solid overwrites deltaZ, so the result is the height of the last solid that has
-            // edge points, not the combined height.
+            // The points of every solid are gathered, so the height is the whole element's.
+            List<double> ll = new List<double>();
+            List<double> ll2 = new List<double>();
+            List<double> ll3 = new List<double>();
             foreach (GeometryObject geom in geoms)
             {
                 Solid gSolid = geom as Solid;                       //Trying to get the geometry of a solid
                 if (null != gSolid)                                 //If we successfully received
                 {
-                    List<double> ll = new List<double>();
-                    List<double> ll2 = new List<double>();
-                    List<double> ll3 = new List<double>();
 
                     foreach (Edge f in gSolid.Edges)                //Getting all types of edges on our shape
                     {
@@ -492,9 +491,6 @@ namespace SOLMEREN
                     {
                         continue;
                     }
-                    ll.Clear();
-                    ll2.Clear();
-                    ll3.Clear();
 
                 }
                 else if (null == gSolid)
@@ -523,9 +519,6 @@ namespace SOLMEREN
                             else
                             if (null != gSolidss)                                 //If we successfully received
                             {
-                                List<double> ll = new List<double>();
-                                List<double> ll2 = new List<double>();
-                                List<double> ll3 = new List<double>();
 
                                 foreach (Edge f in gSolidss.Edges)                //Getting all types of edges on our shape
                                 {
@@ -554,9 +547,6 @@ namespace SOLMEREN
                                 {
                                     continue;
                                 }
-                                ll.Clear();
-                                ll2.Clear();
-                                ll3.Clear();
 
                             }
                             else if (null == gSolidss)

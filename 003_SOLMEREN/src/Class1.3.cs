@@ -35,20 +35,19 @@ namespace SOLMEREN
             Options options = new Options();
             var geomElem = elem.get_Geometry(options);
             var summCountEdges = new List<Double>();
+            // The points of every solid are gathered, so the extent is the whole element's.
+            var xE = new List<double>();
+            var yE = new List<double>();
+            var zE = new List<double>();
 
 
 
-            // Each solid overwrites the deltas, so when several solids are present the result
-            // comes from the last solid that has edges, not the largest one.
             foreach (var geomObj in geomElem)
             {
                 Solid geomSolid = geomObj as Solid;
 
                 if (null != geomSolid)
                 {
-                    var xE = new List<double>();
-                    var yE = new List<double>();
-                    var zE = new List<double>();
 
                     foreach (Edge geomEdge in geomSolid.Edges)
                     {
@@ -78,7 +77,6 @@ namespace SOLMEREN
                     }
                     else if (zE.Count == 0) continue;
 
-                    zE.Clear(); xE.Clear(); yE.Clear();
                 }
                 else if (null == geomSolid) continue;           
             }
@@ -108,9 +106,6 @@ namespace SOLMEREN
                             }
                             if (null != geomSolid)
                             {
-                                var xE = new List<double>();
-                                var yE = new List<double>();
-                                var zE = new List<double>();
 
                                 foreach (Edge geomEdge in geomSolid.Edges)
                                 {
@@ -137,7 +132,6 @@ namespace SOLMEREN
                                     maxDeltaZ = Math.Abs(yE.Max() - yE.Min()) * 304.8;
                                 }
                                 else if (zE.Count == 0) continue;
-                                zE.Clear(); xE.Clear(); yE.Clear();
                             }
                             else if (null == geomSolid) continue;
                         }
@@ -170,6 +164,10 @@ namespace SOLMEREN
             Options options = new Options();
             var geomElem = elem.get_Geometry(options);
             var summCountEdges = new List<Double>();
+            // The points of every solid are gathered, so the extent is the whole element's.
+            var xE = new List<double>();
+            var yE = new List<double>();
+            var zE = new List<double>();
 
 
             foreach (var geomObj in geomElem)
@@ -178,9 +176,6 @@ namespace SOLMEREN
                
                 if (null != geomSolid)
                 {
-                    var xE = new List<double>();
-                    var yE = new List<double>();
-                    var zE = new List<double>();
 
                     foreach (Edge geomEdge in geomSolid.Edges)
                     {
@@ -207,7 +202,6 @@ namespace SOLMEREN
                     }
                     else if (zE.Count == 0) continue;
 
-                    zE.Clear(); xE.Clear(); yE.Clear();
                 }
                 else if (null == geomSolid) continue;
             }
@@ -231,9 +225,6 @@ namespace SOLMEREN
                             }
                             if (null != geomSolid)
                             {
-                                var xE = new List<double>();
-                                var yE = new List<double>();
-                                var zE = new List<double>();
 
                                 foreach (Edge geomEdge in geomSolid.Edges)
                                 {
@@ -260,7 +251,6 @@ namespace SOLMEREN
                                     maxDeltaZ = Math.Abs(yE.Max() - yE.Min()) * 304.8;
                                 }
                                 else if (zE.Count == 0) continue;
-                                zE.Clear(); xE.Clear(); yE.Clear();
                             }
                             else if (null == geomSolid) continue;
                         }
@@ -542,11 +532,10 @@ namespace SOLMEREN
                     // parameter is a null entry. For example, [6] is "толщина стены" and [16] and
                     // [17] are width and height.
                     Parameter[] Parameters = GetParametersList(nameParameters, elem);
-                    // These numbered message boxes stop execution until the user dismisses each
-                    // one.
-                    MessageBox.Show("0**");
+                    // The numbered trace points go to the debug output, not to the user.
+                    System.Diagnostics.Debug.WriteLine("0**");
                     FamilyInstance fi = elem as FamilyInstance;
-                    MessageBox.Show("1**");
+                    System.Diagnostics.Debug.WriteLine("1**");
 
                     //&и&Толщина стены=""
                     sb.Append("\nТолщина стены=");
@@ -587,7 +576,7 @@ namespace SOLMEREN
                             }
                         }
                     }
-                    MessageBox.Show("2**");
+                    System.Diagnostics.Debug.WriteLine("2**");
                     //&и&Количество=""
                     Parameter pcount = Parameters[4];
                     sb.Append("\nКоличество=");
@@ -597,7 +586,7 @@ namespace SOLMEREN
                     }
                     else sb.Append("1");
 
-                    MessageBox.Show("3**");
+                    System.Diagnostics.Debug.WriteLine("3**");
                     //&и&Высота проема=""
                     Parameter pHeightProem = Parameters[10];
                     sb.Append("\nВысота проема=");
@@ -610,7 +599,7 @@ namespace SOLMEREN
                     //&и&Площадь остекления=""
                     Parameter pareaGlass = Parameters[11];
                     sb.Append("\nПлощадь остекления=");
-                    MessageBox.Show("4**");
+                    System.Diagnostics.Debug.WriteLine("4**");
                     if (pareaGlass != null)
                     {
                         // Converts square feet to m²; for example, 10 sq ft gives about 0.929 m².
@@ -625,7 +614,7 @@ namespace SOLMEREN
                         sb.Append(pOtlivLength.AsDouble() * fusFactor * 1000);
                     }
 
-                    MessageBox.Show("5**");
+                    System.Diagnostics.Debug.WriteLine("5**");
                     //&и&Диаметр=""
                     sb.Append("\nДиаметр=");
                     Parameter pDiamert = Parameters[5];
@@ -644,7 +633,7 @@ namespace SOLMEREN
                     }
 
                     //&и&Длина наличника=""
-                    MessageBox.Show("6**");
+                    System.Diagnostics.Debug.WriteLine("6**");
                     sb.Append("\nДлина наличника=");
                     Parameter platband = Parameters[1];
                     if (platband != null)
@@ -672,7 +661,7 @@ namespace SOLMEREN
                             if (sar != 0) sb.Append(Math.Round(sar * 304.8, 2));
                         }
                     }
-                    MessageBox.Show("7**");
+                    System.Diagnostics.Debug.WriteLine("7**");
 
                     //&и&Масса=""
                     Parameter pMass = Parameters[13];
@@ -681,7 +670,7 @@ namespace SOLMEREN
                     {
                         sb.Append(GetValueMassa(pMass));
                     }
-                    MessageBox.Show("8**");
+                    System.Diagnostics.Debug.WriteLine("8**");
 
                     //&и&Подоконник.Длина=""
                     sb.Append("\nПодоконник.Длина=");
@@ -696,13 +685,11 @@ namespace SOLMEREN
                     sb.Append("\nПодоконник.Площадь=");
                     if (PpodokArea != null)
                     {
-                        // Sill area is multiplied by the length factor 304.8, not by an area
-                        // factor.
-                        sb.Append((PpodokArea.AsDouble() * 304.8).ToString());
+                        sb.Append((PpodokArea.AsDouble() * fusFactorToPow2).ToString());
                     }
 
-                    MessageBox.Show("9**");
-                    MessageBox.Show("10**");
+                    System.Diagnostics.Debug.WriteLine("9**");
+                    System.Diagnostics.Debug.WriteLine("10**");
 
                     //&и&Площадь проема=""
                     sb.Append("\nПлощадь проема=");
@@ -786,11 +773,9 @@ namespace SOLMEREN
                                     {
                                         if (act == Class1.Action.copy)
                                         {
-                                            // This passes elem, not e00, so every loop pass
-                                            // measures the same element.
-                                            pt = OpeningAreaDoors(elem as FamilyInstance);
+                                            pt = OpeningAreaDoors(e00 as FamilyInstance);
                                         }
-                                        else pt = OpeningAreaDoorsCopy(elem as FamilyInstance);
+                                        else pt = OpeningAreaDoorsCopy(e00 as FamilyInstance);
                                         if (pt != 0 && pt != -1) break;
                                     }
                                 }
@@ -830,7 +815,8 @@ namespace SOLMEREN
                                     trans.Start();
                                     sds.Write(elem.GetTypeId() + "&*" + pt + ">");
                                     pt = Math.Round(pt * 0.0929, 6);
-                                    sb.Append(pt + "&*");
+                                    if (act == Class1.Action.export) sb.Append(pt);
+                                    else sb.Append(pt + "&*");
                                     trans.Commit();
                                 }
                             }
@@ -845,7 +831,7 @@ namespace SOLMEREN
                     GetAreaWindowDoorMinMax(fi, out ar);
                     if (ar != 0) sb.Append(Math.Round(ar * fusFactorToPow2, 6));
 
-                    MessageBox.Show("12**");
+                    System.Diagnostics.Debug.WriteLine("12**");
                     //&и&Периметр=""
                     Parameter perimetr = Parameters[9];
 
@@ -870,7 +856,7 @@ namespace SOLMEREN
                         }
                     }
 
-                    MessageBox.Show("13**");
+                    System.Diagnostics.Debug.WriteLine("13**");
                 }
                 catch (NullReferenceException e)
                 {

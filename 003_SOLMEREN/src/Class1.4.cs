@@ -29,11 +29,11 @@ namespace SOLMEREN
             Element pElm = doc.GetElement(parentId);  // The part's parent element
 
             BuiltInCategory bic = SetABCMain.GetBuiltInCategory(pElm.Category);
+            id = pElm.Id;
             if (bic == BuiltInCategory.OST_Parts)
             {
                 bic = GetParentBuiltIn(pElm, out id);
             }
-            id = pElm.Id;
             return bic;
         }
 

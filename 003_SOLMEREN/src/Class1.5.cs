@@ -111,10 +111,10 @@ namespace SOLMEREN
                         else//если расчетной ариф. формулой площадь задать нельзя, то расчет по координатам
                         {
                             // When no nonzero projection area is stored, the area is taken from
-                            // the plan box in the active view. A null box throws, and the roof
-                            // block ends through the catch.
+                            // the plan box in the active view, or the model's box where the view
+                            // does not show the roof.
                             View view = doc.ActiveView;
-                            BoundingBoxXYZ bb = elem.get_BoundingBox(view);
+                            BoundingBoxXYZ bb = elem.get_BoundingBox(view) ?? elem.get_BoundingBox(null);
                             XYZ max = bb.Max;
                             XYZ min = bb.Min;
                             double ddd = Math.Abs((max.X - min.X) * (max.Y - min.Y));
@@ -434,7 +434,7 @@ namespace SOLMEREN
                             else if (elem is Wall)
                                 if (act == Action.export) param_new.Append(((Wall)elem).FindInserts(true, true, true, true).Count());else param_new.Append(((Wall)elem).FindInserts(true, true, true, true).Count() + "&*");
                             // d_Length holds the net area in m² here, taken from "площадь".
-                            d_Length = Math.Round(param_area.AsDouble() * SQUAREM, 6);
+                            if (param_area != null) d_Length = Math.Round(param_area.AsDouble() * SQUAREM, 6);
                             param_new.Append("\nПлощадь конструкций опалубки нетто=");
                             if (param_oposal_s_netto != null)
                             {
@@ -504,7 +504,9 @@ namespace SOLMEREN
                             }
                             else if (param_area != null)
                             {
-                                param_new.Append(2 * d_Length);
+                                // Both faces of the net area, which for walls is the computed
+                                // host area (d_Length takes it only further down).
+                                param_new.Append(2 * Math.Round(esd, 6));
                             }
                             param_new.Append("\nПлощадь конструкций опалубки=");
                             if (param_oposal_s != null)
@@ -934,7 +936,7 @@ namespace SOLMEREN
                         {
                             param_new.Append(Math.Round(param_width.AsDouble() * LEN_FEET * 1000, 6));
                         }
-                        else
+                        else if (_floor != null)
                             param_new.Append(Math.Round(_floor.get_Parameter(BuiltInParameter.FLOOR_ATTR_DEFAULT_THICKNESS_PARAM).
                                                 AsDouble() * LEN_FEET * 1000, 6));
 

@@ -242,6 +242,10 @@ namespace SOLMEREN
                             sb.Append(Math.Round(range * 304.8, 2));
                     }
 
+                    sb.Append("\nОбъем=");
+                    if (volume != 0)
+                        sb.Append(volume);
+
                     sb.Append("\nДлина=");
 
 
@@ -265,9 +269,9 @@ namespace SOLMEREN
                         sb.Append(width);
                     }
                     sb.Append("\nПлощадь=");
+                    square = GetSquareHorizont(RunElement);
                     if (square != 0)
                     {
-                        square = GetSquareHorizont(RunElement);
                         sb.Append(square);
                     }
 
@@ -356,9 +360,9 @@ namespace SOLMEREN
                     }
                     if (heghtStep != 0 && width != 0)
                     {
-                        // Product of the riser height as displayed and the width in millimetres;
-                        // 150 and 1200 give 180000.
-                        square = heghtStep*width;
+                        // Product of the riser height as displayed and the width, both in
+                        // millimetres, in square metres; 150 and 1200 give 0.18.
+                        square = heghtStep*width / 1000000;
                     }
 
 
@@ -399,7 +403,7 @@ namespace SOLMEREN
                 if (null != so)
                 {
                     FaceArray fa = so.Faces;
-                    foreach (PlanarFace face in fa)
+                    foreach (PlanarFace face in fa.OfType<PlanarFace>())
                     {
 
                         // The comparison is exact, so a face tilted by any rounding error is not
@@ -428,7 +432,7 @@ namespace SOLMEREN
                         if (null != so)
                         {
                             FaceArray fa = so.Faces;
-                            foreach (PlanarFace face in fa)
+                            foreach (PlanarFace face in fa.OfType<PlanarFace>())
                             {
 
                                 if (face.FaceNormal.X == 0 && face.FaceNormal.Y == 0 && face.FaceNormal.Z == 1)
@@ -601,7 +605,8 @@ namespace SOLMEREN
                         Parameter par2 = Select_Parameter(part1, "объем");
                         if (uslovie(par2))
                         {
-                            value =Math.Round(par2.AsDouble()*ko1,6);
+                            // Cubic feet to cubic metres.
+                            value =Math.Round(par2.AsDouble()*0.028316846592,6);
 
                         }
                         else value = 0;
@@ -941,8 +946,8 @@ namespace SOLMEREN
                                 
                     }
                     // Every insert of the owner is deleted, matched or not; matching only decides
-                    // the count in i.
-                    doc.Delete(id);
+                    // the count in i. One deleted with an earlier insert is gone already.
+                    if (el != null) doc.Delete(id);
                 }
 
                 doc.Regenerate();

@@ -82,7 +82,8 @@ namespace SOLMEREN
                     }
                     catch (Exception ex)
                     {
-                        ts.Commit();
+                        // The openings may be deleted already: nothing of this is kept.
+                        ts.RollBack();
                         return -1;
                     }
 
@@ -462,7 +463,8 @@ namespace SOLMEREN
                 if (string.IsNullOrEmpty(value) || string.IsNullOrWhiteSpace(value))
                     return 0;
 
-                double dbl = Convert.ToDouble(Only_Digital(value.Replace('.', ',')));
+                // The shown value has the decimal mark of the user's settings; either mark is read.
+                double dbl = Convert.ToDouble(Only_Digital(value).Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
                 return dbl;
             }
             else
@@ -760,7 +762,7 @@ public static Autodesk.Revit.DB.Parameter Select_Parameter(Element elem, string 
             {
                 if (doc.GetElement(item.Id) is ParameterElement parameter1)
                 {
-                    if (item.HasValue && (item.AsDouble() != 0 || string.IsNullOrEmpty(item.AsValueString())))
+                    if (item.HasValue && (item.AsDouble() != 0 || !string.IsNullOrEmpty(item.AsValueString())))
                     {
                         return item;
                     }

@@ -518,11 +518,10 @@ namespace SOLMEREN
                     }
                     FaceArray planarFaces = geomSolid.Faces;
 
-                    // Each face is cast to PlanarFace. A curved face makes the cast throw, and the
-                    // catch then returns 0.
-                    foreach (PlanarFace geomFace in planarFaces)
+                    // Only a planar face can be horizontal; a curved face counts with the other faces.
+                    foreach (Face geomFace in planarFaces)
                     {
-                        if (geomFace.FaceNormal.Z == 1 || geomFace.FaceNormal.Z == -1) // горизонтальная грань
+                        if (geomFace is PlanarFace planar && (planar.FaceNormal.Z == 1 || planar.FaceNormal.Z == -1)) // горизонтальная грань
                         {
 
                             // 0.3048² converts square feet to square metres, e.g. 10 ft² gives
@@ -552,6 +551,7 @@ namespace SOLMEREN
                     foreach (GeometryObject geomObject in geomColumn)
                     {
                         GeometryInstance geomInstance = geomObject as GeometryInstance;
+                        if (geomInstance == null) continue;
 
                         GeometryElement geomSymbol = geomInstance.GetSymbolGeometry();
                         foreach (GeometryObject symbObject in geomSymbol)
@@ -563,9 +563,9 @@ namespace SOLMEREN
                             }
                             FaceArray planarFaces = geomSolid.Faces;
 
-                            foreach (PlanarFace geomFace in planarFaces)
+                            foreach (Face geomFace in planarFaces)
                             {
-                                if (geomFace.FaceNormal.Z == 1 || geomFace.FaceNormal.Z == -1) // горизонтальная грань
+                                if (geomFace is PlanarFace planar && (planar.FaceNormal.Z == 1 || planar.FaceNormal.Z == -1)) // горизонтальная грань
                                 {
                                     
                                     area += geomFace.Area * 0.3048 * 0.3048;

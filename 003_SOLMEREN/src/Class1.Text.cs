@@ -192,6 +192,9 @@ namespace SOLMEREN
             // supplies valueCoeff. If none holds, valueCoeff stays empty.
             while (true)
             {
+                // A rule ending in a separator, or a one-character coefficient after a failed
+                // condition, moves i past the end.
+                if (i >= coeff.Length) break;
                 string value = "";
                 char c = coeff[i];
                 readTer += c;

@@ -251,7 +251,7 @@ namespace SOLMEREN
                     if ((string.IsNullOrEmpty(p.AsValueString()) || string.IsNullOrWhiteSpace(p.AsValueString())) &&
                         (!string.IsNullOrEmpty(p2.AsValueString()) && !string.IsNullOrWhiteSpace(p2.AsValueString())))
                         return true;
-                    if (p.AsElementId() != null && p.AsValueString() != "-1")
+                    if (p.AsElementId() != null && p.AsElementId() != new ElementId(-1L))
                     {
                         if (p2.AsElementId() != null && p2.AsElementId() != new ElementId(-1L))
                         {
@@ -324,7 +324,7 @@ namespace SOLMEREN
             string word = string.Empty;
             if (null != elem.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM))
             {
-                if (string.IsNullOrEmpty(elem.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM).AsValueString()))
+                if (!string.IsNullOrEmpty(elem.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM).AsValueString()))
                     return elem.get_Parameter(BuiltInParameter.ELEM_FAMILY_AND_TYPE_PARAM).AsValueString();
             }
             // The type name comes from SYMBOL_NAME_PARAM, trying FamilySymbol first and then any

@@ -292,10 +292,10 @@ namespace SOLMEREN
                                 // so such a definition throws and the element is skipped by the
                                 // catch below.
                                 InternalDefinition iDefinition = definition as InternalDefinition;
-                                // Group variance is changed only when it disagrees with the
-                                // element's membership: grouped elements need the parameter to
-                                // vary between groups, ungrouped ones switch it back off.
-                                if (((elem.GroupId != new ElementId(-1)) && !iDefinition.VariesAcrossGroups) || (elem.GroupId == new ElementId(-1) && iDefinition.VariesAcrossGroups))
+                                // Grouped elements need the parameter to vary between groups. The
+                                // definition is shared by all elements, so it is not switched back
+                                // off for ungrouped ones.
+                                if ((elem.GroupId != new ElementId(-1)) && !iDefinition.VariesAcrossGroups)
                                 {
                                     if (iDefinition != null)
                                     {
@@ -360,9 +360,8 @@ namespace SOLMEREN
                         return Result.Cancelled;
                     }
                 }
-                // If any element could not be cleared, the command returns Cancelled and the
-                // selection is not changed, even though the other elements were cleared and
-                // committed.
+                // If any element could not be cleared, the command ends without changing the
+                // selection; the other elements stay cleared, as Succeeded keeps them.
                 if (!string.IsNullOrEmpty(infoForWindow))
                 {
                     TaskDialog dialogInfoForWindow = new TaskDialog("АВС");
@@ -377,7 +376,7 @@ namespace SOLMEREN
                     {
                         Class1.SaveTextToFile(infoForWindow);
                     }
-                    return Result.Cancelled;
+                    return Result.Succeeded;
                 }
                 else TaskDialog.Show("ABC", "Параметр АВС очищен у " + refList.Count().ToString() + " элементов");
 

@@ -1089,7 +1089,7 @@ namespace SOLMEREN
                 {
 
                     // For reinforcement, the candidates come from rebarListElement. If only the
-                    // source remains, nothing qualifies. allEl is still what gets filtered below.
+                    // source remains, nothing qualifies.
                     elemCol = Class1.rebarListElement(elem, (Flag_FabricSheet && checkBox5.CheckState == CheckState.Checked), elemCol);
                     if (elemCol.Count() == 1)
                     {
@@ -1099,6 +1099,7 @@ namespace SOLMEREN
                             return Result.Succeeded;
                         }
                     }
+                    allEl = elemCol.ToList();
 
 
                 }
@@ -1584,7 +1585,8 @@ namespace SOLMEREN
             {
                 if (e.Node.Parent.Text == "Зависимости" || e.Node.Parent.Text == "Размеры")
                 {
-                    if ((int)e.Node.Tag == 1)
+                    // The group's first leaf carries no Tag.
+                    if (e.Node.Tag is int tag && tag == 1)
                     {
                         nodeSelected = e.Node;
                         string text = nodeSelected.Text;
@@ -1655,7 +1657,7 @@ namespace SOLMEREN
             {
                 if (e.Node.Parent.Text == "Зависимости" || e.Node.Parent.Text == "Размеры")
                 {
-                    if ((int)e.Node.Tag == 1)
+                    if (e.Node.Tag is int tag && tag == 1)
                     {
                         nodeSelected = e.Node;
                         tree.SelectedNode = nodeSelected;
@@ -1824,13 +1826,13 @@ namespace SOLMEREN
             {
                 foreach (TreeNode node in treeNode.Nodes)
                 {
-                    // For a room without category scope, the "Имя" node is always added to the
-                    // match list, whether checked or not.
+                    // For a room without category scope, the "Имя" node ("Имя" or "Имя=value") is
+                    // always added to the match list, whether checked or not.
                     if (elem.GetType() == typeof(Autodesk.Revit.DB.Architecture.Room))
                     {
                         if (checkBox2.Visible && checkBox2.CheckState != CheckState.Checked)
                         {
-                            if (node.Text == "Имя")
+                            if (node.Text.Split('=')[0] == "Имя")
                             {
                                 IndexText nameIndex = new IndexText();
                                 nameIndex.index = node.ImageIndex;
@@ -1943,9 +1945,8 @@ namespace SOLMEREN
                         }
                         else
                         {
-                            // Items without an id reference are rewritten here, but replaced stays
-                            // empty, so they are not added to the result.
-                            item = item.Replace("*@", "*#" + el.Id.ToString() + "#@");
+                            // Items without an id reference get the target wall's id.
+                            replaced = item.Replace("*@", "*#" + el.Id.ToString() + "#@");
                         }
                         if (!string.IsNullOrEmpty(replaced)) result = result + "?" + replaced;
                     }

@@ -245,11 +245,8 @@ namespace SOLMEREN
 
         void OnIdling(object sender, IdlingEventArgs e)
         {
-            // Execute code only once
-            _cachedUiCtrApp.Idling -= new EventHandler<IdlingEventArgs>(OnIdling);
-
             // The Idling sender is the UIApplication. If it is not, or no document is active at
-            // that moment, doc stays null.
+            // that moment, doc stays null and the next idle tries again.
             uiapp = sender as Autodesk.Revit.UI.UIApplication;
             if (null != uiapp)
             {
@@ -257,7 +254,11 @@ namespace SOLMEREN
                 // doc is static and set once, so it keeps pointing to the document that was active
                 // at first idle even after that document is closed.
                 if (uiDoc != null)
+                {
                     doc = uiDoc.Document;
+                    // Execute code only once
+                    _cachedUiCtrApp.Idling -= new EventHandler<IdlingEventArgs>(OnIdling);
+                }
             }
         }
 

@@ -19,13 +19,14 @@ namespace SOLMEREN
         }
 
         /// <summary>
-        /// Sets a new entity, so any earlier list is replaced, not appended to. Needs an open
-        /// transaction, because it may create a DataStorage element.
+        /// Any earlier list is replaced, not appended to; the saved duplicate choice beside it is
+        /// kept. Needs an open transaction, because it may create a DataStorage element.
         /// </summary>
         public void WriteListHide(string listHideId)
         {
             DataStorage ds = GetDataStorage(true);
-            Entity entity = new Entity(LastElementsHide.GetSchemaHide());
+            Entity entity = ds.GetEntity(LastElementsHide.GetSchemaHide());
+            if (entity == null || !entity.IsValid()) entity = new Entity(LastElementsHide.GetSchemaHide());
             entity.Set("ElementsHideLast", listHideId);
             ds.SetEntity(entity);
         }
@@ -33,7 +34,8 @@ namespace SOLMEREN
         public void WriteCheckedDuplicate(string checkedSave)
         {
             DataStorage ds = GetDataStorage(true);
-            Entity entity = new Entity(LastElementsHide.GetSchemaHide());
+            Entity entity = ds.GetEntity(LastElementsHide.GetSchemaHide());
+            if (entity == null || !entity.IsValid()) entity = new Entity(LastElementsHide.GetSchemaHide());
             entity.Set("checkedSave", checkedSave);
             ds.SetEntity(entity);
         }

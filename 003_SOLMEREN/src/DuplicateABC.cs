@@ -368,8 +368,9 @@ namespace SOLMEREN
                         }
                         SetABCMain setABC = new SetABCMain();
                         string str = SetABCMain.GetStringForSetElement(abcStr);
-                        // When the element's category lacks the parameter, it is bound first; a
-                        // failure throws and only this element is reported.
+                        // When the element's category lacks the parameter, it is bound first, in
+                        // this method's transaction; a failure throws and only this element is
+                        // reported.
                         bool F = Class1.HasParameter(el);
                         // Если не смогли назначить параметр - собщаем об этом пользователю, и прерываем операцию
                         if (!F)
@@ -384,8 +385,7 @@ namespace SOLMEREN
                             {
                                 throw new System.Exception("Невозможно назначить свойство категории" + el.Category.Name);
                             }
-                            TransactionStatus ts = set.InsertParametrABCTransaction(def, inst,el.Document);
-                            if (ts != TransactionStatus.Committed)
+                            if (!set.InsertParametrABCforTrans(def, inst, el.Document))
                             {
                                 throw new System.Exception("Свойсто АВС не может быть назначено категории " + el.Category.Name);
                             }
@@ -393,11 +393,10 @@ namespace SOLMEREN
 
                         bool result = false;
                         // Structural column location marks get the string through data storage
-                        // only, and result stays false, so they are never added to the success
-                        // list.
+                        // only.
                         if ((long)SetABCMain.GetBuiltInCategory(el.Category) == BuiltInCategory.OST_StructuralColumnLocationMark.GetHashCode())
                         {
-                            TransactionStatus ts2 = setABC.setABCOnlyDataStorage(el, abcStr);
+                            result = setABC.setABCOnlyDataStorageWithoutTranz(el, abcStr);
                         }
                         else result = setABC.setABCWithoutTransaction(el, str, abcStr);
 
@@ -430,8 +429,9 @@ namespace SOLMEREN
             }
             catch (Exception)
             {
-                // An exception outside the per-element catch returns null and leaves the
-                // transaction uncommitted.
+                // An exception outside the per-element catch returns null and rolls the
+                // transaction back.
+                trans.RollBack();
                 list = null;
                 return stringBuilder;
             }
@@ -702,10 +702,8 @@ namespace SOLMEREN
                                 try
                                 {
                                     string request = "\n" + elemRequest;
-                                    // Unlike CheckElement, this test has no leading "\n", so a
-                                    // name that is the tail of a longer parameter name also counts
-                                    // as present.
-                                    bool cont = request.Contains(p.Trim() + "=");
+                                    // As in CheckElement, the name must start a line.
+                                    bool cont = request.Contains("\n" + p.Trim() + "=");
                                     bool isemp = request.Contains("\n" + p + "=\n");
                                     if (!cont || isemp)
                                     {
@@ -991,6 +989,16 @@ namespace SOLMEREN
                 if (indel != -1 && indeh != -1)
                 {
                     abcLenth = s.Substring(indel + 2, indeh - indel - 2);
+                }
+                else
+                {
+                    // An entry with no "*#...#" tail is reported as malformed and skipped, as in
+                    // the import by type.
+                    append.Append(System.Environment.NewLine);
+                    append.Append(wallSt.Id?.ToString() + ":");
+                    append.Append("Неправильный формат строки:\n");
+                    append.Append(s);
+                    continue;
                 }
                 // Only the digits of the tail are kept; more than 3 digits means an element id,
                 // otherwise the first digit is a 1-based stacked-wall member number.

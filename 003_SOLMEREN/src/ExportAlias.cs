@@ -324,6 +324,7 @@ namespace SOLMEREN
                             // ignored. That is why the loop starts at 1. For example, "x?A*1?B*2"
                             // yields two items.
                             string[] mass = value.Split(ch);
+                            int itemsBefore = Items.Count;
                             for (int i = 1; i < mass.Count(); i++)
                             {
                                 Item item = new Item();
@@ -431,7 +432,8 @@ namespace SOLMEREN
                             CountElements += 1;
 
 
-                            Elm_ID.Add(selectedId);
+                            // An element none of whose codes gave an item is not exported.
+                            if (Items.Count > itemsBefore) Elm_ID.Add(selectedId);
 
 
                         }
@@ -443,6 +445,9 @@ namespace SOLMEREN
                     List<Item> itemsBruttoWalls = new List<Item>();
                     bool IsGetBruttoWords = GetBruttoWall(walls, out itemsBruttoWalls);
                     Items.AddRange(itemsBruttoWalls);
+                    // The gross walls the pass did not reach go into the report.
+                    if (!IsGetBruttoWords)
+                        foreach (var wall in walls.Where(w => !Elm_ID.Contains(w.el.Id))) Err.Append("\n" + wall.el.Id);
                     
 
 
@@ -568,10 +573,12 @@ namespace SOLMEREN
                 }
                 catch (Autodesk.Revit.Exceptions.InvalidObjectException ex)
                 {
+                    MessageBox.Show("Выгрузка не выполнена: " + ex.Message, "ABC");
                     return Result.Cancelled;
                 }
                 catch (Exception ex)
                 {
+                    MessageBox.Show("Выгрузка не выполнена: " + ex.Message, "ABC");
                     return Result.Cancelled;
                 }
                 finally
@@ -1248,9 +1255,8 @@ namespace SOLMEREN
             // collected parameters.
             cost = "Площадь брутто=" + Math.Round(wall.areaGross * MQuad, 6) + "\n" + cost;
             cost = "Объем брутто=" + Math.Round(wall.volumeGross * MCube, 6) + "\n" + cost;
-            // The formwork line is built from gross volume times the square-foot factor times two,
-            // not from area.
-            cost = "Площадь конструкций опалубки=" + Math.Round(wall.volumeGross * MQuad * 2, 6) + "\n" + cost;
+            // Formwork covers both faces of the gross area.
+            cost = "Площадь конструкций опалубки=" + Math.Round(wall.areaGross * MQuad * 2, 6) + "\n" + cost;
             cost = "Количество проемов=" + wall.countOpening + "\n" + cost;
             cost = "Площадь проемов=" + brutto + "\n" + cost;
             // Any opening area above 1e-6 m² counts as having openings. This absorbs rounding
@@ -1356,10 +1362,9 @@ namespace SOLMEREN
                 double areaNetWall = v.el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble(); //HOST_AREA_COMPUTED IfcArea
                 double volumeNetWall = v.el.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble(); //HOST_VOLUME_COMPUTED IfcVolume
 
-                // This cast assumes every entry came from the wall category. Only the main loop's
-                // OST_Walls branch adds to this list.
-                Wall wall = (Wall)v.el;
-                IList<ElementId> idsInserts = wall.FindInserts(true, true, true, true);
+                // An in-place family of the wall category is no Wall and hosts no inserts.
+                Wall wall = v.el as Wall;
+                IList<ElementId> idsInserts = wall != null ? wall.FindInserts(true, true, true, true) : new List<ElementId>();
                 //includeShadows includeDoors includeWindows includeCurtainPanels
                 idsDoorsOpenings.AddRange(idsInserts.ToList());
                 v.volumeNet = volumeNetWall;

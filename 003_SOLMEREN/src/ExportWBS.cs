@@ -67,6 +67,7 @@ namespace SOLMEREN {
                     // by a layer number.
                     if (result_id.Length > 3) {
                         elm = doc.GetElement(new Autodesk.Revit.DB.ElementId(Int32.Parse(result_id)));
+                        strArr = Class1.CollectParametersForABC(cData, elm, false, "ВЫСОТА", Class1.Action.export).Replace("*", "").Split(strspl);
 
                         GetCodeVolumeOne(sub_str, strArr, out Err);
                     } else {
@@ -86,9 +87,8 @@ namespace SOLMEREN {
                         //несколько деталей стены
 
                         elm = doc.GetElement(wallPart_id);
-
-                        // Reads from the this.elem field set at entry, not the local elm
-                        // reassigned just above.
+                        // GetCodeVolumeStackedWall reads the member from the this.elem field.
+                        this.elem = elm;
                         GetCodeVolumeStackedWall(modif, "1", out Err, out materialID);
                     }
                     result = result + "?" + errors;
@@ -210,12 +210,13 @@ namespace SOLMEREN {
                             char strspl = '\n';
                             strArr = strInmm.Split(strspl);
                             GetCodeVolumeOne(sub_str, strArr, out Err);
-                            result = result + "?" + errors;
                         } else {
                             GetCodeVolumeMulti(sub_str, out err, out material_ID);
                             string materialName = string.Empty;
                             if (material_ID == new Autodesk.Revit.DB.ElementId(-1)) materialName = "Не назначено"; else materialName = doc.GetElement(material_ID).Name;
                         }
+                        // Every found source gives the separator, not only the whole element.
+                        result = result + "?" + errors;
                         Err = err;
                         return result;
 
@@ -279,7 +280,7 @@ namespace SOLMEREN {
             string comment = string.Empty;
             materialID = new Autodesk.Revit.DB.ElementId(-1);
             string saveModifString = sub_str;
-            Autodesk.Revit.DB.CompoundStructureLayer el;
+            Autodesk.Revit.DB.CompoundStructureLayer el = listOfLayers.First();
             int indexOfid = sub_str.IndexOf("#");
             if (indexOfid != -1) {
                 id = sub_str.Substring(indexOfid + 1);
@@ -303,9 +304,8 @@ namespace SOLMEREN {
             int lastindexOfId2 = sub_str.IndexOf("'", indexOfcode2 + 1);
             code = sub_str.Substring(0, indexOfcode2);
             string id2 = sub_str.Substring(indexOfIDWBS, lastindexOfId2 - indexOfIDWBS);
-            // Always passes the first layer of the structure, whatever layer was matched above;
-            // the matched layer reaches the call only through its width in Mvolume.
-            string strInmm = Class1.CollectParametersForSOLMEREN_multy(cData, elem, listOfLayers.First(), 
+            // The matched layer, or the first one when the code names none.
+            string strInmm = Class1.CollectParametersForSOLMEREN_multy(cData, elem, el, 
                 Mvolume, stParam, Class1.Action.export).Replace("*", "");
             char strspl = '\n';
             string[] strArr = strInmm.Split(strspl);

@@ -82,6 +82,8 @@ namespace SOLMEREN
 			// is followed.
 			UIApplication uiApp = cD.Application;
 			UIDocument uiDoc = uiApp.ActiveUIDocument;
+			// With no project open there is nothing to show until one is.
+			if (uiDoc == null) return;
 			Document doc = uiDoc.Document;
 			Selection selection = uiApp.ActiveUIDocument.Selection;
 

@@ -120,7 +120,9 @@ namespace SOLMEREN
 			{
 				ElementId topLevelId = par.AsElementId();
 				Level topLevel = doc.GetElement(topLevelId) as Level;
-				topHeight = topLevel.Elevation;
+				// An unconnected wall has no top level but its own height.
+				if (topLevel != null) topHeight = topLevel.Elevation;
+				else topHeight = baseHeight + wall.get_Parameter(BuiltInParameter.WALL_USER_HEIGHT_PARAM).AsDouble();
 			}
 
 			double height = topHeight - baseHeight;

@@ -46,9 +46,7 @@ namespace SOLMEREN
 
             try
             {
-                SchemaBuilder schemaBuilder = new SchemaBuilder(schemaId);
-                schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
-
+                // The schema is built once, by GetABC; a second builder of its GUID would fail.
                 Schema schema = GetABC();
                 Entity entity = new Entity(GetABC());
                 Field field = schema.GetField("ElementsHidden");
@@ -75,9 +73,7 @@ namespace SOLMEREN
 
             try
             {
-                SchemaBuilder schemaBuilder = new SchemaBuilder(schemaId);
-                schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
-
+                // The schema is built once, by GetABC; a second builder of its GUID would fail.
                 Schema schema = GetABC();
                 Entity entity = new Entity(GetABC());
                 Field field = schema.GetField("ElementsHidden");

@@ -567,9 +567,8 @@ namespace SOLMEREN
                         
 
                     // A bare "#j#" tag is turned into "*#j#" unless one already exists. Example:
-                    // for layer 0, "?W#0#@" becomes "?W*#0#@". The check is a plain substring
-                    // test, so "*#10" also counts as "*#1".
-                    if (!solmerenFull.Contains("*#" + j.ToString()))
+                    // for layer 0, "?W#0#@" becomes "?W*#0#@".
+                    if (!solmerenFull.Contains("*#" + j.ToString() + "#"))
                         solmerenFull = solmerenFull.Replace("#" + j.ToString() + "#", "*#" + j.ToString() + "#");
                     string materialName = string.Empty;
                     string materialIndex = string.Empty;
@@ -1117,7 +1116,7 @@ namespace SOLMEREN
             itemElement.EstimateProperties = solmerenFull;
 
             StringBuilder s = new StringBuilder();
-            foreach(Attribut att in parts[1].Attributes)
+            foreach(Attribut att in parts[1].Attributes ?? new Attribut[0])
             {
                 s.Append("\n");
                 s.Append("    " + att.Name + " " + att.Value);
@@ -1229,10 +1228,9 @@ namespace SOLMEREN
                 // result is null and the branch below is skipped.
                 Parameter paraWithRisers = stairsLanding.get_Parameter(BuiltInParameter.STAIRS_RUN_IS_MONOLITHIC);
 
-                // This needs a run. If the stair has no runs, runElement is null and this throws
-                // inside the stair builder's try.
-                StairsRunType tp2 = (StairsRunType)doc.GetElement(runElement.GetTypeId());
-                Parameter paraTypeWithRisersRun = tp2.get_Parameter(BuiltInParameter.STAIRS_RUN_IS_MONOLITHIC);
+                // A stair of landings only has no run, and so no run type to ask.
+                StairsRunType tp2 = runElement != null ? (StairsRunType)doc.GetElement(runElement.GetTypeId()) : null;
+                Parameter paraTypeWithRisersRun = tp2?.get_Parameter(BuiltInParameter.STAIRS_RUN_IS_MONOLITHIC);
 
                 // A landing with supports adds a tread part "1.2", built from the run's "2.3"
                 // parameters, but only when the run type is monolithic.

@@ -173,6 +173,8 @@ public class NavigatorForm : System.Windows.Forms.Form
     }
     private void revitApp_Idling(object sender, IdlingEventArgs e)
     {
+        // The constructor attached it already: it is attached once.
+        treeListView.MouseClick -= TreeListView_MouseClick;
         treeListView.MouseClick += TreeListView_MouseClick;
         // Runs on the first Idling event only, since it detaches itself.
         uiapp.Idling -= revitApp_Idling;
@@ -237,8 +239,9 @@ public class NavigatorForm : System.Windows.Forms.Form
         int indStart = fullPath.LastIndexOf('\\');
         int indEnd = fullPath.LastIndexOf('.');
         // This gives the file name without folder and extension: a path ending in \Plans\House.rvt
-        // gives House. Only the last '.' counts, so House.v2.rvt gives House.v2.
-        string docName = fullPath.Substring(indStart + 1, indEnd - indStart - 1);
+        // gives House. Only the last '.' counts, so House.v2.rvt gives House.v2. A project never
+        // saved has no path and so no name.
+        string docName = indEnd > indStart ? fullPath.Substring(indStart + 1, indEnd - indStart - 1) : fullPath.Substring(indStart + 1);
        
         var nodeDoc = new Node(docName);
         // Categories are sorted with the culture-sensitive CompareTo. Families and types keep the
@@ -432,6 +435,7 @@ public class NavigatorForm : System.Windows.Forms.Form
             {
                 // Several selected rows get only the remove item, which works on listId.
                 treeListView.ContextMenuStrip = contextMenuStripClear;
+                ABCMenuItemSClear.Click -= ABCMenuItemClearS_Click;
                 ABCMenuItemSClear.Click += ABCMenuItemClearS_Click;
             }
             else
@@ -463,11 +467,14 @@ public class NavigatorForm : System.Windows.Forms.Form
                             // FormatException branch below.
                             elementId = new ElementId((long)Convert.ToInt32(node.Name));
                             // These handlers detach themselves after one click, so each
-                            // right-click on a leaf attaches them again.
+                            // right-click on a leaf attaches them again, once each.
+                            ABCMenuItem.Click -= ABCMenuItem_Click;
                             ABCMenuItem.Click += ABCMenuItem_Click;
 
+                            ABCMenuItemCopy.Click -= ABCMenuItemCopy_Click;
                             ABCMenuItemCopy.Click += ABCMenuItemCopy_Click;
 
+                            ABCMenuItemClear.Click -= ABCMenuItemClear_Click;
                             ABCMenuItemClear.Click += ABCMenuItemClear_Click;
                             
                         }
@@ -521,9 +528,8 @@ public class NavigatorForm : System.Windows.Forms.Form
                     list.Add(treeListView.TreeModel.GetBranch(select)); 
                 }
 
-                // listId is emptied only for a single-row selection. With several rows selected,
-                // the ids found below are appended to whatever it already holds.
-                if (list.Count == 1)
+                // listId is emptied for each new selection, of one row or several.
+                if (list.Count >= 1)
                 {
                     // unselecting elements
                     listId.Clear();

@@ -119,14 +119,15 @@ namespace SOLMEREN
                             }
 
                             // Only painted faces get an entry. The key uses the face's own
-                            // material, not the paint. Dictionary.Add throws if two faces produce
-                            // the same name and identifier.
+                            // material, not the paint; two faces with the same name and identifier
+                            // share one entry. A face without a material of its own has no name.
                             if (listPaintedMatIds.Count() != 0)
                             {
-                                namePaintedMat = doc.GetElement(fc.MaterialElementId).Name;
-
-                                listPaintCorrect.Add(namePaintedMat + "#" + u.ToString()
-                                    , listPaintedMatIds);
+                                namePaintedMat = doc.GetElement(fc.MaterialElementId)?.Name;
+                                string key = namePaintedMat + "#" + u.ToString();
+                                if (listPaintCorrect.ContainsKey(key))
+                                    listPaintCorrect[key].AddRange(listPaintedMatIds.Except(listPaintCorrect[key]).ToList());
+                                else listPaintCorrect.Add(key, listPaintedMatIds);
                             }
                         }
                     }

@@ -101,15 +101,19 @@ namespace SOLMEREN
 
 
               // The first entry is added without a leading newline, so the entries are joined by
-              // "\n" with no blank first line.
-              if (string.IsNullOrEmpty(NewFormat)) NewFormat += GetNewValueForm(cData, elemPick, val, str_inf, idVal);
-              else NewFormat += "\n" + GetNewValueForm(cData, elemPick, val, str_inf, idVal);
+              // "\n" with no blank first line. A failed conversion fails the whole.
+              string form = GetNewValueForm(cData, elemPick, val, str_inf, idVal);
+              if (form == null) return null;
+              if (string.IsNullOrEmpty(NewFormat)) NewFormat += form;
+              else NewFormat += "\n" + form;
             }
             else
             {
               string str_inf = CollectorParameter(cData, elemPick, true);
-              if (string.IsNullOrEmpty(NewFormat)) NewFormat += GetNewValueForm(cData, elemPick, val, str_inf);
-              else NewFormat += "\n" + GetNewValueForm(cData, elemPick, val, str_inf);
+              string form = GetNewValueForm(cData, elemPick, val, str_inf);
+              if (form == null) return null;
+              if (string.IsNullOrEmpty(NewFormat)) NewFormat += form;
+              else NewFormat += "\n" + form;
             }
           }
         }
@@ -216,14 +220,18 @@ namespace SOLMEREN
               }
               string str_inf = CollectorParameter(cData, elemPick, cLayer, Id, strWidth);
               // The layer overload returns the storage text that was built, not the trimmed
-              // display value.
-              NewFormat += $"\nCлой {idVal}=" + GetNewValue(cData, elemPick, val, str_inf, idVal, out strForABCStorage);
+              // display value. A failed conversion fails the whole.
+              string layerValue = GetNewValue(cData, elemPick, val, str_inf, idVal, out strForABCStorage);
+              if (layerValue == null) return null;
+              NewFormat += $"\nCлой {idVal}=" + layerValue;
 
             }
             else
             {
               string str_inf = CollectorParameter(cData, elemPick, true);
-              NewFormat += "\n" + GetNewValue(cData, elemPick, val, str_inf, out strForABCStorage);
+              string value = GetNewValue(cData, elemPick, val, str_inf, out strForABCStorage);
+              if (value == null) return null;
+              NewFormat += "\n" + value;
             }
           }
         }
@@ -297,9 +305,7 @@ namespace SOLMEREN
             int count = val.IndexOf("*#");
             if (count != -1)
             {
-              // The offset skips only one character of "*#", so widthVal still starts with '#'.
-              // Substring(0, IndexOf('#')) is then empty, and Convert.ToInt64 throws on it.
-              string widthVal = val.Substring(count + 1);
+              string widthVal = val.Substring(count + 2);
               string idVal = widthVal.Substring(0, widthVal.IndexOf('#'));
               long id = Convert.ToInt64(idVal);
               ElementId Id = new ElementId(id);
@@ -329,6 +335,8 @@ namespace SOLMEREN
               }
 
               NewFormat += $"\nCлой {idVal}=" + res;
+              // Stored at once, so that the next entry's storage text builds on this one.
+              setABC.setABCOnlyDataStorage(elemPick, strForABCStorage);
             }
             else
             {
@@ -344,10 +352,11 @@ namespace SOLMEREN
                 }
               }
               NewFormat += "\n" + res;
+              setABC.setABCOnlyDataStorage(elemPick, strForABCStorage);
             }
           }
-          // The write-back happens once, after all entries have converted. It uses
-          // strForABCStorage from the last converted entry only.
+          // The write-back happens once, after all entries have converted. strForABCStorage
+          // from the last entry holds the stored text of all of them.
           setABC.setABCTransaction(elemPick, NewFormat.Trim(), strForABCStorage);
 
 
@@ -365,7 +374,12 @@ namespace SOLMEREN
             string val = arrVal[i];
             string str_inf = CollectorParameter(cData, elemPick, false);
             string ret = GetNewValue(cData, elemPick, val, str_inf, out strForABCStorage);
-            if (ret != null) NewFormat += "\n" + ret;
+            if (ret != null)
+            {
+              NewFormat += "\n" + ret;
+              // Stored at once, so that the next entry's storage text builds on this one.
+              setABC.setABCOnlyDataStorage(elemPick, strForABCStorage);
+            }
             else
             {
               DialogResult result = MessageBox.Show("При работе с моделью возникла ошибка запроса в Базу знаний.Продолжить?", "ABC", MessageBoxButtons.YesNo, MessageBoxIcon.Warning);

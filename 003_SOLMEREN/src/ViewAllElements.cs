@@ -48,6 +48,7 @@ namespace SOLMEREN
                 }
                 catch (Exception)
                 {
+                    trans.RollBack();
                     return Result.Cancelled;
                 }
 

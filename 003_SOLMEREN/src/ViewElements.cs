@@ -111,6 +111,7 @@ namespace SOLMEREN
                 }
                 catch (Exception)
                 {
+                    trans.RollBack();
                     return Result.Cancelled;
                 }
                 TransactionStatus status = trans.Commit();
