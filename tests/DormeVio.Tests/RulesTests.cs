@@ -17,6 +17,15 @@ namespace DormeVio.Tests
         }
 
         [Fact]
+        public void ACoefficientIsTakenFromTheFirstRuleThatHolds()
+        {
+            Utils.ReplaceCoeffInEstimatePropertyDouble(new[] { "Толщина=150" }, "Толщина>200~5:Толщина<=200~7", out string holds);
+            Assert.Equal("7", holds);
+            Utils.ReplaceCoeffInEstimatePropertyDouble(new[] { "Толщина=150" }, "Толщина>200~5", out string none);
+            Assert.Equal("", none);
+        }
+
+        [Fact]
         public void AnElementMarkedAssignedIsSentWithoutAnEstimateProperty()
         {
             var marked = new AbcObject { name = "Стена 1", nameType = "IfcWall", parametersEstimate = "@@@", elemIfcGuidS = "2QhnJx83DQOe_I5jHtYWX$" };

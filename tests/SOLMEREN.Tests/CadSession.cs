@@ -72,11 +72,11 @@ namespace SOLMEREN.Tests
             },
         };
 
-        public Cad(JObject model = null)
+        public Cad(JObject model = null, string path = "model.json")
         {
             Dialogs.Answers.Clear();
             TaskDialog.Answers.Clear();
-            Session = new Session(model ?? Building);
+            Session = new Session(model ?? Building, path: path);
         }
 
         public void Select(params long[] ids) => Session.UiApp.ActiveUIDocument.Selection.SetElementIds(ids.Select(i => new ElementId(i)).ToList());

@@ -54,17 +54,35 @@ namespace SOLMEREN.Tests
             TaskDialog.Answers.Enqueue("Yes");
             Assert.Equal(Result.Succeeded, cad.Run("ExportAlias"));
             Assert.Equal("?ФЕР08-02-001-01*1.028'", Code(SavedXml(), 101));
+
+            // An element none of whose codes can be filled is reported, and not hidden as exported.
+            cad.Assign("?ФЕР06-01-001-16*RVT_Нет'", 107);
+            cad.Select(101, 107);
+            TaskDialog.Answers.Enqueue("Yes+");
+            cad.Run(out var windows, "ExportAlias", "No");
+            Assert.Contains(windows, w => w.Contains("Не удалось выгрузить некоторые элементы"));
+            Assert.Equal(new long[] { 101 }, cad.Hidden);
         }
 
         [Fact]
         public void ExportWithProperty_GrossIsMeasuredWithoutTheInsertsAndRolledBack_NothingToExportIsSaid()
         {
-            var cad = new Cad(WallWithOpenings());
-            cad.Assign("?ФЕР08-02-001-01*RVT_Объем брутто'", 101);
-            cad.Select(101);
+            var model = WallWithOpenings();
+            // An in-place wall: a family instance of the wall category.
+            ((JArray)model["Elements"]).Add(Cad.Element(140, "FamilyInstance", "OST_Walls", "Стена на месте", new { Parameters = new
+            {
+                Объем = new { Value = 10.0, Spec = "volume", Builtin = "HOST_VOLUME_COMPUTED" },
+                Площадь = new { Value = 40.0, Spec = "area", Builtin = "HOST_AREA_COMPUTED" },
+            } }));
+            var cad = new Cad(model);
+            cad.Assign("?ФЕР08-02-001-01*RVT_Объем брутто'?ФЕР06-01-001-09*RVT_Площадь конструкций опалубки'", 101, 140);
+            cad.Select(101, 140);
             TaskDialog.Answers.Enqueue("Yes");
-            cad.Run("ExportAlias");
-            Assert.Equal("?ФЕР08-02-001-01*1.21904'", Code(SavedXml(), 101));
+            Assert.Equal(Result.Succeeded, cad.Run("ExportAlias"));
+            var codes = SavedXml().SelectNodes("//Item[@ID='101']/@Code").Cast<XmlNode>().Select(n => n.Value).ToList();
+            // Formwork: both faces of the gross area, 172.2 ft².
+            Assert.Equal(new[] { "?ФЕР08-02-001-01*1.21904'", "?ФЕР06-01-001-09*31.995807'" }, codes);
+            Assert.NotNull(Code(SavedXml(), 140));
             Assert.NotNull(cad[102]);
             Assert.Equal(36.3, cad[101].get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble());
 
@@ -124,6 +142,15 @@ namespace SOLMEREN.Tests
             File.WriteAllText(file, "<Root/>");
             Assert.Equal(Result.Failed, cad.Run(out var windows, "CostExecute", file));
             Assert.Contains("не является файлом сметной стоимости", windows.Last());
+        }
+
+        [Fact]
+        public void ElementTexts_AWallsNetFormworkIsBothFacesOfItsArea_ItsFullNameIsItsFamilyAndType()
+        {
+            var cad = new Cad(WallWithOpenings());
+            string text = Class1.CollectParametersForSOLMEREN_multy(new ExternalCommandData(cad.Session.UiApp), cad[101], null, "250", "1", Class1.Action.export);
+            Assert.Contains("\nПлощадь конструкций опалубки нетто=26.997624\n", text);
+            Assert.Equal("Стена 250", Class1.Show_Name_Family_Full(cad[101]));
         }
 
         [Fact]

@@ -86,11 +86,39 @@ namespace SOLMEREN.Tests
             Assert.NotEqual("", cad.Property(107));
             Assert.Equal("+", Row(form, 107).ABC);
 
+            // Several rows, then several others: the second choice replaces the first.
+            foreach (var rows in new[] { new long[] { 101, 107 }, new long[] { 108, 109 } })
+            {
+                form.treeListView.SelectedItems.Clear();
+                foreach (var id in rows)
+                {
+                    form.treeListView.EnsureModelVisible(Row(form, id));
+                    form.treeListView.Items[form.treeListView.IndexOf(Row(form, id))].Selected = true;
+                }
+                typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(form.treeListView, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+            }
+            Assert.Equal(new long[] { 108, 109 }, cad.Selected.OrderBy(i => i));
+
             CloseAll(cad);
             cad.Assign("@@@", 107);
             cad.Select(107);
             TaskDialog.Answers.Enqueue("Yes");
             Assert.Equal(Result.Succeeded, cad.Run("CleaningProperty"));
+        }
+
+        [Fact]
+        public void Navigator_ShowsTheCostEnteredAndAProjectNeverSaved()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "107\t1250.5\n");
+            var cad = new Cad(path: "");
+            cad.Run("CostExecute", file);
+            Assert.Equal(Result.Succeeded, cad.Run("NavigatorElements"));
+            var form = Open<NavigatorForm>();
+            Assert.Equal(1250.5, Row(form, 107).digitalCostABC);
+            Assert.Equal("", form.treeListView.Roots.Cast<NavigatorForm.Node>().First().Name);
+            CloseAll(cad);
         }
 
         static void Find(Cad cad, string text)

@@ -130,6 +130,15 @@ namespace SOLMEREN.Tests
             cad.Select();
             TaskDialog.Answers.Enqueue("No");
             Assert.Equal(Result.Cancelled, cad.Run("CleaningProperty"));
+
+            // One element that cannot be cleared is reported; the others stay cleared.
+            cad.Assign(WallProperty, 101, 107);
+            cad[107].get_Parameter(AbcGuid).IsReadOnly = true;
+            cad.Select(101, 107);
+            TaskDialog.Answers.Enqueue("Yes");
+            TaskDialog.Answers.Enqueue("No");
+            Assert.Equal(Result.Succeeded, cad.Run("CleaningProperty"));
+            Assert.Equal("", cad.Property(101));
         }
 
         [Fact]

@@ -25,6 +25,20 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void Start_OnTheHomeScreen_TheProjectOpenedLaterIsTheAddInsDocument()
+        {
+            var app = new Autodesk.Revit.ApplicationServices.Application { VersionName = "2025" };
+            var controlled = new UIControlledApplication(app);
+            new Revit_SOLMEREN().OnStartup(controlled);
+            var uiApp = new UIApplication(app);
+            uiApp.DoIdle(controlled);
+            var doc = Model.Load(Cad.Building, app, "model.json");
+            uiApp.ActiveUIDocument = new UIDocument(doc);
+            uiApp.DoIdle(controlled);
+            Assert.Same(doc, Revit_SOLMEREN.doc);
+        }
+
+        [Fact]
         public void SelectionChanged_ReachesTheOpenNavigator()
         {
             var cad = new Cad();
