@@ -145,6 +145,29 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void WorkCodes_ALayerOfAStackedWallsMemberIsMeasuredOnTheMember()
+        {
+            var model = Cad.Building;
+            var elements = (JArray)model["Elements"];
+            elements.Single(e => (long)e["Id"] == 30)["Layers"] = JArray.FromObject(new[] { new { Material = 20, Width = 0.8202 } });
+            elements.Single(e => (long)e["Id"] == 105)["Parameters"] = JObject.FromObject(new { Площадь = new { Value = 145.3, Spec = "area", Builtin = "HOST_AREA_COMPUTED" } });
+            elements.Add(Cad.Element(1106, "Wall", "OST_Walls", "Стена 250", new { Type = 30, Parameters = new { Площадь = new { Value = 100.0, Spec = "area" } } }));
+            var cad = new Cad(model);
+            using (var t = new Transaction(cad.Doc, "codes"))
+            {
+                t.Start();
+                // Member 1 of the stacked wall, its layer 0; then an element named by its id.
+                new WBSForDataStorage().StoreWBSForList(cad.Doc, new[] { new ElementId(104) }, "?Кладка'RVT_Объем'*#110#?Облицовка'RVT_Площадь'*#1106#");
+                t.Commit();
+            }
+            string file = Path.Combine(dir, "volumes.txt");
+            Assert.Equal(Result.Succeeded, cad.Run("Export", file));
+            var lines = File.ReadAllLines(file).Select(l => l.Replace('.', ',')).ToList();
+            Assert.StartsWith("Кладка\t3,37", lines[0]);
+            Assert.Equal("Облицовка\t9,29", lines[1]);
+        }
+
+        [Fact]
         public void ElementTexts_AWallsNetFormworkIsBothFacesOfItsArea_ItsFullNameIsItsFamilyAndType()
         {
             var cad = new Cad(WallWithOpenings());
