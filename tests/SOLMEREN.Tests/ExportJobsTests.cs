@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml;
@@ -174,6 +175,40 @@ namespace SOLMEREN.Tests
             string text = Class1.CollectParametersForSOLMEREN_multy(new ExternalCommandData(cad.Session.UiApp), cad[101], null, "250", "1", Class1.Action.export);
             Assert.Contains("\nПлощадь конструкций опалубки нетто=26.997624\n", text);
             Assert.Equal("Стена 250", Class1.Show_Name_Family_Full(cad[101]));
+
+            // An isolated footing, no slab, without a width: its record goes on past the width.
+            var model = Cad.Building;
+            model["Categories"]["OST_StructuralFoundation"] = "Фундамент несущей конструкции";
+            ((JArray)model["Elements"]).Add(Cad.Element(141, "FamilyInstance", "OST_StructuralFoundation", "Фундамент"));
+            var footing = new Cad(model);
+            Assert.Contains("\nВысота подколонника=", Class1.CollectParametersForSOLMEREN_multy(new ExternalCommandData(footing.Session.UiApp), footing[141], null, "500", "1", Class1.Action.export));
+        }
+
+        [Fact]
+        public void StairsTexts_TreadsGiveTheirAreaAndVolume_RisersTheirAreaInSquareMetres()
+        {
+            var model = Cad.Building;
+            var elements = (JArray)model["Elements"];
+            elements.Add(Cad.Element(50, "StairsRunType", null, "Марш", new { Parameters = new Dictionary<string, object>
+            {
+                ["Материал подступенка"] = new { Value = -1, Storage = "ElementId", Builtin = "STAIRS_MATERIAL_ID_RISER" },
+                ["Материал проступи"] = new { Value = 20, Storage = "ElementId", Builtin = "STAIRS_MATERIAL_ID_TREAD" },
+            } }));
+            elements.Add(Cad.Element(60, "Stairs", null, "Лестница", new { RunIds = new[] { 61 }, Parameters = new Dictionary<string, object>
+            {
+                ["Фактическая высота подступенка"] = new { Value = 0.5, Spec = "length", Builtin = "STAIRS_ACTUAL_RISER_HEIGHT" },
+            } }));
+            elements.Add(Cad.Element(61, "StairsRun", null, "Марш", new
+            {
+                Type = 50, StairsId = 60, ActualRunWidth = 1200 / 304.8,
+                MaterialVolumes = new Dictionary<string, double> { ["20"] = 2, ["21"] = 1 },
+                Geometry = new[] { new { Volume = 3, Faces = new[] { new { Area = 10.0, Normal = new[] { 0, 0, 1 } } } } },
+            }));
+            var run = (Autodesk.Revit.DB.Architecture.StairsRun)new Cad(model)[61];
+            string treads = Class1.GetParametersStairsRun(run, "2.3", out _);
+            Assert.Contains("\nПлощадь=0.92903", treads);
+            Assert.Contains("Объем=0.056632", treads);
+            Assert.Contains("\nПлощадь=0.18288", Class1.GetParametersStairsRun(run, "2.2", out _));
         }
 
         [Fact]
