@@ -169,19 +169,25 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
-        public void ElementTexts_AWallsNetFormworkIsBothFacesOfItsArea_ItsFullNameIsItsFamilyAndType()
+        public void ElementTexts_NetFormworkIsBothFacesOfTheArea_AMissingValueDoesNotCutTheRecord_TheFullNameIsTheFamilyAndType()
         {
             var cad = new Cad(WallWithOpenings());
             string text = Class1.CollectParametersForSOLMEREN_multy(new ExternalCommandData(cad.Session.UiApp), cad[101], null, "250", "1", Class1.Action.export);
             Assert.Contains("\nПлощадь конструкций опалубки нетто=26.997624\n", text);
             Assert.Equal("Стена 250", Class1.Show_Name_Family_Full(cad[101]));
 
-            // An isolated footing, no slab, without a width: its record goes on past the width.
+            // An isolated footing, no slab, without a width, and a part of a wall without an area:
+            // their records go on past the missing value.
             var model = Cad.Building;
             model["Categories"]["OST_StructuralFoundation"] = "Фундамент несущей конструкции";
+            model["Categories"]["OST_Parts"] = "Части";
             ((JArray)model["Elements"]).Add(Cad.Element(141, "FamilyInstance", "OST_StructuralFoundation", "Фундамент"));
-            var footing = new Cad(model);
-            Assert.Contains("\nВысота подколонника=", Class1.CollectParametersForSOLMEREN_multy(new ExternalCommandData(footing.Session.UiApp), footing[141], null, "500", "1", Class1.Action.export));
+            ((JArray)model["Elements"]).Add(Cad.Element(142, "Part", "OST_Parts", "Часть стены", new { SourceIds = new[] { 101 },
+                Parameters = new Dictionary<string, object> { ["Расчетная площадь"] = new { Value = 20.0, Spec = "area", Builtin = "HOST_AREA_COMPUTED" } } }));
+            var other = new Cad(model);
+            var data = new ExternalCommandData(other.Session.UiApp);
+            Assert.Contains("\nВысота подколонника=", Class1.CollectParametersForSOLMEREN_multy(data, other[141], null, "500", "1", Class1.Action.export));
+            Assert.Contains("\nПлощадь конструкций опалубки нетто=", Class1.CollectParametersForSOLMEREN_multy(data, other[142], null, "250", "1", Class1.Action.export));
         }
 
         [Fact]
