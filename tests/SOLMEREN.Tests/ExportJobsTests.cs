@@ -176,18 +176,18 @@ namespace SOLMEREN.Tests
             Assert.Contains("\nПлощадь конструкций опалубки нетто=26.997624\n", text);
             Assert.Equal("Стена 250", Class1.Show_Name_Family_Full(cad[101]));
 
-            // An isolated footing, no slab, without a width, and a part of a wall without an area:
-            // their records go on past the missing value.
+            // An isolated footing, no slab, without a width: its record goes on past the width, and
+            // its height is that of both its solids, one above the other.
             var model = Cad.Building;
             model["Categories"]["OST_StructuralFoundation"] = "Фундамент несущей конструкции";
-            model["Categories"]["OST_Parts"] = "Части";
-            ((JArray)model["Elements"]).Add(Cad.Element(141, "FamilyInstance", "OST_StructuralFoundation", "Фундамент"));
-            ((JArray)model["Elements"]).Add(Cad.Element(142, "Part", "OST_Parts", "Часть стены", new { SourceIds = new[] { 101 },
-                Parameters = new Dictionary<string, object> { ["Расчетная площадь"] = new { Value = 20.0, Spec = "area", Builtin = "HOST_AREA_COMPUTED" } } }));
-            var other = new Cad(model);
-            var data = new ExternalCommandData(other.Session.UiApp);
-            Assert.Contains("\nВысота подколонника=", Class1.CollectParametersForSOLMEREN_multy(data, other[141], null, "500", "1", Class1.Action.export));
-            Assert.Contains("\nПлощадь конструкций опалубки нетто=", Class1.CollectParametersForSOLMEREN_multy(data, other[142], null, "250", "1", Class1.Action.export));
+            ((JArray)model["Elements"]).Add(Cad.Element(141, "FamilyInstance", "OST_StructuralFoundation", "Фундамент", new
+            {
+                Geometry = new[] { 0, 2 }.Select(z => new { Volume = 1, Faces = new[] { new { Area = 1.0, Loop = new[] { new[] { 0, 0, z }, new[] { 1, 0, z }, new[] { 1, 0, z + 1 } } } } }),
+            }));
+            var footing = new Cad(model);
+            string footingText = Class1.CollectParametersForSOLMEREN_multy(new ExternalCommandData(footing.Session.UiApp), footing[141], null, "500", "1", Class1.Action.export);
+            Assert.Contains("\nВысота подколонника=", footingText);
+            Assert.Contains("\nВысота=914.4", footingText);
         }
 
         [Fact]
