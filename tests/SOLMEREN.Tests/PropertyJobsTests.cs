@@ -110,6 +110,23 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void Duplicate_AStackedWallsItemWithoutAReferenceIsTaggedWithTheTarget()
+        {
+            var model = Cad.Building;
+            ((JArray)model["Elements"]).Add(Cad.Element(120, "Wall", "OST_StackedWalls", "Составная стена", new { StackedMemberIds = new[] { 121 } }));
+            ((JArray)model["Elements"]).Add(Cad.Element(121, "Wall", "OST_Walls", "Стена 250", new { Type = 30, StackedWallOwnerId = 120 }));
+            var cad = new Cad(model);
+            using (var t = new Transaction(cad.Doc, "test"))
+            {
+                t.Start();
+                new ABCForDataStorage().StoreABC(cad[104], WallProperty + "*@");
+                t.Commit();
+            }
+            CopyProperty.DuplicateForStackedWall((Wall)cad[104], new ExternalCommandData(cad.Session.UiApp), new List<Element> { cad[120] }, out _);
+            Assert.Equal(WallProperty + "*#120#@", cad.Property(120));
+        }
+
+        [Fact]
         public void Delete_ClearsTheSelection_OrThePickedElement_EscCancels()
         {
             var cad = new Cad();
