@@ -299,17 +299,10 @@ namespace SOLMEREN
                                 {
                                     if (iDefinition != null)
                                     {
-                                        if (elem.GroupId != new ElementId(-1))
-                                        {
-                                            // SetAllowVaryBetweenGroups acts on the shared
-                                            // parameter definition, not on this element, so every
-                                            // element using that parameter is affected.
-                                            iDefinition.SetAllowVaryBetweenGroups(doc, true); //т.к. работаем только с id не обязательно сюда вставлять именно тот элемент 
-                                        }
-                                        else
-                                        {
-                                            iDefinition.SetAllowVaryBetweenGroups(doc, false); //т.к. работаем только с id не обязательно сюда вставлять именно тот элемент
-                                        }
+                                        // SetAllowVaryBetweenGroups acts on the shared
+                                        // parameter definition, not on this element, so every
+                                        // element using that parameter is affected.
+                                        iDefinition.SetAllowVaryBetweenGroups(doc, true); //т.к. работаем только с id не обязательно сюда вставлять именно тот элемент 
                                     }
                                 }
 

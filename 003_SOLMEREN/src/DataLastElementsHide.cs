@@ -25,8 +25,7 @@ namespace SOLMEREN
         public void WriteListHide(string listHideId)
         {
             DataStorage ds = GetDataStorage(true);
-            Entity entity = ds.GetEntity(LastElementsHide.GetSchemaHide());
-            if (entity == null || !entity.IsValid()) entity = new Entity(LastElementsHide.GetSchemaHide());
+            Entity entity = GetOrNewEntity(ds);
             entity.Set("ElementsHideLast", listHideId);
             ds.SetEntity(entity);
         }
@@ -34,8 +33,7 @@ namespace SOLMEREN
         public void WriteCheckedDuplicate(string checkedSave)
         {
             DataStorage ds = GetDataStorage(true);
-            Entity entity = ds.GetEntity(LastElementsHide.GetSchemaHide());
-            if (entity == null || !entity.IsValid()) entity = new Entity(LastElementsHide.GetSchemaHide());
+            Entity entity = GetOrNewEntity(ds);
             entity.Set("checkedSave", checkedSave);
             ds.SetEntity(entity);
         }
@@ -70,6 +68,15 @@ namespace SOLMEREN
             MessageBox.Show("16");
             return id;
         }
+        /// <summary>
+        /// The stored entity, so that a write keeps the other field, or a new one.
+        /// </summary>
+        private static Entity GetOrNewEntity(DataStorage ds)
+        {
+            Entity entity = ds.GetEntity(LastElementsHide.GetSchemaHide());
+            return entity != null && entity.IsValid() ? entity : new Entity(LastElementsHide.GetSchemaHide());
+        }
+
         /// <summary>
         /// Returns the first DataStorage that has a valid entity of the hide schema. When none
         /// exists, it returns null, or a new empty element if createIfNotExists is set, which needs

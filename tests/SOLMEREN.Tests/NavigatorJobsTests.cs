@@ -33,9 +33,12 @@ namespace SOLMEREN.Tests
         {
             form.treeListView.EnsureModelVisible(row);
             form.treeListView.SelectObject(row, true);
+            MouseClick(form, button);
+        }
+
+        static void MouseClick(NavigatorForm form, MouseButtons button) =>
             typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(form.treeListView, new object[] { new MouseEventArgs(button, 1, 0, 0, 0) });
-        }
 
         [Fact]
         public void Navigator_ShowsTheDocumentByCategoryFamilyTypeAndElement()
@@ -95,8 +98,7 @@ namespace SOLMEREN.Tests
                     form.treeListView.EnsureModelVisible(Row(form, id));
                     form.treeListView.Items[form.treeListView.IndexOf(Row(form, id))].Selected = true;
                 }
-                typeof(Control).GetMethod("OnMouseClick", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(form.treeListView, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0) });
+                MouseClick(form, MouseButtons.Left);
             }
             Assert.Equal(new long[] { 108, 109 }, cad.Selected.OrderBy(i => i));
 
