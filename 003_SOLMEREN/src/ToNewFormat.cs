@@ -335,8 +335,6 @@ namespace SOLMEREN
               }
 
               NewFormat += $"\nCлой {idVal}=" + res;
-              // Stored at once, so that the next entry's storage text builds on this one.
-              setABC.setABCOnlyDataStorage(elemPick, strForABCStorage);
             }
             else
             {
@@ -352,8 +350,9 @@ namespace SOLMEREN
                 }
               }
               NewFormat += "\n" + res;
-              setABC.setABCOnlyDataStorage(elemPick, strForABCStorage);
             }
+            // Stored at once, so that the next entry's storage text builds on this one.
+            setABC.setABCOnlyDataStorage(elemPick, strForABCStorage);
           }
           // The write-back happens once, after all entries have converted. strForABCStorage
           // from the last entry holds the stored text of all of them.

@@ -84,8 +84,7 @@ namespace DormeVio.Tests
         public string ProjectPath => Path.Combine(Dir, "estimate.json");
         public JObject Project => JObject.Parse(File.ReadAllText(ProjectPath));
 
-        public string Property(string name) =>
-            (string)Project["elements"].First(e => Utils.FromBase64((string)e["Name"]) == name)["estimProperty"];
+        public string Property(string name) => (string)Element(Project, name)["estimProperty"];
 
         public string Structure => Utils.FromBase64((string)Project["EstimateStructure"] ?? "");
 
