@@ -36,9 +36,8 @@ namespace DormeVio
             // Stays unset whenever the method returns early, before the native call is made.
             IntPtr ptmm;
             IntPtr ptm1;
-            string res = string.Empty;
-            string val1 = string.Empty;
-            string kkss = string.Empty;
+            string listArm = string.Empty;
+            string execDirectory = string.Empty;
             bool s = false;
             val = string.Empty;
             smetStr = string.Empty;
@@ -52,15 +51,14 @@ namespace DormeVio
 
             // The native library expects the executable folder below the install root, for example
             // "C:\Abc" gives "C:\Abc\Abc_win\Exec".
-            kkss = path.Trim() + "\\Abc_win\\Exec";
+            execDirectory = path.Trim() + "\\Abc_win\\Exec";
             // The fourth argument is fixed at 2 and the list argument is always passed as an empty
             // string.
-            error = ABC_GET_BIM_PARAM_N(kkss, abcAllString, structure, 2, val1, out ptmm, out ptm1, out s);
+            error = ABC_GET_BIM_PARAM_N(execDirectory, abcAllString, structure, 2, listArm, out ptmm, out ptm1, out s);
 
             // A zero pointer is read as null, so val and smetStr can come back null even when the
             // call returns 0.
             val = Marshal.PtrToStringAuto(ptmm);
-            res = Marshal.PtrToStringAuto(ptm1);
             smetStr = Marshal.PtrToStringAuto(ptm1);
             return error;
         }
@@ -69,9 +67,7 @@ namespace DormeVio
         /// </summary>
         public static string DuplicateFilterForm(string abcAllString, string inStruct, string inHide, string inSel, out string wStruct, out string wHide, out string wSel)
         {
-            string val = string.Empty;
-            string val1 = string.Empty;
-            string val2 = string.Empty;
+            string result = string.Empty;
             IntPtr ptmm;
             IntPtr ptmhide;
             IntPtr ptmsel;
@@ -84,11 +80,11 @@ namespace DormeVio
             IntPtr p = DUPLICATEABCPROPERTIESARCHICAD_N(abcAllString, out ptmm, st, out ptmhide, hid, out ptmsel, sel);
             // The return value of the native call becomes the method result; the three out strings
             // are read from the pointers set by the same call.
-            val2 = Marshal.PtrToStringAuto(p);
+            result = Marshal.PtrToStringAuto(p);
             wStruct = Marshal.PtrToStringAuto(ptmm);
             wHide = Marshal.PtrToStringAuto(ptmhide);
             wSel = Marshal.PtrToStringAuto(ptmsel);
-            return val2;
+            return result;
         }
     }
 }

@@ -141,20 +141,20 @@ namespace DormeVio
                     modelStorage.Loaded += MlStorage_Loaded_Select;
                     List<IModelElementId> a = new List<IModelElementId>();
                     
-                     var list_ggg = modelStorage.GetModelPartsIds();
-                    foreach (var i in list_ggg)
+                     var modelPartIds = modelStorage.GetModelPartsIds();
+                    foreach (var i in modelPartIds)
                     {
-                        var s_e = modelStorage.LoadElements(i, mv);
-                        foreach (var a_e in s_e)
+                        var partElements = modelStorage.LoadElements(i, mv);
+                        foreach (var partElement in partElements)
                         {
-                            if (elIdList.Contains(a_e.Id.ElementId.ToString()))
+                            if (elIdList.Contains(partElement.Id.ElementId.ToString()))
                             {
                                 // Assemblies are swapped for their child elements, so the viewer
                                 // selects the parts and not the container. The type match ignores
                                 // case.
-                                if (a_e.Type.ToLower() == "ifcelementassembly")
+                                if (partElement.Type.ToLower() == "ifcelementassembly")
                                 {
-                                    var s_el = modelStorage.LoadChildElements(a_e.Id, mv);
+                                    var s_el = modelStorage.LoadChildElements(partElement.Id, mv);
                                     foreach (var se in s_el)
                                     {
                                         a.Add(se.Id);
@@ -162,7 +162,7 @@ namespace DormeVio
                                     continue;
                                 }
                                 else
-                                    a.Add(a_e.Id);
+                                    a.Add(partElement.Id);
                             }
                         }
                     }
@@ -189,7 +189,6 @@ namespace DormeVio
         /// </summary>
         public IModelStorage GetModelStorage(Guid modelId)
         {
-            bool constr = true;
             IPilotServiceProvider pilotServiceProvider = AbcEnv.pilotServiceProvider;
             IModelStorageProvider modelStorageProvider = AbcEnv.pilotServiceProvider.GetServices<IModelStorageProvider>().FirstOrDefault();
             IModelStorage storage = modelStorageProvider?.GetStorage(modelId);
@@ -231,15 +230,15 @@ namespace DormeVio
             point.getPath(out path0);
             path = path0;
             List<IModelElementId> lst = new List<IModelElementId>();
-            var list_ = modelStorage.GetModelPartsIds();
-            foreach (var i in list_)
+            var modelPartIds = modelStorage.GetModelPartsIds();
+            foreach (var i in modelPartIds)
             {
-                var s_e = modelStorage.LoadElements(i, mv);
-                foreach (var a_e in s_e)
+                var partElements = modelStorage.LoadElements(i, mv);
+                foreach (var partElement in partElements)
                 {
-                    if (elIdList.Contains(a_e.Id.ElementId.ToString()))
+                    if (elIdList.Contains(partElement.Id.ElementId.ToString()))
                     {
-                        lst.Add(a_e.Id);
+                        lst.Add(partElement.Id);
                     }
                 }
             }
@@ -262,17 +261,17 @@ namespace DormeVio
         {
 
             List<IModelElementId> lst = new List<IModelElementId>();
-            var list_ = modelStorage.GetModelPartsIds();
-            foreach (var i in list_)
+            var modelPartIds = modelStorage.GetModelPartsIds();
+            foreach (var i in modelPartIds)
             {
-                var s_e = modelStorage.LoadElements(i, mv);
-                foreach (var a_e in s_e)
+                var partElements = modelStorage.LoadElements(i, mv);
+                foreach (var partElement in partElements)
                 {
-                    if (selectEl.Contains(a_e.Id.ElementId.ToString()))
+                    if (selectEl.Contains(partElement.Id.ElementId.ToString()))
                     {
-                        if (a_e.Type.ToLower() == "ifcelementassembly")
+                        if (partElement.Type.ToLower() == "ifcelementassembly")
                         {
-                            var s_el = modelStorage.LoadChildElements(a_e.Id, mv);
+                            var s_el = modelStorage.LoadChildElements(partElement.Id, mv);
                             foreach (var se in s_el)
                             {
                                 lst.Add(se.Id);
@@ -280,7 +279,7 @@ namespace DormeVio
                             continue;
                         }
                         else
-                            lst.Add(a_e.Id);
+                            lst.Add(partElement.Id);
                     }
                 }
             }
@@ -346,15 +345,15 @@ namespace DormeVio
         public void MlStorage_Loaded_Delete(object sender, EventArgs e)
         {
             List<IModelElementId> lst = new List<IModelElementId>();
-            var list_ = modelStorage.GetModelPartsIds();
-            foreach (var i in list_)
+            var modelPartIds = modelStorage.GetModelPartsIds();
+            foreach (var i in modelPartIds)
             {
-                var s_e = modelStorage.LoadElements(i,mv);
-                foreach(var a_e in s_e)
+                var partElements = modelStorage.LoadElements(i,mv);
+                foreach(var partElement in partElements)
                 {
-                    if (deletedEl.Contains(a_e.Id.ElementId.ToString()))
+                    if (deletedEl.Contains(partElement.Id.ElementId.ToString()))
                     {
-                        lst.Add(a_e.Id);
+                        lst.Add(partElement.Id);
                     }
                 }
             }
@@ -365,18 +364,17 @@ namespace DormeVio
         /// <param name="iniPlugin"></param>
         public void View(IModelViewer modelViewer, PluginIni iniPlugin)
         {
-            string structName = string.Empty;
-            string orderName = string.Empty;
-            string stribjectName = string.Empty;
-            string toolsName = string.Empty;
+            string propertyABC = string.Empty;
+            string parametersString = string.Empty;
+            string typeName = string.Empty;
             ProjectABC project_abc = new ProjectABC();
             project_abc.Create(modelViewer, false, iniPlugin);
             path = project_abc.path;
             IEnumerable<IModelElementId> selectElement = modelViewer.GetSelection();
             if (selectElement.Count() == 1)
             {
-                project_abc.GetPropertyFromFileProject(new AbcObject(selectElement.First<IModelElementId>()), out structName, out orderName, out stribjectName);
-                MessageBox.Show(structName);
+                project_abc.GetPropertyFromFileProject(new AbcObject(selectElement.First<IModelElementId>()), out propertyABC, out parametersString, out typeName);
+                MessageBox.Show(propertyABC);
             }
             else
             {

@@ -49,7 +49,7 @@ namespace DormeVio
                 this.iniPlugin = iniPlugin;
              
                 //получение выбранных элементов из 3D
-                IntPtr xml_a;
+                IntPtr structurePtr;
                 ProjectABC projABC = new ProjectABC(iniPlugin);
                 // The project must be created or opened before the ModelJson can be read from its
                 // file, so this call must come before GetModelJsonFromFileProject.
@@ -79,7 +79,7 @@ namespace DormeVio
                     foreach (var id in list_ids)
                         ids.Append( Utils.compressGUID_wstr(id.ElementId.ToString()) + ";");
                     
-                    isRet = ABC_GET_ESTIMATE_STRUCTURE_N(ids.ToString(), string.Empty, out xml_a);
+                    isRet = ABC_GET_ESTIMATE_STRUCTURE_N(ids.ToString(), string.Empty, out structurePtr);
                 }
                 else
                 {   //если есть то запись дополнительных элементов в имеющуюся сметную структуру  
@@ -117,14 +117,14 @@ namespace DormeVio
                     }
                     // The existing structure, with the selected IDs stripped out, is passed along
                     // with those same IDs, and the library returns the merged structure.
-                    isRet = ABC_GET_ESTIMATE_STRUCTURE_N(ids.ToString(), appendXml, out xml_a);
+                    isRet = ABC_GET_ESTIMATE_STRUCTURE_N(ids.ToString(), appendXml, out structurePtr);
                 }
                 
                 // When the library reports false, nothing is saved and no message is shown.
                 if (isRet)
                 {
                     //полученная сметная структура
-                    ret_xmlEstimateStnew = Marshal.PtrToStringAuto(xml_a);
+                    ret_xmlEstimateStnew = Marshal.PtrToStringAuto(structurePtr);
                     // The XML is stored Base64-encoded so it can sit inside a JSON string field.
                     // Every reader decodes it with FromBase64 before parsing.
                     ret_xmlEstimateStnew = Utils.ToBase64(ret_xmlEstimateStnew); //кодировка для сохранения в Json
@@ -329,7 +329,7 @@ namespace DormeVio
             StringBuilder ids = new StringBuilder();
             this.iniPlugin = iniPlugin;
 
-            IntPtr xml_a;
+            IntPtr structurePtr;
             ProjectABC projABC = new ProjectABC(iniPlugin);
             projABC.Create(modelViewer, false, this.iniPlugin);
            
@@ -344,7 +344,7 @@ namespace DormeVio
             {
                 //создание xml сметной структуры
 
-                isRet = ABC_GET_ESTIMATE_STRUCTURE_N(string.Empty, string.Empty, out xml_a);
+                isRet = ABC_GET_ESTIMATE_STRUCTURE_N(string.Empty, string.Empty, out structurePtr);
             }
             else
             {
@@ -371,13 +371,13 @@ namespace DormeVio
                 }
                 // An empty ID list asks the library only to process the stored structure, and its
                 // result replaces the stored field.
-                isRet = ABC_GET_ESTIMATE_STRUCTURE_N(string.Empty, appendXml, out xml_a);
+                isRet = ABC_GET_ESTIMATE_STRUCTURE_N(string.Empty, appendXml, out structurePtr);
             }
 
             if (isRet)
             {
                 //полученная сметная структура
-                string ret_xmlEstimateStnew = Marshal.PtrToStringAuto(xml_a);
+                string ret_xmlEstimateStnew = Marshal.PtrToStringAuto(structurePtr);
                 ret_xmlEstimateStnew = Utils.ToBase64(ret_xmlEstimateStnew); //кодировка для сохранения в Json
 
                 modelJson.EstimateStructure = ret_xmlEstimateStnew;
@@ -400,7 +400,6 @@ namespace DormeVio
                 string xmlOldRead = string.Empty;
                 string modelJsonSt = string.Empty;
                 StringBuilder ids = new StringBuilder();
-                int count = 0;
 
                 this.iniPlugin = iniPlugin;
                 ProjectABC projABC = new ProjectABC(iniPlugin);

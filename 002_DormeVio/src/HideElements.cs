@@ -336,9 +336,6 @@ namespace DormeVio
         /// </summary>
         public IModelStorage GetModelStorage(Guid modelId)
         {
-            bool try1 = true;
-
-                IPilotServiceProvider pilotServices = AbcEnv.pilotServiceProvider;               
                 var storageProvider = AbcEnv.pilotServiceProvider.GetServices<IModelStorageProvider>().FirstOrDefault();
                 IModelStorage ms = storageProvider?.GetStorage(modelId);
                 if (ms != null)

@@ -24,15 +24,15 @@ namespace DormeVio
                 string mGuids = string.Empty; ;
                 int iPar = parameters.Count();
                 string nameMaterial = elementJson.nameMaterial;
-                ElementJsonSet eTJm = new ElementJsonSet();
-                eTJm.Name = elem.name + "  ID=" + elem.elemIfcGuidS;
-                eTJm.Type = elem.nameType;
+                ElementJsonSet elementSet = new ElementJsonSet();
+                elementSet.Name = elem.name + "  ID=" + elem.elemIfcGuidS;
+                elementSet.Type = elem.nameType;
                 // The estimate property from elementJson takes priority over the one stored on the
                 // object; either is trimmed.
                 if (!string.IsNullOrEmpty(eP))
-                    eTJm.EstimateProperties = eP.Trim();
+                    elementSet.EstimateProperties = eP.Trim();
                 else if (!string.IsNullOrEmpty(elem.parametersEstimate))
-                    eTJm.EstimateProperties = elem.parametersEstimate.Trim();
+                    elementSet.EstimateProperties = elem.parametersEstimate.Trim();
                 // The estimating program always gets a material name, using a placeholder when
                 // none is known.
                 if (string.IsNullOrEmpty(nameMaterial))
@@ -41,13 +41,13 @@ namespace DormeVio
                     if (!string.IsNullOrEmpty(gmMatName))
                         nameMaterial = gmMatName;
                 }
-                eTJm.Material = new MaterialEl { Name = nameMaterial, ID = mGuids };
-                eTJm.ID = iGuids;
+                elementSet.Material = new MaterialEl { Name = nameMaterial, ID = mGuids };
+                elementSet.ID = iGuids;
 
                 // With no parameters, Attributes stays null and Json.NET writes it as null.
                 if (iPar != 0)
                 {
-                    eTJm.Attributes = new Attribut[iPar];
+                    elementSet.Attributes = new Attribut[iPar];
                     for (int i = 0; i < iPar; i++)
                     {
                         string key = parameters.ElementAt(i).Key;
@@ -55,10 +55,10 @@ namespace DormeVio
                         // Attribute order follows the dictionary's enumeration order. Units come
                         // from Utils.GetUnit by parameter name.
                         string unit = Utils.GetUnit(key);
-                        eTJm.Attributes[i] = new JSON.Attribut { Name = key, Value = value, Unit = unit };
+                        elementSet.Attributes[i] = new JSON.Attribut { Name = key, Value = value, Unit = unit };
                     }
                 }
-                string jsonSm = JsonConvert.SerializeObject(eTJm);
+                string jsonSm = JsonConvert.SerializeObject(elementSet);
 
                 return jsonSm;
                
@@ -85,31 +85,31 @@ namespace DormeVio
                 string idElem = elem.elemIfcGuidS;
                 int iPar = parameters.Count();
                 string nameMaterial = elem.nameMaterial;
-                ElementJsonSet eTJm = new ElementJsonSet();
-                eTJm.Name = elem.name + "  ID=" + idElem;
-                eTJm.Type = elem.nameType;
+                ElementJsonSet elementSet = new ElementJsonSet();
+                elementSet.Name = elem.name + "  ID=" + idElem;
+                elementSet.Type = elem.nameType;
                 if (!string.IsNullOrEmpty(iGuids))
-                    eTJm.EstimateProperties = iGuids.Trim();
+                    elementSet.EstimateProperties = iGuids.Trim();
                 else if (!string.IsNullOrEmpty(elem.parametersEstimate) && elem.parametersEstimate != "@@@")
-                    eTJm.EstimateProperties = elem.parametersEstimate.Trim();
+                    elementSet.EstimateProperties = elem.parametersEstimate.Trim();
                 if (string.IsNullOrEmpty(nameMaterial))
                 {
                     string gmMatName = "Не указан материал";
                     if (!string.IsNullOrEmpty(gmMatName))
                         nameMaterial = gmMatName;
                 }
-                eTJm.Material = new MaterialEl { Name = nameMaterial, ID = mGuids };
-                eTJm.ID = idElem;
+                elementSet.Material = new MaterialEl { Name = nameMaterial, ID = mGuids };
+                elementSet.ID = idElem;
 
                 if (iPar != 0)
                 {
-                    eTJm.Attributes = new Attribut[iPar];
+                    elementSet.Attributes = new Attribut[iPar];
                     for (int i = 0; i < iPar; i++)
                     {
                         string key = parameters.ElementAt(i).Key;
                         string value = parameters.ElementAt(i).Value;
                         string unit = Utils.GetUnit(key);
-                        eTJm.Attributes[i] = new JSON.Attribut { Name = key, Value = value, Unit = unit };
+                        elementSet.Attributes[i] = new JSON.Attribut { Name = key, Value = value, Unit = unit };
                     }
                 }
                 //заполняем массив арматуры
@@ -187,10 +187,10 @@ namespace DormeVio
                         }
                        
                     }
-                    eTJm.Parts = listPartRebar;
+                    elementSet.Parts = listPartRebar;
                 }
 
-                string jsonfull = JsonConvert.SerializeObject(eTJm);
+                string jsonfull = JsonConvert.SerializeObject(elementSet);
                 return jsonfull;
 
             }

@@ -255,8 +255,6 @@ namespace DormeVio
         /// </summary>
         public static IModelStorage GetModelStorage(Guid modelId)
         {
-            bool searchInMemory = true;
-
             var pilotServices = AbcEnv.pilotServiceProvider;
             IModelStorageProvider modelStorageProvider = pilotServices.GetServices<IModelStorageProvider>().FirstOrDefault();
             IModelStorage modelStorage = modelStorageProvider?.GetStorage(modelId);

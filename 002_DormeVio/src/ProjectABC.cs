@@ -190,7 +190,6 @@ namespace DormeVio
             this.modelViewer = modelViewer;
             this.pluginIni = iniPlugin;
             // Загрузка без параметров, чтобы была возможность заменить файл проекта
-            string path;
             IntPtr outputP = IntPtr.Zero;
             string estimateStructure = string.Empty;
 
@@ -1145,31 +1144,31 @@ namespace DormeVio
                     // A copy is built rather than editing elJ, so the loop below can choose
                     // between the original and the copy per guid; the source element itself
                     // matches too and gets a copy of its own property.
-                    var elJewlerly = new ElementJson();
-                    elJewlerly.parameters = elJ.parameters;
-                    elJewlerly.parametersList = elJ.parametersList;
-                    elJewlerly.Name = elJ.Name;
-                    elJewlerly.nameType = elJ.nameType;
-                    elJewlerly.IdIFC = elJ.IdIFC;
-                    elJewlerly.IdPilot = elJ.IdPilot;
+                    var elementCopy = new ElementJson();
+                    elementCopy.parameters = elJ.parameters;
+                    elementCopy.parametersList = elJ.parametersList;
+                    elementCopy.Name = elJ.Name;
+                    elementCopy.nameType = elJ.nameType;
+                    elementCopy.IdIFC = elJ.IdIFC;
+                    elementCopy.IdPilot = elJ.IdPilot;
                     // Embedded "#guid#" references of the source are rewritten to the target's
                     // guid, so each copy points to its own element.
-                    elJewlerly.estimProperty = property.Replace("#"+ifcGuidS+"#", "#" + elJewlerly.IdIFC + "#");
-                    elJewlerly.layersRebar = elJ.layersRebar;
-                    elJewlerly.parentIfcGuid = elJ.parentIfcGuid;
-                    elJewlerly.parentIfcGuidAPI = elJ.parentIfcGuidAPI;
-                    elJewlerly.totalLength = elJ.totalLength;
-                    elJewlerly.totalMass = elJ.totalMass;
-                    elJewlerly.nameSpec = elJ.nameSpec;
-                    elJewlerly.nameMaterial = elJ.nameMaterial;
-                    elJewlerly.parentNameType = elJ.parentNameType;
+                    elementCopy.estimProperty = property.Replace("#"+ifcGuidS+"#", "#" + elementCopy.IdIFC + "#");
+                    elementCopy.layersRebar = elJ.layersRebar;
+                    elementCopy.parentIfcGuid = elJ.parentIfcGuid;
+                    elementCopy.parentIfcGuidAPI = elJ.parentIfcGuidAPI;
+                    elementCopy.totalLength = elJ.totalLength;
+                    elementCopy.totalMass = elJ.totalMass;
+                    elementCopy.nameSpec = elJ.nameSpec;
+                    elementCopy.nameMaterial = elJ.nameMaterial;
+                    elementCopy.parentNameType = elJ.parentNameType;
 
-                    listIfcForStruct.Add(elJewlerly.IdIFC); // список ifc для назначения позиции в сметной структуре
+                    listIfcForStruct.Add(elementCopy.IdIFC); // список ifc для назначения позиции в сметной структуре
 
-                    elementsForAssign.Add(elJewlerly);
+                    elementsForAssign.Add(elementCopy);
 
                     // получить список пилот ид
-                    hideElements.Add(elJewlerly.IdPilot);
+                    hideElements.Add(elementCopy.IdPilot);
                     countEl++;
                 }
                 catch (Exception e)
