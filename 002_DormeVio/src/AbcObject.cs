@@ -1010,7 +1010,7 @@ namespace DormeVio
         /// storage, using typeElement in any case. Parent values for openings come from the JSON
         /// entry whose IdIFC matches.
         /// </summary>
-        public void GetAllParameter1(string typeElement, List<ElementJson> listJson, List<ParametersABC> listParamsABC)
+        public void GetAllParameterFromJson(string typeElement, List<ElementJson> listJson, List<ParametersABC> listParamsABC)
         {
             PathToDllConnector path = new PathToDllConnector();
             string[] listUserParameters = path.GetUserParameterFromFile();

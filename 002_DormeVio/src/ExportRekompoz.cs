@@ -248,7 +248,7 @@ namespace DormeVio
                 string[] parNameArray = new string[] { "length", "netmass", "rebardiameter" };
                 ab.GetParametersReinforcementForRekompoz(parNameArray);
             }
-            else ab.GetAllParameter1(el.nameType.ToLower(), listJson, listParamFromJson);
+            else ab.GetAllParameterFromJson(el.nameType.ToLower(), listJson, listParamFromJson);
             archParamList = ab.parametersAbc;
             string result = string.Empty;
             string listMessage = string.Empty;

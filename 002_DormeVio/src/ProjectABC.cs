@@ -714,7 +714,7 @@ namespace DormeVio
 
 
                         // Получить все параметры 
-                        abcElem.GetAllParameter1(abcElem.nameType, elements, elJ.parametersList);
+                        abcElem.GetAllParameterFromJson(abcElem.nameType, elements, elJ.parametersList);
 
 
                         Dictionary<string, string> dictABC = this.GetDictionaryParameters(abcElem.attributesString.Trim());
@@ -1059,7 +1059,7 @@ namespace DormeVio
 
             var paramets = abcElem.parametersAbc;
 
-            abcElem.GetAllParameter1(elJS.nameType, elementsOld, elJS.parametersList);
+            abcElem.GetAllParameterFromJson(elJS.nameType, elementsOld, elJS.parametersList);
 
             if (String.IsNullOrEmpty(wStruct))
                 wStruct = String.Empty;

@@ -48,7 +48,7 @@ namespace DormeVio
            
 
             // Only the menu returned by AddToolbarMenuItem is stored. So only that menu is
-            // switched by the IsEnabled loops in OnModelLoaded1 and OnModelClosed.
+            // switched by the IsEnabled loops in OnModelLoaded and OnModelClosed.
             var menu = AddToolbarMenuItem(toolbar);
             toolbarItems.Add(menu);
 
@@ -106,7 +106,7 @@ namespace DormeVio
             add.Title = $"Версия плагина";
             add.IsEnabled = true;
             // The lambdas read pluginIni and ModelViewer when the button is clicked, not when it
-            // is built. So they pass whatever OnModelLoaded1 or OnModelClosed last assigned.
+            // is built. So they pass whatever OnModelLoaded or OnModelClosed last assigned.
             add.OnClick = () => projectSolmeren.PluginVersion(pluginIni);
             
             ((IToolbarManager)menu).AddSeparator(1);
@@ -323,7 +323,7 @@ namespace DormeVio
         /// <summary>
         /// Модель открыта
         /// </summary>
-        public void OnModelLoaded1(IModelViewer modelViewer)
+        public void OnModelLoaded(IModelViewer modelViewer)
         {
             // Load events arrive for every tab, so events for other tabs are ignored. After
             // Dispose, modelTab is null, the comparison fails and the method returns.

@@ -32,7 +32,7 @@ namespace AbcPluginPilot
                 controllers[tab].Dispose();
                 controllers.Remove(tab);
             };
-            modelManager.ModelLoaded += viewer => new List<ToolbarItemsControllerSOLMEREN>(controllers.Values).ForEach(c => c.OnModelLoaded1(viewer));
+            modelManager.ModelLoaded += viewer => new List<ToolbarItemsControllerSOLMEREN>(controllers.Values).ForEach(c => c.OnModelLoaded(viewer));
             modelManager.ModelClosed += viewer => new List<ToolbarItemsControllerSOLMEREN>(controllers.Values).ForEach(c => c.OnModelClosed(viewer));
         }
 
