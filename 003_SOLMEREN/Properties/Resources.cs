@@ -3,7 +3,7 @@ using System.Drawing;
 namespace PropSOLMEREN.Properties
 {
     /// <summary>
-    /// The images of the ribbon's older layout (CyvaTor's branch that never runs): blank
+    /// The images of the ribbon's older layout (Revit_SOLMEREN's branch that never runs): blank
     /// placeholders.
     /// </summary>
     internal static class Resources

@@ -140,7 +140,7 @@ namespace SOLMEREN
                 List<string> allConstractionActual = new List<string>();
                 List<string> allWorkActual = new List<string>();
                 // Reads and writes the saved option string, one character per check box.
-                StorageForCopeCheckBox storage = new StorageForCopeCheckBox(doc);
+                StorageForCopyCheckBox storage = new StorageForCopyCheckBox(doc);
 
                 Label acp = new Label();
                 Label label1 = new Label();

@@ -29,10 +29,10 @@ namespace SOLMEREN
         }
     }
 
-    public class ExternalRiquestFind
+    public class ExternalRequestFind
     {
         private readonly ExternalFind find;
-        public ExternalRiquestFind(ExternalFind find) { this.find = find; }
+        public ExternalRequestFind(ExternalFind find) { this.find = find; }
 
         public void MakeRequest()
         {

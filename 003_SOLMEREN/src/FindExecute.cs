@@ -106,12 +106,12 @@ namespace SOLMEREN
     /// <summary>
     /// The search window of «IFC GUID».
     /// </summary>
-    public class FindIFCGuidcs : FindForm
+    public class FindIFCGuidForm : FindForm
     {
         private static bool create;
         public static bool isCreate { get { return create; } }
 
-        public FindIFCGuidcs(ExternalCommandData cD, EventFind handler, ExternalEvent exEventFind)
+        public FindIFCGuidForm(ExternalCommandData cD, EventFind handler, ExternalEvent exEventFind)
             : base(cD, handler, exEventFind, 5, "IFC GUID", "Отображение IFC GUID элемента и поиск элементов на текущем виде.")
         {
             create = true;
@@ -128,7 +128,7 @@ namespace SOLMEREN
     {
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            FindForm.Open(commandData, (handler, exEvent) => new FindIFCGuidcs(commandData, handler, exEvent), FindIFCGuidcs.isCreate, () => { });
+            FindForm.Open(commandData, (handler, exEvent) => new FindIFCGuidForm(commandData, handler, exEvent), FindIFCGuidForm.isCreate, () => { });
             return Result.Succeeded;
         }
     }

@@ -27,7 +27,7 @@ namespace SOLMEREN
             Button cancel = new Button { Text = "Отмена", Location = new System.Drawing.Point(349, 91), Size = new System.Drawing.Size(75, 27) };
             Controls.Add(new Label { Text = description, Location = new System.Drawing.Point(20, 6), Size = new System.Drawing.Size(422, 43) });
             Controls.AddRange(new Control[] { textBox1, find, cancel });
-            find.Click += (s, e) => new ExternalRiquestFind(new ExternalFind(handler, exEventFind, cD, kind, this)).MakeRequest();
+            find.Click += (s, e) => new ExternalRequestFind(new ExternalFind(handler, exEventFind, cD, kind, this)).MakeRequest();
             cancel.Click += (s, e) => Close();
             tmr.Tick += (s, e) => Show(cD);
             tmr.Enabled = true;

@@ -53,7 +53,7 @@ namespace SOLMEREN
 				handler.formType = formType;
 
 				// The event is raised only while another search window reports itself open.
-				if (FindHostForm.isCreate || FindShapeForm.isCreate || FindElementForm.isCreate || FindIFCGuidcs.isCreate)
+				if (FindHostForm.isCreate || FindShapeForm.isCreate || FindElementForm.isCreate || FindIFCGuidForm.isCreate)
 				{
 					shownewFormEvent();
 				}

@@ -109,8 +109,8 @@ namespace SOLMEREN
 		{
 			// The search is handed to the external event handler that the command created.
 			ExternalFind find = new ExternalFind(handler, exEventFind, cD, 2, this);
-			ExternalRiquestFind riquestFind = new ExternalRiquestFind(find);
-			riquestFind.MakeRequest();
+			ExternalRequestFind requestFind = new ExternalRequestFind(find);
+			requestFind.MakeRequest();
 		}
 
 		private void button2_Click(object sender, EventArgs e)

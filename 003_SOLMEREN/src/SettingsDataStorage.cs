@@ -77,9 +77,9 @@ namespace SOLMEREN
   /// <summary>
   /// Keeps the choices of the duplicate dialog's check boxes in the document.
   /// </summary>
-  public class StorageForCopeCheckBox : SettingsDataStorage
+  public class StorageForCopyCheckBox : SettingsDataStorage
   {
-    public StorageForCopeCheckBox(Document document)
+    public StorageForCopyCheckBox(Document document)
       : base(document, new Guid("A27047CD-BB06-47bC-88E0-705D5411F971"), "CopyCheckBox")
     {
     }

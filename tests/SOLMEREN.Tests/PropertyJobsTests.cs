@@ -62,7 +62,7 @@ namespace SOLMEREN.Tests
             using (var t = new Transaction(cad.Doc, "options"))
             {
                 t.Start();
-                new StorageForCopeCheckBox(cad.Doc).Write(checkBoxes);
+                new StorageForCopyCheckBox(cad.Doc).Write(checkBoxes);
                 t.Commit();
             }
         }
