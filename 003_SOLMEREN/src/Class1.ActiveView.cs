@@ -173,7 +173,7 @@ namespace SOLMEREN
             string err_loc = string.Empty;
             BuiltInCategory material = SetABCMain.GetBuiltInCategory(elm.Category);
             // -1 marks no material and is compared against in the layer branch.
-            ElementId el_id = new ElementId(-1);
+            ElementId el_id = new ElementId(Const.idInvalid);
             // Only consulted when the category test below fails.
             bool isMulti = SetABCMain.IsMultiLayers(doc, elm, out IList<CompoundStructureLayer> CSL);
             string[] infs;
@@ -362,7 +362,7 @@ namespace SOLMEREN
                         // назначено" instead of a material name.
                         ret = ParametersFromRevit.Get_Value_Parameter_From_Revit_Sborka_Multi(cData, elm, sub_str, out err_loc, out el_id, inf);
                         string Name_mat = string.Empty;
-                        if (el_id == new ElementId(-1))
+                        if (el_id == new ElementId(Const.idInvalid))
                             Name_mat = ("Не назначено");
                         else
                             Name_mat = doc.GetElement(el_id).Name;

@@ -612,7 +612,7 @@ namespace SOLMEREN
                 return Select_ParameterList.Where(p => p.HasValue).First();
             }
             // Type parameters are searched only when the instance gave no accepted match.
-            if (elem.GetTypeId() != new ElementId(-1))
+            if (elem.GetTypeId() != new ElementId(Const.idInvalid))
             {
                 var type = doc.GetElement(elem.GetTypeId());
                 var param1 = type.Parameters;
@@ -677,7 +677,7 @@ namespace SOLMEREN
                             if ((!string.IsNullOrEmpty(item.AsString()) && !string.IsNullOrWhiteSpace(item.AsString()))
                                 || (!string.IsNullOrEmpty(item.AsValueString()) && !string.IsNullOrWhiteSpace(item.AsValueString()))
                                 || item.AsDouble() != 0 || item.AsInteger() != 0
-                                || (item.AsElementId() != new ElementId(-1) && item.AsElementId() != null))
+                                || (item.AsElementId() != new ElementId(Const.idInvalid) && item.AsElementId() != null))
                             {
                                 return item;
                             }
@@ -704,7 +704,7 @@ namespace SOLMEREN
                     return Select_ParameterList.First();
                 }
                 // A type parameter is reached only when the instance had no match with this name.
-                if (typeId != new ElementId(-1))
+                if (typeId != new ElementId(Const.idInvalid))
                 {
                     var type = doc.GetElement(typeId);
                     var param1 = type.Parameters;

@@ -580,7 +580,6 @@ namespace SOLMEREN
 
                 else if (bi == BuiltInCategory.OST_Floors)//перекрытия
                 {
-                    int col = 0;
                     try
                     {
                         Parameter insert_lenght = Select_Parameter(elem, "пролет");

@@ -277,8 +277,6 @@ namespace SOLMEREN
             }
 
             Double maxDeltaX = 0;
-            Double maxDeltaY = 0;
-            Double maxDeltaZ = 0;
 
             Options options = new Options();
             var geomElem = elem.get_Geometry(options);
@@ -417,7 +415,6 @@ namespace SOLMEREN
             Double v_value = param.AsDouble();
             if (v_value == 0) return 0;
 
-            Double v_calc_value = 0;
             Double result = -1;
             if(isMM) result = v_value;
 
@@ -467,7 +464,6 @@ namespace SOLMEREN
             Double v_value = param.AsDouble();
             if (v_value == 0) return 0;
 
-            Double v_calc_value = 0;
             Double result = -1;
             if (isMM) result = v_value;
 
@@ -511,7 +507,6 @@ namespace SOLMEREN
             Double fusFactor = 0.3048;
             // 0.3048 squared and 0.3048 cubed, used to convert square and cubic feet to m² and m³.
             Double fusFactorToPow2 = 0.09290304;
-            Double fusFactorToPow3 = 0.028316846592000004;
 
             string MessageError = string.Empty;
             string MessageResult = string.Empty;
@@ -706,7 +701,6 @@ namespace SOLMEREN
                     //&и&Ширина=""
                     var pHeigth2 = Parameters[16];
                     double ar = 0;
-                    double prim1 = 0;
                     double pr = 0;
                     double pt = 0;
 

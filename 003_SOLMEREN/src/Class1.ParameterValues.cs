@@ -68,10 +68,10 @@ namespace SOLMEREN
                 }
             }
 
-            // ElementId(-1) means the element has no type, so the type lookup is skipped.
+            // ElementId(Const.idInvalid) means the element has no type, so the type lookup is skipped.
             ElementId TypeId = elem.GetTypeId(); //получить тип семейства
 
-            if (TypeId != new ElementId(-1))
+            if (TypeId != new ElementId(Const.idInvalid))
             {
                 Element TypeElem = _doc.GetElement(TypeId);
                 ParameterSet PTE = TypeElem.Parameters;
@@ -141,7 +141,7 @@ namespace SOLMEREN
                 if (st == StorageType.ElementId)
                 {
                     // The id comes back as its number in text.
-                    ElementId id = new ElementId(-1);
+                    ElementId id = new ElementId(Const.idInvalid);
                     id = param.AsElementId();
                     return id.ToString();
                 }
@@ -190,7 +190,7 @@ namespace SOLMEREN
 
                 if (st == StorageType.ElementId)
                 {
-                    ElementId id = new ElementId(-1);
+                    ElementId id = new ElementId(Const.idInvalid);
                     id = param.AsElementId();
                     return id.ToString();
                 }
@@ -270,7 +270,7 @@ namespace SOLMEREN
                 // Reached when the instance has no parameter with this name, or has duplicates of
                 // which none is ParameterElement-backed or has a value.
                 ElementId TypeId = elem.GetTypeId(); //получить тип семейства
-                if (TypeId != new ElementId(-1))
+                if (TypeId != new ElementId(Const.idInvalid))
                 {
                     Element TypeElem = _doc.GetElement(TypeId);
                     ParameterSet PTE = TypeElem.Parameters;
@@ -446,7 +446,7 @@ namespace SOLMEREN
         public static ElementId GetPartSource(Element e)
         {
             // For a Part with exactly one source element, returns that host's type id. Non-parts,
-            // and parts with no sources or several, give ElementId(-1).
+            // and parts with no sources or several, give ElementId(Const.idInvalid).
             Part p = e as Part;
             if (p != null)
             {
@@ -459,7 +459,7 @@ namespace SOLMEREN
                     return hostElem.GetTypeId();
                 }
             }
-            return new ElementId(-1);
+            return new ElementId(Const.idInvalid);
         }
 
 

@@ -156,7 +156,7 @@ namespace SOLMEREN
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             double sq = 0;
 
-            ElementId consID = new ElementId(-1);
+            ElementId consID = new ElementId(Const.idInvalid);
             Element type = doc.GetElement(RunElement.GetTypeId());
             // These reads run before the try, so a missing type parameter here throws to the
             // caller instead of returning partial text.

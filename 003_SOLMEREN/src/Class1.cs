@@ -128,7 +128,7 @@ namespace SOLMEREN
                     {
                         // When the matched parameter has Id value -1, the first same-named
                         // parameter with that id that passes uslovie is used instead.
-                        if (pr.Id.Value == -1)
+                        if (pr.Id.Value == Const.idInvalid)
                         {
                             IEnumerable<Parameter> TASDas = from pr1 in par.Cast<Parameter>() where pr1.Definition.Name.ToLower().Equals(pName) && pr1.Id == new ElementId(-1L) select pr1;
                             if (TASDas.Count() > 0)

@@ -71,13 +71,13 @@ namespace SOLMEREN
                                 // Walls outside a group carry the invalid id -1 as GroupId;
                                 // grouped walls go to listWallInGroup, which is never merged into
                                 // refList, so they are not cleared.
-                                if (wall.GroupId == new ElementId(-1)) refList.Add(wall.Id);
+                                if (wall.GroupId == new ElementId(Const.idInvalid)) refList.Add(wall.Id);
                                 else listWallInGroup.Add(wall.Id);
                             }
                             foreach (ElementId el1 in wall.GetStackedWallMemberIds())
                             {
                                 if (!string.IsNullOrEmpty(Class1.GetStringParameterABC(doc.GetElement(el1))))
-                                    if (wall.GroupId == new ElementId(-1)) refList.Add(el1);
+                                    if (wall.GroupId == new ElementId(Const.idInvalid)) refList.Add(el1);
                                     else listWallInGroup.Add(el1);
                             }
 
@@ -97,7 +97,7 @@ namespace SOLMEREN
                                     if (!string.IsNullOrEmpty(abctext))
                                     {
 
-                                        if (wall.GroupId == new ElementId(-1)) refList.Add(wall.Id);
+                                        if (wall.GroupId == new ElementId(Const.idInvalid)) refList.Add(wall.Id);
                                         else listWallInGroup.Add(wall.Id);
                                         continue;
                                     }
@@ -295,7 +295,7 @@ namespace SOLMEREN
                                 // Grouped elements need the parameter to vary between groups. The
                                 // definition is shared by all elements, so it is not switched back
                                 // off for ungrouped ones.
-                                if ((elem.GroupId != new ElementId(-1)) && !iDefinition.VariesAcrossGroups)
+                                if ((elem.GroupId != new ElementId(Const.idInvalid)) && !iDefinition.VariesAcrossGroups)
                                 {
                                     if (iDefinition != null)
                                     {

@@ -830,7 +830,7 @@ namespace SOLMEREN
                     // elsewhere.
                     AllElemCount = collectorAll.Count();
                     ElementId sourse = null;
-                    ElementId materialEl1 = new ElementId(-1);
+                    ElementId materialEl1 = new ElementId(Const.idInvalid);
                     sourse = Class1.GetPartSource(elem);
                     Part partSourse = elem as Part;
                     var catsource = partSourse.GetSourceElementOriginalCategoryIds();
@@ -857,7 +857,7 @@ namespace SOLMEREN
                         {
                             if (Class1.GetPartSource(el) == sourse)
                             {
-                                ElementId materialEl2 = new ElementId(-1);
+                                ElementId materialEl2 = new ElementId(Const.idInvalid);
 
                                 if (el.GetMaterialIds(false).Count == 1)
                                 {
@@ -960,7 +960,7 @@ namespace SOLMEREN
 
                         if (Flag_Host == true && checkBox6.CheckState == CheckState.Checked)
                         {
-                            if (hostTypeId.Value != -1)
+                            if (hostTypeId.Value != Const.idInvalid)
                             elemCol = elemCol.Cast<Element>().Where(ee => (ee as FamilyInstance).Host.GetTypeId() == hostTypeId);
                         }
                     }

@@ -905,16 +905,16 @@ namespace SOLMEREN
                     int end = abcPar.IndexOf("#", start + 1);
                     if (start != -1 && end != -1)
                     {
-                        ElementId MatEleId = new ElementId(-1);
+                        ElementId MatEleId = new ElementId(Const.idInvalid);
                         string strMat = abcPar.Substring(start + 1, end - start - 1);
                         // A non-numeric material id keeps -1, so the entry is dropped and reported
                         // as an undefined material.
                         if (Class1.Has_Only_Digital(strMat)) MatEleId = new ElementId(Convert.ToInt32(strMat));
-                        if (MatEleId != new ElementId(-1) && allmatsPainted.Contains(MatEleId)) continue;
+                        if (MatEleId != new ElementId(Const.idInvalid) && allmatsPainted.Contains(MatEleId)) continue;
                         else
                         {
                             string namemat = "Материал не определен"; ;
-                            if (MatEleId != new ElementId(-1)) namemat = elem.Document.GetElement(MatEleId).Name;
+                            if (MatEleId != new ElementId(Const.idInvalid)) namemat = elem.Document.GetElement(MatEleId).Name;
                             StringBuilder strB = new StringBuilder();
                             strB.Append(System.Environment.NewLine);
                             strB.Append(elem.Id?.ToString() + ":");
@@ -1117,7 +1117,7 @@ namespace SOLMEREN
                     if (good.Length > 3)//id
                     {
                         var typeId = new ElementId((long)Convert.ToInt32(good));
-                        ElementId reallyNeed = new ElementId(-1);
+                        ElementId reallyNeed = new ElementId(Const.idInvalid);
                         // The digits are read as a type id; the wall itself is used when its type
                         // matches, otherwise the first member of that type.
                         if (wall.GetTypeId() == typeId)

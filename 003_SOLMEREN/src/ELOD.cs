@@ -194,8 +194,6 @@ namespace SOLMEREN
             xDoc.Load(pathXml);
 
             StringBuilder sb1 = new StringBuilder();
-            double procent = 0;
-            double x = 0;
             double y = data.Count;
             int countElement = 0;
 

@@ -31,14 +31,14 @@ namespace SOLMEREN {
             Autodesk.Revit.UI.UIApplication uiapp = cData.Application;
             Autodesk.Revit.DB.Document doc = uiapp.ActiveUIDocument.Document;
             string err = string.Empty;
-            Autodesk.Revit.DB.ElementId materialID = new Autodesk.Revit.DB.ElementId(-1);
+            Autodesk.Revit.DB.ElementId materialID = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
             // Parse throws FormatException on a malformed guidString; this happens before any try
             // block, so that exception reaches the caller.
             System.Guid guid = System.Guid.Parse(guidString);
 
             System.Collections.Generic.IList<Autodesk.Revit.DB.CompoundStructureLayer> listOfLayers;
             Autodesk.Revit.DB.BuiltInCategory enumCategory = SetABCMain.GetBuiltInCategory(elm.Category);
-            Autodesk.Revit.DB.ElementId material_ID = new Autodesk.Revit.DB.ElementId(-1);
+            Autodesk.Revit.DB.ElementId material_ID = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
             // Evaluated for every element but only used to pick the branch below; the stacked-wall
             // branch ignores it.
             bool isMultyLayer = SetABCMain.IsMultiLayers(doc, elm, out listOfLayers);
@@ -93,7 +93,7 @@ namespace SOLMEREN {
                     }
                     result = result + "?" + errors;
                     string materialName = string.Empty;
-                    if (materialID == new Autodesk.Revit.DB.ElementId(-1)) materialName = "Не назначено"; else materialName = doc.GetElement(materialID).Name;
+                    if (materialID == new Autodesk.Revit.DB.ElementId(Const.idInvalid)) materialName = "Не назначено"; else materialName = doc.GetElement(materialID).Name;
 
                     // Overwrites the Err set by the GetCodeVolume* call with the local err, which
                     // is still empty here, so those messages are not passed on.
@@ -213,7 +213,7 @@ namespace SOLMEREN {
                         } else {
                             GetCodeVolumeMulti(sub_str, out err, out material_ID);
                             string materialName = string.Empty;
-                            if (material_ID == new Autodesk.Revit.DB.ElementId(-1)) materialName = "Не назначено"; else materialName = doc.GetElement(material_ID).Name;
+                            if (material_ID == new Autodesk.Revit.DB.ElementId(Const.idInvalid)) materialName = "Не назначено"; else materialName = doc.GetElement(material_ID).Name;
                         }
                         // Every found source gives the separator, not only the whole element.
                         result = result + "?" + errors;
@@ -278,7 +278,7 @@ namespace SOLMEREN {
             int IDInt = 0;
             string result = string.Empty;
             string comment = string.Empty;
-            materialID = new Autodesk.Revit.DB.ElementId(-1);
+            materialID = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
             string saveModifString = sub_str;
             Autodesk.Revit.DB.CompoundStructureLayer el = listOfLayers.First();
             int indexOfid = sub_str.IndexOf("#");
@@ -297,7 +297,6 @@ namespace SOLMEREN {
             }
 
             //работа с основной формулой 
-            char y = '\'';
             string id_2 = string.Empty;
             int indexOfcode2 = sub_str.IndexOf("'");
             int indexOfIDWBS = sub_str.IndexOf("RVT_") + 4;
@@ -444,7 +443,7 @@ namespace SOLMEREN {
             string comment = string.Empty;
             string result = string.Empty;
             Autodesk.Revit.DB.CompoundStructureLayer i = null;
-            materialID = new Autodesk.Revit.DB.ElementId(-1);
+            materialID = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
             string modifstr = sub_str, saveModifString = sub_str;
             int indexOfid = sub_str.IndexOf("#");
             if (indexOfid != -1) {

@@ -52,7 +52,6 @@ namespace SOLMEREN
             trAns.Start();
             try
             {
-                string ABCData = "";
                 string work_file_path = path;
                 // Writes a file holding only the root element so that XmlDocument.Load below has
                 // something to parse. An existing file is overwritten.

@@ -74,7 +74,7 @@ namespace SOLMEREN
                     ElementId idM = materialEL.First();
                     // An ID value of -1 means no material is assigned. It is skipped so that
                     // GetElement is never asked for it.
-                    if (idM != null && idM.Value != -1)
+                    if (idM != null && idM.Value != Const.idInvalid)
                     {
                         idMR = idM.ToString();
                         nameMR = elem.Document.GetElement(idM).Name;
@@ -90,7 +90,7 @@ namespace SOLMEREN
 
                         foreach (ElementId idM in materialEL)
                         {
-                            if (idM.Value == -1) continue;
+                            if (idM.Value == Const.idInvalid) continue;
 
                             string name = elem.Document.GetElement(idM).Name;
                             if(!string.IsNullOrEmpty(name)) { if (nameMR == string.Empty) nameMR = name; else nameMR = nameMR + ";" + name; }
@@ -112,7 +112,7 @@ namespace SOLMEREN
                     if (elem.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM) != null)
                     {
                         ElementId idM = elem.get_Parameter(BuiltInParameter.STRUCTURAL_MATERIAL_PARAM).AsElementId();
-                        if (idM != null && idM.Value != -1)
+                        if (idM != null && idM.Value != Const.idInvalid)
                         {
                             idMR = idM.ToString();
                             nameMR = elem.Document.GetElement(idM).Name;
@@ -586,7 +586,7 @@ namespace SOLMEREN
                     secondItem.Name = "Слой " + j.ToString();
                     secondItem.ID = j.ToString();
                     secondItem.Type = elem.Category.Name;
-                    if (id1 == new ElementId(-1))
+                    if (id1 == new ElementId(Const.idInvalid))
                     {
                         materialName = nameLayer;
                         materialIndex = "-1";
@@ -954,7 +954,7 @@ namespace SOLMEREN
 
                     // A run is left out only when its type has no material, is not monolithic and
                     // has no risers. Otherwise it is included and its tag is normalised.
-                    if (idRunType == new ElementId(-1) && forNotApdate)
+                    if (idRunType == new ElementId(Const.idInvalid) && forNotApdate)
                     {
                         existRun = false;
                     }
@@ -1191,7 +1191,7 @@ namespace SOLMEREN
             parameter = tp.get_Parameter(BuiltInParameter.STAIRS_LANDING_MATERIAL);
             // The monolithic landing material name is read only when the ID is set. Otherwise the
             // name stays empty.
-            if (parameter.AsElementId() != new ElementId(-1))
+            if (parameter.AsElementId() != new ElementId(Const.idInvalid))
                 name2 = tp.get_Parameter(BuiltInParameter.STAIRS_LANDING_MATERIAL).AsValueString(); 
 
          
@@ -1244,7 +1244,7 @@ namespace SOLMEREN
                             Parameter param = tp2.get_Parameter(BuiltInParameter.STAIRS_RUN_TREAD_MATERIAL);
                             string name2_1 = string.Empty;
 
-                            if (param.AsElementId() != new ElementId(-1))
+                            if (param.AsElementId() != new ElementId(Const.idInvalid))
                                 name2_1 = param.AsValueString();
 
                             // The tread figures come from the run collector with index "2.3". The
@@ -1281,7 +1281,7 @@ namespace SOLMEREN
                         string name2_1 = string.Empty;
                         Parameter param = tp.get_Parameter(BuiltInParameter.STAIRS_RUN_TREAD_MATERIAL);
 
-                        if (param.AsElementId() != new ElementId(-1))
+                        if (param.AsElementId() != new ElementId(Const.idInvalid))
                             name2_1 = param.AsValueString();
 
                         string thicknessSt = tp.get_Parameter(BuiltInParameter.STAIRS_LANDING_RISER_THICKNESS).AsValueString();
@@ -1367,7 +1367,7 @@ namespace SOLMEREN
 
             string name2 = string.Empty;
             // The monolithic part is added only when the run type has a material assigned.
-            if (parameter.AsElementId() != new ElementId(-1))
+            if (parameter.AsElementId() != new ElementId(Const.idInvalid))
             {
                 name2 = parameter.AsValueString();
 
@@ -1418,7 +1418,7 @@ namespace SOLMEREN
                 Parameter param = tp.get_Parameter(BuiltInParameter.STAIRS_RUN_RISER_MATERIAL);
                 string name2_1 = string.Empty;
 
-                if (param.AsElementId() != new ElementId(-1))
+                if (param.AsElementId() != new ElementId(Const.idInvalid))
                     name2_1 = param.AsValueString();
 
                 Parts_ element2_1 = new Parts_();
@@ -1449,7 +1449,7 @@ namespace SOLMEREN
                 Parameter param = tp.get_Parameter(BuiltInParameter.STAIRS_RUN_TREAD_MATERIAL);
                 string name2_1 = string.Empty;
 
-                if (param.AsElementId() != new ElementId(-1))
+                if (param.AsElementId() != new ElementId(Const.idInvalid))
                     name2_1 = param.AsValueString();
 
                 Parts_ element2_1 = new Parts_();

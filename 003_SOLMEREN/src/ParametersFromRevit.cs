@@ -86,7 +86,7 @@ namespace SOLMEREN
         /// </summary>
         public static string Get_Value_Parameter_From_Revit_Sborka_Multi(ExternalCommandData cData, Element elem, string sub_str, out string err, out ElementId id, string inf)
         {
-            id = new ElementId(-1);
+            id = new ElementId(Const.idInvalid);
             Document doc = cData.Application.ActiveUIDocument.Document;
             int term = sub_str.IndexOf("*#") + 1;
             int term2 = sub_str.LastIndexOf('#');

@@ -59,7 +59,6 @@ namespace SOLMEREN
         public static int ABCForm(Autodesk.Revit.DB.Document doc, string abcAllString, out string val)
         {
             IntPtr outPtr;
-            bool flag = false;
             string assemblyLoc = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
             assemblyLoc += "\\";//ошибка на 72540 удалён из имени файла 6 лиший символ
 
