@@ -352,8 +352,8 @@ namespace SOLMEREN
             FilteredElementCollector collector = new FilteredElementCollector(doc);
             var instances = collector.WhereElementIsNotElementType()
                                                     .OfClass(typeof(FamilyInstance))
-                                                    .Where(x => (BuiltInCategory)SetABCMain.GetBuiltInCategory(x.Category) == BuiltInCategory.OST_Doors ||
-                                                    (BuiltInCategory)SetABCMain.GetBuiltInCategory(x.Category) == BuiltInCategory.OST_Windows);
+                                                    .Where(x => SetABCMain.GetBuiltInCategory(x.Category) == BuiltInCategory.OST_Doors ||
+                                                    SetABCMain.GetBuiltInCategory(x.Category) == BuiltInCategory.OST_Windows);
 
             double width = 0;
             foreach (var f in instances)
@@ -495,7 +495,7 @@ namespace SOLMEREN
         {
             string str = string.Empty;
             bool flag = false;
-            if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(el.Category) == BuiltInCategory.OST_StackedWalls_Obsolete_IdInWrongRange)
+            if (SetABCMain.GetBuiltInCategory(el.Category) == BuiltInCategory.OST_StackedWalls_Obsolete_IdInWrongRange)
             {
                 ABCStackedWall cl = new ABCStackedWall();
                 var stackedWall = el as Wall;
@@ -525,7 +525,7 @@ namespace SOLMEREN
                 }
             }
             //чтение основного АВС и если его нет - то дооп раздела. 
-            else if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(el.Category) == BuiltInCategory.OST_Walls)
+            else if (SetABCMain.GetBuiltInCategory(el.Category) == BuiltInCategory.OST_Walls)
             {
                 var floor = el as Wall;
                 if (floor != null)

@@ -354,7 +354,7 @@ namespace SOLMEREN
         /// <summary>
         /// Like SaveTextToFile, but the dialog has no filter, so any file type can be chosen.
         /// </summary>
-        public static void SaveTextToFile1(string text)
+        public static void SaveTextToAnyFile(string text)
         {
             var sdFolder = new SaveFileDialog();
             sdFolder.Title = "Сохранить информацию..";

@@ -588,7 +588,7 @@ namespace SOLMEREN
                 if (i==0)
                 {
                     
-                    Element part1 = part as Element;
+                    Element part1 = part;
 
                     if (p==0)
                     {

@@ -905,7 +905,7 @@ namespace SOLMEREN
                 try
                 {
                     IEnumerable<ElementId> elements =
-                    (new FilteredElementCollector(doc, plan.Id).WhereElementIsNotElementType().ToElementIds() as IEnumerable<ElementId>)
+                    new FilteredElementCollector(doc, plan.Id).WhereElementIsNotElementType().ToElementIds()
                     .Where<ElementId>(e => doc.GetElement(e).Category != null && CategoriesABC.IsCategoryABC(doc.GetElement(e).Category) && !elemensAll.Contains(e));
                     elemensAll.AddRange(elements);
                 }

@@ -62,7 +62,7 @@ namespace SOLMEREN
 
                         // SetABCMain.GetBuiltInCategory is given elem.Category directly; elements
                         // without a category are not guarded here.
-                        if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StackedWalls)
+                        if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StackedWalls)
                         {
                             Wall wall = elem as Wall;
                             if (wall != null && !string.IsNullOrEmpty(Class1.GetStringParameterABC(wall))) //стена
@@ -84,7 +84,7 @@ namespace SOLMEREN
                         }
                         else
                         {
-                            if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls)
+                            if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls)
                             {
                                 Wall wall = elem as Wall;
                                 // A member of a stacked wall keeps its value through
@@ -122,7 +122,7 @@ namespace SOLMEREN
                                     }
                                 }
 
-                                if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Topography)
+                                if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Topography)
                                 {
                                     if (!refList.Contains(el))
                                     {
@@ -158,7 +158,7 @@ namespace SOLMEREN
                         reference = sel.PickObject(ObjectType.Element, "Выберите элемент");
                         Element elem = doc.GetElement(reference);
 
-                        if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StackedWalls)
+                        if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StackedWalls)
                         {
                             Wall wall = elem as Wall;
                             if (!string.IsNullOrEmpty(Class1.GetStringParameterABC(wall)))
@@ -173,7 +173,7 @@ namespace SOLMEREN
                             }
                         }
                         else
-                        if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls && (elem as Wall) != null && (elem as Wall).IsStackedWallMember)
+                        if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls && (elem as Wall) != null && (elem as Wall).IsStackedWallMember)
                         {
                             Wall wall = elem as Wall;
                             ABCStackedWall ass = new ABCStackedWall();
@@ -243,7 +243,7 @@ namespace SOLMEREN
 
                             // A stacked wall is cleared together with each of its members that
                             // still has a value, so selecting only the parent is enough.
-                            if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StackedWalls)
+                            if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StackedWalls)
                             {
                                 Wall wall = elem as Wall;
                                 if(wall != null && !string.IsNullOrEmpty(Class1.GetStringParameterABC(wall)))
@@ -266,7 +266,7 @@ namespace SOLMEREN
 
                             // Stacked-wall members are written through ABCStackedWall and skip the
                             // ordinary parameter path.
-                            if ((BuiltInCategory)SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls)
+                            if (SetABCMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls)
                             {
                                 Wall wall = elem as Wall;
                                 if (wall != null && wall.IsStackedWallMember) //супер-стена

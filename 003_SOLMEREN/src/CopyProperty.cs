@@ -1264,7 +1264,7 @@ namespace SOLMEREN
                                 Rebar itemAsRebar = selectedElementInstance2 as Rebar;
                                 if (itemAsRebar != null)
                                 {
-                                    rebarShapeId3 = (itemAsRebar as Rebar).GetShapeId();
+                                    rebarShapeId3 = itemAsRebar.GetShapeId();
                                 }
                                 else
                                 {

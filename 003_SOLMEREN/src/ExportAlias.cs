@@ -1076,7 +1076,7 @@ namespace SOLMEREN
 
 
             var builtInParams = SetABCMain.GetBuiltInCategory(elem.Category);
-            if ((BuiltInCategory)builtInParams == BuiltInCategory.OST_Floors || (BuiltInCategory)builtInParams == BuiltInCategory.OST_Roofs)
+            if (builtInParams == BuiltInCategory.OST_Floors || builtInParams == BuiltInCategory.OST_Roofs)
             {
                 //Блок поиска всех нужных нам данных
                 double d = 0;
@@ -1106,7 +1106,7 @@ namespace SOLMEREN
 
 
 
-            if ((BuiltInCategory)builtInParams == BuiltInCategory.OST_Ceilings)
+            if (builtInParams == BuiltInCategory.OST_Ceilings)
             {
                 double d = 0;
                 //Блок поиска всех нужных нам данных
@@ -1126,7 +1126,7 @@ namespace SOLMEREN
             }
 
 
-            if ((BuiltInCategory)builtInParams == BuiltInCategory.OST_Walls)
+            if (builtInParams == BuiltInCategory.OST_Walls)
             {
                 double d = 0;
                 double dd = 0;

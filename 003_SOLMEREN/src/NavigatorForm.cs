@@ -246,7 +246,7 @@ public class NavigatorForm : System.Windows.Forms.Form
         var nodeDoc = new Node(docName);
         // Categories are sorted with the culture-sensitive CompareTo. Families and types keep the
         // order in which GroupBy first meets them.
-        allCategory.Sort((Comparison<Autodesk.Revit.DB.Category>)((v1, v2) => v1.Name.CompareTo(v2.Name)));
+        allCategory.Sort((v1, v2) => v1.Name.CompareTo(v2.Name));
 
         int totalCount = 0; // Инициализируем общее количество элементов
 

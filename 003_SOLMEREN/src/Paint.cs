@@ -440,7 +440,7 @@ namespace SOLMEREN
 
             else if (ceiling != null)
             {
-                foreach (ElementId id in ((HostObject)ceiling).FindInserts(true, true, true, true))
+                foreach (ElementId id in ceiling.FindInserts(true, true, true, true))
                 {
                     Element element = doc.GetElement(id);
 
@@ -453,7 +453,7 @@ namespace SOLMEREN
 
             else if (floor != null)
             {
-                foreach (ElementId id in ((HostObject)floor).FindInserts(true, true, true, true))
+                foreach (ElementId id in floor.FindInserts(true, true, true, true))
                 {
                     Element element = doc.GetElement(id);
 
@@ -520,7 +520,7 @@ namespace SOLMEREN
 
             else if (ceiling != null)
             {
-                foreach (ElementId id in ((HostObject)ceiling).FindInserts(true, true, true, true))
+                foreach (ElementId id in ceiling.FindInserts(true, true, true, true))
                 {
                     Element element = doc.GetElement(id);
 
@@ -533,7 +533,7 @@ namespace SOLMEREN
 
             else if (floor != null)
             {
-                foreach (ElementId id in ((HostObject)floor).FindInserts(true, true, true, true))
+                foreach (ElementId id in floor.FindInserts(true, true, true, true))
                 {
                     Element element = doc.GetElement(id);
 
