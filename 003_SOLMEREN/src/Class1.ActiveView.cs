@@ -453,9 +453,9 @@ namespace SOLMEREN
             GeometryElement geoms = elem.get_Geometry(opt);
 
             // The points of every solid are gathered, so the height is the whole element's.
-            List<double> ll = new List<double>();
-            List<double> ll2 = new List<double>();
-            List<double> ll3 = new List<double>();
+            List<double> zValues = new List<double>();
+            List<double> xValues = new List<double>();
+            List<double> yValues = new List<double>();
             foreach (GeometryObject geom in geoms)
             {
                 Solid gSolid = geom as Solid;                       //Trying to get the geometry of a solid
@@ -467,27 +467,27 @@ namespace SOLMEREN
                         IList<XYZ> na = f.Tessellate();             //Getting to the edges of the coordinates of the nodes
                         foreach (XYZ b in na)
                         {
-                            ll.Add(b.Z);
-                            ll3.Add(b.Y);
-                            ll2.Add(b.X);
+                            zValues.Add(b.Z);
+                            yValues.Add(b.Y);
+                            xValues.Add(b.X);
 
                         }
                     }
-                    if (ll.Count != 0)
+                    if (zValues.Count != 0)
                     {
                         // Internal units are feet and 304.8 converts to millimetres, e.g. a span
                         // of 10 ft gives 3048 mm.
-                        deltaZ = Math.Abs(ll.Max() - ll.Min()) * 304.8;
+                        deltaZ = Math.Abs(zValues.Max() - zValues.Min()) * 304.8;
                     }
-                    if (ll2.Count != 0)
+                    if (xValues.Count != 0)
                     {
-                        deltaX = Math.Abs(ll2.Max() - ll2.Min()) * 304.8;
+                        deltaX = Math.Abs(xValues.Max() - xValues.Min()) * 304.8;
                     }
-                    if (ll3.Count != 0)
+                    if (yValues.Count != 0)
                     {
-                        deltaY = Math.Abs(ll3.Max() - ll3.Min()) * 304.8; //304.8
+                        deltaY = Math.Abs(yValues.Max() - yValues.Min()) * 304.8; //304.8
                     }
-                    else if (ll.Count == 0)
+                    else if (zValues.Count == 0)
                     {
                         continue;
                     }
@@ -525,25 +525,25 @@ namespace SOLMEREN
                                     IList<XYZ> na = f.Tessellate();             //Getting to the edges of the coordinates of the nodes
                                     foreach (XYZ b in na)
                                     {
-                                        ll.Add(b.Z);
-                                        ll3.Add(b.Y);
-                                        ll2.Add(b.X);
+                                        zValues.Add(b.Z);
+                                        yValues.Add(b.Y);
+                                        xValues.Add(b.X);
 
                                     }
                                 }
-                                if (ll.Count != 0)
+                                if (zValues.Count != 0)
                                 {
-                                    deltaZ = Math.Abs(ll.Max() - ll.Min()) * 304.8;
+                                    deltaZ = Math.Abs(zValues.Max() - zValues.Min()) * 304.8;
                                 }
-                                if (ll2.Count != 0)
+                                if (xValues.Count != 0)
                                 {
-                                    deltaX = Math.Abs(ll2.Max() - ll2.Min()) * 304.8;
+                                    deltaX = Math.Abs(xValues.Max() - xValues.Min()) * 304.8;
                                 }
-                                if (ll3.Count != 0)
+                                if (yValues.Count != 0)
                                 {
-                                    deltaY = Math.Abs(ll3.Max() - ll3.Min()) * 304.8; //304.8
+                                    deltaY = Math.Abs(yValues.Max() - yValues.Min()) * 304.8; //304.8
                                 }
-                                else if (ll.Count == 0)
+                                else if (zValues.Count == 0)
                                 {
                                     continue;
                                 }

@@ -113,10 +113,6 @@ namespace SOLMEREN
                 Autodesk.Revit.DB.View activeView = doc.ActiveView;
                 ElementId activeViewId = activeView.Id;
 
-                // Sentinel id value -1. It is used for "no shape", "no host type", "not in a
-                // group" and the last fabric-sheet type seen.
-                long paramA = -1;
-
                 FilteredElementCollector rebars = null;
                 FilteredElementCollector rebarSystems = null;
                 FilteredElementCollector fabricSheets = null;
@@ -945,7 +941,7 @@ namespace SOLMEREN
                     {
                         // hostTypeId stays -1 when the door has no host. In that case the host
                         // filter is skipped rather than matching nothing.
-                        ElementId hostTypeId = new ElementId(paramA);
+                        ElementId hostTypeId = new ElementId(Const.idInvalid);
                         if (elem is FamilyInstance)
                         {
                             Element hostSWall = (elem as FamilyInstance).Host;
@@ -1246,7 +1242,7 @@ namespace SOLMEREN
                         Transaction transactionSetParameter = new Transaction(doc, "Дублирование");
 
                         transactionSetParameter.Start();
-                        ElementId itemLastElementId = new ElementId(paramA);
+                        ElementId itemLastElementId = new ElementId(Const.idInvalid);
 
                         foreach (var v in rebarLists)
                         {
@@ -1259,7 +1255,7 @@ namespace SOLMEREN
                             try
                             {
                                 Element selectedElementInstance2 = uiDoc.Document.GetElement(id33);
-                                ElementId rebarShapeId3 = new ElementId(paramA);
+                                ElementId rebarShapeId3 = new ElementId(Const.idInvalid);
                                 ElementId itemTypeId2 = selectedElementInstance2.GetTypeId();
                                 Rebar itemAsRebar = selectedElementInstance2 as Rebar;
                                 if (itemAsRebar != null)
@@ -1275,8 +1271,8 @@ namespace SOLMEREN
                                     }
                                 }
 
-                                List<ElementGroup> eg3 = new List<ElementGroup>();
-                                List<ElementGroup> eg4 = new List<ElementGroup>();
+                                List<ElementGroup> ungroupedTargets = new List<ElementGroup>();
+                                List<ElementGroup> groupedTargets = new List<ElementGroup>();
 
                                 // Targets are split by group membership. Members of a group
                                 // (isGrope not -1) are written only while the parameter is allowed
@@ -1285,12 +1281,12 @@ namespace SOLMEREN
                                 {
                                     if (ei.typeId == itemTypeId2 && rebarShapeId3 == ei.shapeId)
                                     {
-                                        if (ei.isGrope != new ElementId(paramA))
+                                        if (ei.isGrope != new ElementId(Const.idInvalid))
                                         {
-                                            eg4.Add(ei);
+                                            groupedTargets.Add(ei);
                                         }
                                         else
-                                            eg3.Add(ei);
+                                            ungroupedTargets.Add(ei);
                                     }
                                 }
 
@@ -1298,7 +1294,7 @@ namespace SOLMEREN
                                 InternalDefinition definition1 = definition as InternalDefinition;
 
                                 DuplicateABC dupRebar = new DuplicateABC(selectedElementInstance2, true);
-                                dupRebar.DuplicateWithoutCheckArm(commandData, eg3, out elemId3);
+                                dupRebar.DuplicateWithoutCheckArm(commandData, ungroupedTargets, out elemId3);
                                 rebarAndSystem.AddRange(elemId3);
 
                                 // Variation is switched on just for grouped targets and switched
@@ -1306,7 +1302,7 @@ namespace SOLMEREN
                                 // varying between groups.
                                 definition1.SetAllowVaryBetweenGroups(doc, true);
 
-                                dupRebar.DuplicateWithoutCheckArm(commandData, eg4, out elemId3);
+                                dupRebar.DuplicateWithoutCheckArm(commandData, groupedTargets, out elemId3);
                                 definition1.SetAllowVaryBetweenGroups(doc, false);
                                 rebarAndSystem.AddRange(elemId3);
 
@@ -1335,17 +1331,17 @@ namespace SOLMEREN
                             else
                             {
                                 itemLastElementId = id33;
-                                List<ElementGroup> eg3 = new List<ElementGroup>();
-                                List<ElementGroup> eg4 = new List<ElementGroup>();
+                                List<ElementGroup> ungroupedTargets = new List<ElementGroup>();
+                                List<ElementGroup> groupedTargets = new List<ElementGroup>();
                                 foreach (ElementGroup ei in eg)
                                 {
                                     if (ei.typeId == id33)
                                     {
-                                        if (ei.isGrope != new ElementId(paramA))
+                                        if (ei.isGrope != new ElementId(Const.idInvalid))
                                         {
-                                            eg4.Add(ei);
+                                            groupedTargets.Add(ei);
                                         }
-                                        else eg3.Add(ei);
+                                        else ungroupedTargets.Add(ei);
 
                                     }
                                 }
@@ -1354,11 +1350,11 @@ namespace SOLMEREN
                                 InternalDefinition definition1 = definition as InternalDefinition;
 
                                 DuplicateABC rS = new DuplicateABC(fab, true);
-                                rS.DuplicateWithoutCheckArm(commandData, eg3, out rebarOut1);
+                                rS.DuplicateWithoutCheckArm(commandData, ungroupedTargets, out rebarOut1);
                                 rebarAndSystem.AddRange(rebarOut1);
 
                                 definition1.SetAllowVaryBetweenGroups(doc, true);
-                                rS.DuplicateWithoutCheckArm(commandData, eg4, out rebarOut1);
+                                rS.DuplicateWithoutCheckArm(commandData, groupedTargets, out rebarOut1);
                                 definition1.SetAllowVaryBetweenGroups(doc, false);
 
                                 rebarAndSystem.AddRange(rebarOut1);
