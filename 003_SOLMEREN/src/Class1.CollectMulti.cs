@@ -121,7 +121,7 @@ namespace SOLMEREN
                             // The X by Y extent equals the plan area only for a rectangle aligned
                             // with the axes. For example, 20 ft × 10 ft gives 200 ft² = 18.580608
                             // m².
-                            double result = Math.Round(ddd * 0.3048 * 0.3048, 6); ;
+                            double result = Math.Round(ddd * LEN_FEET * LEN_FEET, 6); ;
                             param_new.Append(result);
                         }
 
@@ -137,7 +137,7 @@ namespace SOLMEREN
                             // Without the computed-area parameter, d_area stays 0 and "0" is
                             // written.
                             if (elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED) != null)
-                                d_area = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(0.3048, 2);
+                                d_area = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(LEN_FEET, 2);
                             param_new.Append(Math.Round(d_area, 6));
 
                         }
@@ -406,7 +406,7 @@ namespace SOLMEREN
                         }
                         // This is the computed host area in m². q is that area times the layer
                         // thickness: for example, 12 m² at 250 mm gives 3 m³.
-                        double esd = (elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(0.3048, 2));
+                        double esd = (elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(LEN_FEET, 2));
                         double q = 0;
                         if (d_layer != 0)
                             q = esd * d_layer / 1000;
@@ -854,7 +854,7 @@ namespace SOLMEREN
                                 d_Area = partarea.AsDouble() * SQUAREM;
                             else
                             {
-                                d_Area = parts.GetMaterialArea(parts.GetMaterialIds(false).First(), false) * Math.Pow(0.3048, 2);
+                                d_Area = parts.GetMaterialArea(parts.GetMaterialIds(false).First(), false) * Math.Pow(LEN_FEET, 2);
                             }
                             param_new.Append(d_Area);
                         }
@@ -914,7 +914,7 @@ namespace SOLMEREN
                         }
                         else if (elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED) != null)
                         {
-                            d_area = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * 0.3048 * 0.3048;
+                            d_area = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * LEN_FEET * LEN_FEET;
                         }
                         Floor _floor = null;
                         // Only an exact Floor type counts as a slab foundation, so _floor stays
@@ -1096,8 +1096,8 @@ namespace SOLMEREN
                                         PropertySetElement pse = elemMater as PropertySetElement;
                                         if (pse != null)
                                         {
-                                            double density = pse.GetStructuralAsset().Density / Math.Pow(0.3048, 3);
-                                            double ValueM3 = elem.GetMaterialVolume(matId) * Math.Pow(0.3048, 3);
+                                            double density = pse.GetStructuralAsset().Density / Math.Pow(LEN_FEET, 3);
+                                            double ValueM3 = elem.GetMaterialVolume(matId) * Math.Pow(LEN_FEET, 3);
                                             if (ValueM3 != 0)
                                             {
                                                 double val = Math.Round((density * ValueM3), 6);

@@ -798,7 +798,7 @@ namespace SOLMEREN
                                     SubTransaction subtrans = new SubTransaction(doc);
                                     subtrans.Start();
                                     sds.Write(elem.GetTypeId() + "&*" + pt + ">");
-                                    pt = Math.Round(pt * 0.09290304, 6);
+                                    pt = Math.Round(pt * fusFactorToPow2, 6);
                                     sb.Append(pt);
                                     subtrans.Commit();
 
