@@ -170,8 +170,8 @@ namespace SOLMEREN
         public static List<Autodesk.Revit.DB.ElementId> GetRebarListTypeShapeCategoryHost(Autodesk.Revit.DB.Document doc,int typeElem, int categoryId, int shapeId, IEnumerable<Autodesk.Revit.DB.ElementId> listHostId)
         {
             var result = new List<Autodesk.Revit.DB.ElementId>();
-            var hostShapeId = new Autodesk.Revit.DB.ElementId(-1L);
-            var catEl = new Autodesk.Revit.DB.ElementId(-1L);
+            var hostShapeId = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
+            var catEl = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
             foreach (var id in listHostId)
             {
                 var host = doc.GetElement(id);
@@ -212,8 +212,8 @@ namespace SOLMEREN
             // Unlike the other searches, this one also includes FabricSheet elements.
             var setAll = XSetElement.Union(YSetElement).Union(ZSetElement);
             var result = new List<Autodesk.Revit.DB.ElementId>();
-            var hostShapeId = new Autodesk.Revit.DB.ElementId(-1L);
-            var catEl = new Autodesk.Revit.DB.ElementId(-1L);
+            var hostShapeId = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
+            var catEl = new Autodesk.Revit.DB.ElementId(Const.idInvalid);
             foreach (var host in setAll)
             {
                 if (typeElem != host.GetTypeId().Value) continue;

@@ -651,9 +651,9 @@ namespace SOLMEREN
             // -1, and any other class leaves both at -1, while the type id is still returned.
             Document doc = el.Document;
 
-            shapeId = new ElementId(-1L);
+            shapeId = new ElementId(Const.idInvalid);
 
-            categoryHostId = new ElementId(-1L);
+            categoryHostId = new ElementId(Const.idInvalid);
 
             if (el.GetType() == typeof(RebarInSystem))
             {

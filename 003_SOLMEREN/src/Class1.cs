@@ -130,7 +130,7 @@ namespace SOLMEREN
                         // parameter with that id that passes uslovie is used instead.
                         if (pr.Id.Value == Const.idInvalid)
                         {
-                            IEnumerable<Parameter> TASDas = from pr1 in par.Cast<Parameter>() where pr1.Definition.Name.ToLower().Equals(pName) && pr1.Id == new ElementId(-1L) select pr1;
+                            IEnumerable<Parameter> TASDas = from pr1 in par.Cast<Parameter>() where pr1.Definition.Name.ToLower().Equals(pName) && pr1.Id == new ElementId(Const.idInvalid) select pr1;
                             if (TASDas.Count() > 0)
                             {
                                 Parameter p1 = TASDas.First();
@@ -170,7 +170,7 @@ namespace SOLMEREN
                 // Instance parameters win. The type is consulted only for names still unfilled,
                 // and an element without a type is left as is.
                 ElementId typeElementId = elem.GetTypeId();
-                if (typeElementId != new ElementId(-1L))
+                if (typeElementId != new ElementId(Const.idInvalid))
                 {
                     Element typeElement = doc.GetElement(typeElementId);
                     ParameterSet par1 = typeElement.Parameters;
@@ -251,9 +251,9 @@ namespace SOLMEREN
                     if ((string.IsNullOrEmpty(p.AsValueString()) || string.IsNullOrWhiteSpace(p.AsValueString())) &&
                         (!string.IsNullOrEmpty(p2.AsValueString()) && !string.IsNullOrWhiteSpace(p2.AsValueString())))
                         return true;
-                    if (p.AsElementId() != null && p.AsElementId() != new ElementId(-1L))
+                    if (p.AsElementId() != null && p.AsElementId() != new ElementId(Const.idInvalid))
                     {
-                        if (p2.AsElementId() != null && p2.AsElementId() != new ElementId(-1L))
+                        if (p2.AsElementId() != null && p2.AsElementId() != new ElementId(Const.idInvalid))
                         {
                             if ((p2.AsElementId() == p.AsElementId())&&!itemIndexText.HasRange
                                 ||itemIndexText.HasRange && CopyProperty.InRange(p2, itemIndexText.begin, itemIndexText.end, 1))
@@ -416,7 +416,7 @@ namespace SOLMEREN
                 Parameter p = Select_Parameter(elem, "материал");
                 if (uslovie(p))
                 {
-                    if (p.AsElementId() != new ElementId(-1L))
+                    if (p.AsElementId() != new ElementId(Const.idInvalid))
                         name_material = p.AsValueString() ?? p.AsString();
                 }
             }

@@ -587,7 +587,7 @@ public class NavigatorForm : System.Windows.Forms.Form
                         listBox1.Items.Clear();
                         // A row above type level puts only InvalidElementId (-1) into the
                         // selection and stops processing the remaining rows.
-                        uiDoc.Selection.SetElementIds(new List<ElementId>() { new ElementId(-1L) });
+                        uiDoc.Selection.SetElementIds(new List<ElementId>() { new ElementId(Const.idInvalid) });
                         return;
                     }
                     uiDoc.Selection.SetElementIds(listId);
@@ -671,7 +671,7 @@ public class NavigatorForm : System.Windows.Forms.Form
                     else
                     {
                         listBox1.Items.Clear();
-                        uiDoc.Selection.SetElementIds(new List<ElementId>() { new ElementId(-1L) });
+                        uiDoc.Selection.SetElementIds(new List<ElementId>() { new ElementId(Const.idInvalid) });
                         return;
                     }
                     uiDoc.Selection.SetElementIds(listId);

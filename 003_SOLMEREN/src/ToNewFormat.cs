@@ -517,7 +517,7 @@ namespace SOLMEREN
     /// </summary>
     public static string CollectorParameter(ExternalCommandData cData, Element elemPick, CompoundStructureLayer cLayer, ElementId layerId, string layerWidth)
     {
-      ElementId MaterialId = new ElementId(-1L);
+      ElementId MaterialId = new ElementId(Const.idInvalid);
       var Id = layerId;
       bool isMulty = SetABCMain.IsMultiLayers(elemPick.Document, elemPick, out IList<CompoundStructureLayer> IList);
       foreach (CompoundStructureLayer layer in IList)
